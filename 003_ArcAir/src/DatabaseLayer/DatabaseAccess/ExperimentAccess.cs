@@ -1,0 +1,211 @@
+using ArcAir.DatabaseLayer.Queries;
+using ArcAir.Models;
+using CefSharp;
+using CefSharp.Wpf;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using static ArcAir.Models.Experiment;
+
+namespace ArcAir.DatabaseLayer.DatabaseAccess
+{
+    /// <summary>
+    /// Bridge used by the embedded page: every method takes strings or primitives and returns JSON
+    /// text, primitives or tasks, because the page exchanges only those; objects are built and
+    /// flattened here and the query layer does the work.
+    /// </summary>
+    public class ExperimentAccess
+    {
+        private readonly ExperimentQuery api;
+
+        /// <summary>
+        /// All methods share the one query object built here, so they all use the given connection.
+        /// </summary>
+        public ExperimentAccess(DatabaseConnection databaseConnection)
+        {
+            this.api = new ExperimentQuery(databaseConnection);
+        }
+
+        private ExperimentQuery GetApi()
+        {
+            return api;
+        }
+
+        public async Task<string> LoadExperimentsAsync()
+        {
+            var experiments = await GetApi().LoadExperiments();
+            var result = JsonConvert.SerializeObject(experiments);
+            return result;
+        }
+
+        public async Task<bool> SaveExperimentAsync(string experimentJson)
+        {
+            // A JSON "null" yields a null Experiment, which is passed to SaveExperiment unchecked;
+            // malformed JSON throws JsonReaderException here and nothing is saved.
+            var experiment = JsonConvert.DeserializeObject<Experiment>(experimentJson);
+            var result = await GetApi().SaveExperiment(experiment);
+
+            return result;
+        }
+
+        public async Task SaveExperimentDataAsync(string experimentDataJson)
+        {
+            var experimentData = JsonConvert.DeserializeObject<ExperimentData>(experimentDataJson);
+            await GetApi().SaveExperimentData(experimentData);
+        }
+
+        public async Task<string> GetEventsByExperimentIdAsync(string experimentId)
+        {
+            var events = await GetApi().GetEventsByExperimentId(experimentId);
+            var result = JsonConvert.SerializeObject(events);
+
+            return result;
+        }
+
+        public async Task<string> LoadSensorsByAsync(string experimentId)
+        {
+            // The id must be a valid Guid string; new Guid throws FormatException on a malformed
+            // value and ArgumentNullException on null, before any query runs.
+            var sensorList = await GetApi().LoadSensorsBy(new Guid(experimentId));
+            var result = JsonConvert.SerializeObject(sensorList);
+
+            return result;
+        }
+
+        public async Task<string> LoadExperimentDataAsync(string loadExperimentParameterJson)
+        {
+            // Deserializes into the BusinessLogic parameter type, not a model, so the JSON keys
+            // must match that type's properties; unmatched keys are ignored by Newtonsoft.
+            var loadExperimentParameter = JsonConvert.DeserializeObject<BusinessLogic.Experiment.LoadExperimentDataParameter>(loadExperimentParameterJson);
+            var data = await GetApi().LoadExperimentData(loadExperimentParameter);
+
+            var result = JsonConvert.SerializeObject(data);
+            return result;
+        }
+
+        public async Task<int> GetExperimentDataIdAsync(string experimentId, string eventDatetime, string guid)
+        {
+            int result = await GetApi().GetExperimentDataId(experimentId, eventDatetime, guid);
+            return result;
+        }
+
+        public async Task<int> SaveEventsAsync(int? experimentDataId, string experimentId, string dateTime, string fieldName, double newValue)
+        {
+            return await GetApi().SaveEvents(experimentDataId, experimentId, dateTime, fieldName, newValue);
+        }
+
+        public async Task<int> GetNumberOfDataIntervalsAsync(string experimentId, int  maxNumberOfDataPoints, int intervalStep)
+        {
+            return await GetApi().GetNumberOfDataIntervals(experimentId, maxNumberOfDataPoints, intervalStep);
+        }
+
+        /// <summary>
+        /// Hands the page's callback straight to the export, so progress reaches the web interface
+        /// while the export runs; the returned strings are passed back unchanged.
+        /// </summary>
+        public async Task<string[]> ExportExperimentDataAsync(string experimentId, string softwareVersion, string userMode, IJavascriptCallback progress)
+        {
+            return await GetApi().ExportExperimentData(experimentId, softwareVersion, userMode, progress);
+        }
+
+        public async Task<bool> OpenExportFolderAsync(string experimentId)
+        {
+            return await GetApi().OpenExportFolder(experimentId);
+        }
+
+        /// <summary>
+        /// The lowercase name differs from the other methods; any code calling it by name must use
+        /// this exact spelling.
+        /// </summary>
+        public async Task<bool> openExportedFileAsync(string fullFileName)
+        {
+            return await GetApi().OpenExportedFile(fullFileName);
+        }
+
+        public async Task SaveExperimentStatusAsync(string experimentId, bool active)
+        {
+            await GetApi().SaveExperimentStatus(experimentId, active);
+        }
+
+        public async Task DeleteExperimentAsync(string experimentId)
+        {
+            await GetApi().DeleteExperiment(experimentId);
+        }
+
+        public async Task DeleteExperimentDataAsync(string experimentId)
+        {
+            await GetApi().DeleteExperimentData(experimentId);
+        }
+
+        /// <summary>
+        /// The record arrives as ExperimentData JSON; the sensor name is passed alongside it,
+        /// separate from the record.
+        /// </summary>
+        public async Task SaveNoteAsync(string temperatureSensor, string recordJson)
+        {
+            var record = JsonConvert.DeserializeObject<ExperimentData>(recordJson);
+            await GetApi().SaveNote(temperatureSensor, record);
+        }
+
+        public async Task<bool> SensorHasAttachedExperimentAsync(string guid)
+        {
+            var sensorHasAttachedExperiment = await GetApi().SensorHasAttachedExperiment(guid);
+            return sensorHasAttachedExperiment;
+        }
+
+        public async Task<string> GetAttachedExperimentsAsync(string guid)
+        {
+            var experiments = await GetApi().GetAttachedExperiments(guid);
+            var result = JsonConvert.SerializeObject(experiments);
+
+            return result;
+        }
+
+        /// <summary>
+        /// Expects a JSON array, so a single object fails deserialization; an empty array passes
+        /// through as zero entries.
+        /// </summary>
+        public async Task SaveYAxisConfigurationAsync(string configuration)
+        {
+            var yAxisConfiguration = JsonConvert.DeserializeObject<YAxisConfiguration[]>(configuration);
+            await GetApi().SaveYAxisConfiguration(yAxisConfiguration);
+        }
+
+        public async Task UpdateIsVCDSUWaveFlagAsync(string jsonData)
+        {
+            // Deserializes into WeldetixSuWaveModel, so the page must send that model's fields.
+            var cvdsuWaveModel = JsonConvert.DeserializeObject<Models.Experiments.WeldetixSuWaveModel>(jsonData);
+            await GetApi().UpdateIsVCDSUWaveFlag(cvdsuWaveModel);
+        }
+
+        /// <summary>
+        /// Returns the list itself rather than JSON, leaving its conversion to the caller, unlike
+        /// the other load methods.
+        /// </summary>
+        public async Task<List<Models.ExperimentStartExtraData>> GetExperimentStartExtraDataAsync(string experimentId, string guid)
+        {
+            var weldetixData = await GetApi().GetExperimentStartExtraData(experimentId, guid);
+            return weldetixData;
+        }
+
+        public async Task SaveExperimentStartExtraDataAsync(string weldetixDataJson)
+        {
+            var weldetixData = JsonConvert.DeserializeObject<Models.ExperimentStartExtraData>(weldetixDataJson);
+            await GetApi().SaveExperimentStartExtraData(weldetixData);
+        }
+
+        public async Task SaveAxesScaleAsync(string configuration)
+        {
+            // Same array shape as the y-axis configuration: a single object throws, an empty array
+            // is forwarded.
+            var axesScale = JsonConvert.DeserializeObject<AxisScale[]>(configuration);
+            await GetApi().SaveAxesScale(axesScale);
+        }
+
+        public async Task SaveAutoScaleAsync(string experimentId, bool autoScale)
+        {
+            await GetApi().SaveAutoScale(experimentId, autoScale);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Arc.Communication.Common.Interfaces
+{
+    /// <summary>
+    /// Kinds of event raised through ICommunicationChannelNotifications.Notify.
+    /// </summary>
+    public enum NotificationType
+    {
+        AdvancedDongleAvailable,
+        SensorConnectionStateChanged,
+        MobileConnectionStateChanged
+    }
+}
