@@ -221,7 +221,7 @@ namespace Arc.Communication.Common
                 throw new ArgumentNullException("Selected Channels");
             }
 
-            return ScanDevices(selectedChannels, channel => channel.ForceScanDevices());
+            return ScanDevices(selectedChannels, channel => channel.FullScanSensors(channel.GetScanMode()));
         }
 
         public void RegisterDelegate(ISensorScanDelegate sensorScanDelegate)
@@ -249,7 +249,7 @@ namespace Arc.Communication.Common
                 {
                     scanWatch = Stopwatch.StartNew();
                 }
-                return ScanDevices(supportedChannelsProvider.Channels, channel => channel.ScanDevices());
+                return ScanDevices(supportedChannelsProvider.Channels, channel => channel.ScanSensors());
             }
             finally
             {
@@ -403,7 +403,7 @@ namespace Arc.Communication.Common
         /// </summary>
         private void ScanTimerCallback(object sender, NotificationEventArgs args)
         {
-            if (args != null && args.NotificationType == ENotificationType.AdvancedDongle)
+            if (args != null && args.NotificationType == NotificationType.AdvancedDongleAvailable)
             {
                 // Just forward to external Delegate
                 lock (ExternalsSyncObject)

@@ -91,9 +91,9 @@ namespace Arc.Communication.Common
 
             //Remove devices with Serial& ReferenceNumber equal to 0
             foreach (var scannedSensor in new List<SensorScanData>(scannedSensors).Where(s =>
-                         s.ExtensionNumber.Equals("0") &&
-                         s.ReferenceNumber.Equals("0") &&
-                         s.Serial.Equals("0"))) //NON-NLS
+                         string.Equals(s.RawExtensionNumber, "0") &&
+                         string.Equals(s.RawReferenceNumber, "0") &&
+                         string.Equals(s.RawSerialNumber, "0"))) //NON-NLS
             {
                 // The query runs over a copy, so removing from scannedSensors here does not break
                 // the enumeration. The caller's list is changed in place.
@@ -133,9 +133,9 @@ namespace Arc.Communication.Common
             foreach (var bleSensor in bleFilteredDevices.SelectMany(bleDevice => filteredDevices,
                              (bleDevice, wiredDevice) => new { BleDevice = bleDevice, WiredDevice = wiredDevice })
                          .Where(pair =>
-                             pair.BleDevice.ExtensionNumber.Equals(pair.WiredDevice.ExtensionNumber) &&
-                             pair.BleDevice.ReferenceNumber.Equals(pair.WiredDevice.ReferenceNumber) &&
-                             pair.BleDevice.Serial.Equals(pair.WiredDevice.Serial))
+                             string.Equals(pair.BleDevice.RawExtensionNumber, pair.WiredDevice.RawExtensionNumber) &&
+                             string.Equals(pair.BleDevice.RawReferenceNumber, pair.WiredDevice.RawReferenceNumber) &&
+                             string.Equals(pair.BleDevice.RawSerialNumber, pair.WiredDevice.RawSerialNumber))
                          .Select(pair => pair.BleDevice))
             {
                 // This pairs every Bluetooth sensor with every wired one, so the cost is Bluetooth
@@ -148,9 +148,9 @@ namespace Arc.Communication.Common
             foreach (var zigbeeSensor in zigBeeFilteredDevices.SelectMany(zigbeeDevice => filteredDevices,
                              (zigbeeDevice, wiredDevice) => new { ZigbeeDevice = zigbeeDevice, WiredDevice = wiredDevice })
                          .Where(pair =>
-                             pair.ZigbeeDevice.ExtensionNumber.Equals(pair.WiredDevice.ExtensionNumber) &&
-                             pair.ZigbeeDevice.ReferenceNumber.Equals(pair.WiredDevice.ReferenceNumber) &&
-                             pair.ZigbeeDevice.Serial.Equals(pair.WiredDevice.Serial))
+                             string.Equals(pair.ZigbeeDevice.RawExtensionNumber, pair.WiredDevice.RawExtensionNumber) &&
+                             string.Equals(pair.ZigbeeDevice.RawReferenceNumber, pair.WiredDevice.RawReferenceNumber) &&
+                             string.Equals(pair.ZigbeeDevice.RawSerialNumber, pair.WiredDevice.RawSerialNumber))
                          .Select(pair => pair.ZigbeeDevice))
             {
                 scannedSensors.Remove(zigbeeSensor);

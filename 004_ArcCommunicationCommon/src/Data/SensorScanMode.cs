@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ArcComLibDotNet.ComPortSettings;
+using static ArcComLibDotNet.ComPortSettings;
 using Newtonsoft.Json;
 
 namespace Arc.Communication.Common.Data

@@ -18,6 +18,18 @@ namespace Arc.Communication.Common.Enums
         /// <summary>
         /// The encryption bluetooth 5.0 feature allows to connect to devices connected to bluetooth dongle with encryption based on BLE 5.0.
         /// </summary>
-        EncryptionBle50 = 50
+        EncryptionBle50 = 50,
+
+        SensorDetection,
+
+        DatalogDownload,
+
+        GasCalibration,
+
+        EncryptedArcWi = EncryptionBle40,
+
+        EncryptedArcWi3G = EncryptionBle50,
+
+        Unencrypted = EncryptionNone
     }
 }

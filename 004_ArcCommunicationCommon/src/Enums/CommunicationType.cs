@@ -49,5 +49,23 @@ namespace Arc.Communication.Common.Enums
         /// The BluetoothPeripheral communication type is used to receive mainly BtlePes but in the future can also be used to retrieve sensors with the 'Device Name' service notificationv
         /// </summary>
         BluetoothPeripheral = 0x09,
+
+        Rs485_Sagittarius = 0x0A,
+
+        Radio = 0x0B,
+
+        Ble_Central = Bluetooth,
+
+        Rs485_ArtemisIIPro = Wired1,
+
+        Rs485_Lyra = Wired2,
+
+        Rs485_Virgo = Wired3,
+
+        Rs485_FatTitans = Wired4,
+
+        Rs485_P2mKit = Wired5,
+
+        Rs485_TsiRtcKit = Wired6,
     }
 }

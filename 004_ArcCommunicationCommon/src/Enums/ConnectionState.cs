@@ -29,6 +29,16 @@ namespace Arc.Communication.Common.Enums
         /// <summary>
         /// Failes to connect because signal strength was too low
         /// </summary>
-        ConnectFailedLowBleSignal = 10
+        ConnectFailedLowBleSignal = 10,
+
+        NoConnectionExisting,
+
+        PreviousConnectionLost,
+
+        Connexion,
+
+        Connected = ConnectedSuccessfully,
+
+        Disconnected = DisconnectedSuccessfully
     }
 }

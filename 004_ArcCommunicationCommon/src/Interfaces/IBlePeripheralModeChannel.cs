@@ -6,7 +6,7 @@ namespace Arc.Communication.Common.Interfaces
     /// <summary>
     /// Each communication channel could implement certain notifications to return information.
     /// </summary>
-    public interface IBlePeripheralModeChannel
+    public interface IBlePeripheralModeChannel : ICommunicationChannelNotifications
     {
         /// <summary>
         /// Start the Bluetooth Peripheral Mode scan so the device can be a 

@@ -10,7 +10,7 @@ namespace Arc.Communication.Common.Interfaces
     ///     The most important interface for a communication channel. Every platform must implement this interface to enable a
     ///     communication to ARC devices based on the platform specific communication channels.
     /// </summary>
-    public interface ICommunicationChannel
+    public interface ICommunicationChannel : ICommunicationChannelNotifications
     {
         /// <summary>
         /// Disconnects all sensors from the communication channel.

@@ -7,6 +7,7 @@ namespace Arc.Communication.Common.Interfaces
     {
         AdvancedDongleAvailable,
         SensorConnectionStateChanged,
-        MobileConnectionStateChanged
+        MobileConnectionStateChanged,
+        NewAdvancedDongle = AdvancedDongleAvailable
     }
 }

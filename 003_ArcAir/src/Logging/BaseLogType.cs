@@ -1,0 +1,9 @@
+namespace ArcAir.Logging
+{
+    /// <summary>
+    /// Base of the log payloads that LoggingAdapter tags as service-encrypted.
+    /// </summary>
+    public abstract class BaseLogType
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using System.Globalization;
+
+namespace Arc.Common.Util
+{
+    /// <summary>
+    /// Turns measured values into the text written to CSV and Excel exports: invariant culture, and an
+    /// empty cell for a missing value.
+    /// </summary>
+    public static class ExportHelper
+    {
+        public static string FormatValueString(double? value, string format)
+        {
+            return value.HasValue ? value.Value.ToString(format, CultureInfo.InvariantCulture) : string.Empty;
+        }
+
+        public static string Format2DecimalPlaceString(double? value)
+        {
+            return FormatValueString(value, "0.00");
+        }
+
+        public static string ConvertFloatToString(double? value)
+        {
+            return value.HasValue ? value.Value.ToString(CultureInfo.InvariantCulture) : string.Empty;
+        }
+    }
+}
