@@ -197,7 +197,9 @@ namespace Arc.Communication.NativeWrapper
             {
                 leaveComPortOpenNew = leaveComPortOpen;
                 result = null;
-                return GetCommunication().GetSensorList(ComPort, 200, 400, out sensorList);
+                var broadcastData = GetSensorBroadcastData(GetCommunication(), GetCommunicationType());
+                sensorList = broadcastData.Item2;
+                return broadcastData.Item1;
             };
             // A scan fails with 0 while a sensor is connected and with 120 if the port cannot be
             // opened. It ignores whether the port was open before.
@@ -292,12 +294,13 @@ namespace Arc.Communication.NativeWrapper
             {
                 // Only EASYLINE sensors are handled; every other type returns
                 // Error_UnknownSensorDevice without any I/O.
-                SensorType sensorType = sensor.SensorType;
+                string sensorType = sensor.SensorType;
                 int error;
                 switch(sensorType)
                 {
                     case SensorType.EASYLINE:
                         ProductionData productionData = null;
+                        SetConnectedSensor(sensor);
                         if (sensor.CommunicationType == CommunicationType.Radio)
                         {
                             // For radio sensors, a sensor with RfAddress of 1600 or more also
@@ -305,7 +308,7 @@ namespace Arc.Communication.NativeWrapper
                             // the value read is stored into ConnectedSensor.
                             error = ReadRegister(sensor, 9, 1).Result.Item1;
                             uint requiredMeasPoint = 1600;
-                            if(error == 0 && sensor.RfAddress >= requiredMeasPoint)
+                            if(error == 0 && sensor.RfAddress.Aggregate(0u, (value, b) => (value << 8) | b) >= requiredMeasPoint)
                             {
                                 if(sensor.MeasuringPoint.Equals(string.Empty))
                                 {
@@ -315,7 +318,7 @@ namespace Arc.Communication.NativeWrapper
                                     error = ReadArcWiProductionData(ConvertSensorScanDataToProperties(sensor), 1600, out byte[] point);
                                     if(error == 0 && ConnectedSensor != null)
                                     {
-                                        ConnectedSensor.MeasuringPoint = Encoding.Default.GetString(Helper.ExchangeByteArrayOneByOne(point, 0, point.Length)).Trim();
+                                        ConnectedSensor.MeasuringPoint = Helper.GetSensorEncoding().GetString(Helper.ExchangeByteArrayOneByOne(point, 0, point.Length)).Trim();
                                     }
                                 }
                                 else
@@ -339,7 +342,7 @@ namespace Arc.Communication.NativeWrapper
                         {
                             error = ReadDummyRegister(sensor);
                         }
-                        return error;
+                        return CompleteConnect(sensor, error);
                     default:
                         return (int) Error.Error_UnknownSensorDevice;
                 }
@@ -350,7 +353,7 @@ namespace Arc.Communication.NativeWrapper
         {
             return await Task.Run(() =>
             {
-                SensorType sensorType = sensor.SensorType;
+                string sensorType = sensor.SensorType;
                 int error;
                 switch(sensorType)
                 {
@@ -358,6 +361,7 @@ namespace Arc.Communication.NativeWrapper
                         // Sends the fixed 8-byte content to register 4352 through ArcComLibCall,
                         // which needs this sensor to be the connected one.
                         error = WriteRegister(sensor, 4352, new byte[]{0, 3, 0, 0, 0, 0, 0, 0}).Result;
+                        CompleteDisconnect(sensor);
                         return error;
                     default:
                         return (int) Error.Error_UnknownSensorDevice;
@@ -457,11 +461,17 @@ namespace Arc.Communication.NativeWrapper
                         int error;
                         var sensorProperties = ConvertSensorScanDataToProperties(sensor);
                         // The requested length is in bytes, two per register. For example, address
-                        // 65604 covers 2 registers, so the length must be 4. A wrong length or
-                        // address returns InvalidRegistersCount without touching the port.
+                        // 65604 covers 2 registers, so the length must be 4. A wrong length
+                        // returns InvalidRegistersCount without touching the port; any other
+                        // address is read with the given length.
                         if (IsSensorRegister(regAddr) && length == GetSensorRegisterCount(regAddr) * 2)
                         {
                             error = GetCommunication().ReadFromSensor(sensorProperties, regAddr,
+                                out regContentTemp);
+                        }
+                        else if (!IsSensorRegister(regAddr))
+                        {
+                            error = GetCommunication().ReadFromSensor(sensorProperties, regAddr, (int)length,
                                 out regContentTemp);
                         }
                         else
@@ -538,10 +548,10 @@ namespace Arc.Communication.NativeWrapper
             var error = await Task.Run(() => ArcComLibCall(config, arcComLibFunc, out _));
             // A successful write to register 1600 also updates the cached MeasuringPoint of the
             // connected sensor. The bytes are swapped pairwise by the helper, decoded with
-            // Encoding.Default, and trimmed.
+            // Helper.GetSensorEncoding(), and trimmed.
             if (regAddr == 1600 && error == 0 && ConnectedSensor != null)
             {
-                ConnectedSensor.MeasuringPoint = Encoding.Default
+                ConnectedSensor.MeasuringPoint = Helper.GetSensorEncoding()
                     .GetString(Helper.ExchangeByteArrayOneByOne(regContent, 0, regContent.Length)).Trim();
             }
             return error;

@@ -83,6 +83,10 @@ namespace Arc.Communication.NativeWrapper
                     sw = System.Diagnostics.Stopwatch.StartNew();
                 }
                 CheckAdvancedVersion();                
+                if (ComPort < 0)
+                {
+                    return new Tuple<int, List<SensorScanData>>(0, new List<SensorScanData>());
+                }
                 var scanMode = GetScanMode();
 
                 int result;
@@ -205,6 +209,10 @@ namespace Arc.Communication.NativeWrapper
 
         protected override Tuple<int, List<SensorScanData>> FullScanSensors(SensorScanMode scanMode, bool leaveComPortOpen, CommunicationBecameAvailable communicationBecameAvailableCallback = null)
         {
+            if (ComPort < 0)
+            {
+                return new Tuple<int, List<SensorScanData>>(0, new List<SensorScanData>());
+            }
             if (!scanMode.Automatic)
             {
                 return base.FullScanSensors(scanMode, leaveComPortOpen, communicationBecameAvailableCallback);

@@ -28,6 +28,10 @@ namespace Arc.Communication.Common.Data
         /// <param name="unit">The unit.</param>
         /// <param name="min">The minimum.</param>
         /// <param name="max">The maximum.</param>
+        public Measurement()
+        {
+        }
+
         public Measurement(uint channel, float value, uint unit, float min, float max)
         {
             // Assignment order does not matter; setters only store the values.
@@ -88,6 +92,21 @@ namespace Arc.Communication.Common.Data
             get { return _max; }
             set { _max = value; }
 	    }
+
+        [JsonProperty("byteOffset")]
+        public int ByteOffset { get; set; }
+
+        [JsonProperty("measType")]
+        public MeasType MeasType { get; set; }
+
+        [JsonProperty("quantity")]
+        public uint Quantity { get; set; }
+
+        [JsonProperty("broadcastErrorCode")]
+        public uint BroadcastErrorCode { get; set; }
+
+        [JsonProperty("broadcastWarningCode")]
+        public uint BroadcastWarningCode { get; set; }
 	    #endregion
     }
 }
