@@ -9,14 +9,15 @@ namespace Arc.Communication.NativeWrapper
     public partial class Rs485CommChannel
     {
         /// <summary>
-        /// Asks for a sensor at a Modbus address on the open port; null when none answers.
+        /// Asks for a sensor at a Modbus address on the open port. No answer is not an error: the
+        /// sensor is then null.
         /// </summary>
-        private SensorScanData GetSensorAt(uint deviceID)
+        private int GetSensorAt(uint deviceID, out SensorScanData sensor)
         {
             var sensorProperties = new SensorProperties { modbusAddress = deviceID };
-            return m_rs485Communication.GetSensor(ref sensorProperties) == 0
-                ? ConvertSensorPropertiesToScanData(m_commType, sensorProperties)
-                : null;
+            var error = m_rs485Communication.GetSensor(ref sensorProperties);
+            sensor = error == 0 ? ConvertSensorPropertiesToScanData(m_commType, sensorProperties) : null;
+            return error == (int)Error.ArcApi_NoResponse ? 0 : error;
         }
 
         /// <summary>
@@ -28,10 +29,16 @@ namespace Arc.Communication.NativeWrapper
             public int RunSensorScanAll(out bool leaveComPortOpen, out object result)
             {
                 result = null;
+                leaveComPortOpen = false;
                 owner.CleanUnusedIDs();
                 foreach (var deviceID in owner.m_unusedIDs.ToList())
                 {
-                    var sensor = owner.GetSensorAt(deviceID);
+                    var error = owner.GetSensorAt(deviceID, out var sensor);
+                    if (error != 0)
+                    {
+                        owner.m_unusedIDs.Clear();
+                        return error;
+                    }
                     if (sensor != null)
                     {
                         owner.m_deviceIDToScanIndex[deviceID] = owner.m_deviceIDToScanIndex.Count;
@@ -65,7 +72,7 @@ namespace Arc.Communication.NativeWrapper
             public int RunSensorScan(out bool leaveComPortOpen, out object result)
             {
                 result = null;
-                leaveComPortOpen = true;
+                leaveComPortOpen = false;
                 // Closing the port forgets the known sensors; their ids are probed first again.
                 if (owner.m_deviceIDToScanIndex.Count == 0 && owner.m_unusedIDs.Count < 32)
                 {
@@ -74,7 +81,11 @@ namespace Arc.Communication.NativeWrapper
                 }
                 foreach (var deviceID in owner.m_deviceIDToScanIndex.Keys.ToList())
                 {
-                    var sensor = owner.GetSensorAt(deviceID);
+                    var error = owner.GetSensorAt(deviceID, out var sensor);
+                    if (error != 0)
+                    {
+                        return error;
+                    }
                     if (sensor != null)
                     {
                         sensors.Add(sensor);
@@ -88,8 +99,12 @@ namespace Arc.Communication.NativeWrapper
                 for (var i = 0; i < owner.m_numberOfAddressToScan && owner.m_unusedIDs.Count > 0; i++)
                 {
                     var deviceID = owner.m_unusedIDs[0];
+                    var error = owner.GetSensorAt(deviceID, out var sensor);
+                    if (error != 0)
+                    {
+                        return error;
+                    }
                     owner.m_unusedIDs.RemoveAt(0);
-                    var sensor = owner.GetSensorAt(deviceID);
                     if (sensor != null)
                     {
                         owner.m_deviceIDToScanIndex[deviceID] = owner.m_deviceIDToScanIndex.Count;
@@ -108,6 +123,8 @@ namespace Arc.Communication.NativeWrapper
                 {
                     owner.m_unusedIDs.Clear();
                 }
+                // A failed scan closes the port, so the channel may take another one.
+                leaveComPortOpen = true;
                 return 0;
             }
         }
@@ -124,7 +141,12 @@ namespace Arc.Communication.NativeWrapper
                 leaveComPortOpen = false;
                 for (uint deviceID = 1; deviceID <= 32 && !modeFound; ++deviceID)
                 {
-                    modeFound = owner.GetSensorAt(deviceID) != null;
+                    var error = owner.GetSensorAt(deviceID, out var sensor);
+                    if (error != 0)
+                    {
+                        return error;
+                    }
+                    modeFound = sensor != null;
                 }
                 return 0;
             }

@@ -144,7 +144,7 @@ namespace ArcComLibDotNet
 
         protected bool IsPortOpen()
         {
-            return _port != null && _port.OpenedBy == this && !_port.Unplugged;
+            return _port != null && _port.OpenedBy == this && !_port.Unplugged && SimulatedDevice.Ports.Contains(_port);
         }
 
         protected VirtualComPort Port => _port;
