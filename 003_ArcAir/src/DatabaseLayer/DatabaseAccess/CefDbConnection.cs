@@ -87,6 +87,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 		/// <returns>System.String.</returns>
 		private string ExecuteSelectScript(string sql)
 		{
+			using var gate = _connection.Lock();
 			if (_connection.SqliteConnection.State != ConnectionState.Open)
 			{
 				_logger.Warning("Not executed, connection is not open!");
@@ -143,6 +144,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 		/// <returns>System.Int32.</returns>
 		private int ExecuteInsert(string sql, bool returnAutoPk)
 		{
+			using var gate = _connection.Lock();
 			if (_connection.SqliteConnection.State != ConnectionState.Open)
 			{
 				_logger.Warning("Not executed, connection is not open!");
@@ -178,6 +180,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 		/// <returns>System.Int32.</returns>
 		private int ExecuteDelete(string sql)
 		{
+			using var gate = _connection.Lock();
 			if (_connection.SqliteConnection.State != ConnectionState.Open)
 			{
 				_logger.Warning("Not executed, connection is not open!");
@@ -211,6 +214,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 		/// <returns>System.Int32.</returns>
 		private int ExecuteUpdate(string sql)
 		{
+			using var gate = _connection.Lock();
 			if (_connection.SqliteConnection.State != ConnectionState.Open)
 			{
 				_logger.Warning("Not executed, connection is not open!");
@@ -248,6 +252,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 		/// <param name="sqlScripts">The SQL scripts.</param>
 		private void ExecuteSqlScripts(List<string> sqlScripts)
 		{
+			using var gate = _connection.Lock();
 			if (_connection.SqliteConnection.State != ConnectionState.Open)
 			{
 				_logger.Warning("Not executed, connection is not open!");

@@ -121,6 +121,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 				// If the text is not a JSON array, this is null and the loop below throws inside
 				// the try, so the transaction is rolled back.
 				JArray sensorlist = JsonConvert.DeserializeObject(sensors, ourSettings) as JArray;
+				using var gate = this.databaseConnection.Lock();
 				// One transaction covers the whole list, so a failure on any sensor, measurement
 				// or instrument discards every row written by this call.
 				using (SQLiteTransaction transaction = this.databaseConnection.SqliteConnection.BeginTransaction())
@@ -218,6 +219,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 			{
 				// Only the open state is checked; any exception from the query is logged and then
 				// rethrown.
+				using var gate = this.databaseConnection.Lock();
 				if (this.databaseConnection.SqliteConnection.State != ConnectionState.Open)
 				{
 					loggingAdapter.Warning("Aborting due to closed connection.");
