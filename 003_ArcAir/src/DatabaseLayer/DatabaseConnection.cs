@@ -58,7 +58,7 @@ namespace ArcAir.DatabaseLayer
             {
                 SqliteConnection.Close();
                 bool isNew = !File.Exists(path);
-                SqliteConnection.ConnectionString = ConnectionString(path, !create);
+                SqliteConnection.ConnectionString = ConnectionString(path, !create, false);
                 SqliteConnection.Open();
                 if (isNew)
                 {
@@ -85,7 +85,7 @@ namespace ArcAir.DatabaseLayer
             var required = Regex.Matches(SchemaScript.Value, @"CREATE TABLE (\w+)").Select(m => m.Groups[1].Value);
             try
             {
-                using (var check = new SQLiteConnection(ConnectionString(path, true) + "Read Only=True;"))
+                using (var check = new SQLiteConnection(ConnectionString(path, true, true)))
                 {
                     check.Open();
                     var tables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -221,7 +221,7 @@ namespace ArcAir.DatabaseLayer
             return users;
         }
 
-        private static string ConnectionString(string path, bool failIfMissing)
+        private static string ConnectionString(string path, bool failIfMissing, bool readOnly)
         {
             return new SQLiteConnectionStringBuilder
             {
@@ -229,7 +229,8 @@ namespace ArcAir.DatabaseLayer
                 Version = 3,
                 BinaryGUID = false,
                 FailIfMissing = failIfMissing,
-            }.ConnectionString + ";";
+                ReadOnly = readOnly,
+            }.ConnectionString;
         }
 
         private sealed class Releaser : IDisposable
