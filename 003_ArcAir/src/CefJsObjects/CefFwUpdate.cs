@@ -27,7 +27,7 @@ namespace ArcAir.CefJsObjects
 		public int ValidateSensorFwFile(string serializedSensor, string path, int opLevel, int opLevelPwd)
 		{
 			return DeserializeSensorAndExecFunc(serializedSensor, s =>
-				CommunicationFacade.ValidateSensorFwFile(s, path, (OperationLevel) opLevel, opLevelPwd));
+				CommunicationFacade.ValidateSensorFwFile(s, path, (uint) opLevel, (uint) opLevelPwd));
 		}
 
 		/// <summary>
@@ -49,7 +49,7 @@ namespace ArcAir.CefJsObjects
 				};
 
 			return DeserializeSensorAndExecFirmwareFunc(serializedSensor, s =>
-				CommunicationFacade.UpdateSensor(s, path, (OperationLevel) opLevel, opLevelPwd, progressCallback));
+				CommunicationFacade.UpdateSensor(s, path, (uint) opLevel, (uint) opLevelPwd, progressCallback));
 		}
 
 		public string GetWirelessAdapters()

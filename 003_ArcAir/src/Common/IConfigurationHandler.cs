@@ -1,0 +1,7 @@
+namespace ArcAir.Common
+{
+    public interface IConfigurationHandler
+    {
+        IApplicationConfiguration GetAppConfiguration();
+    }
+}
