@@ -19,9 +19,22 @@ public class CsvFileWriter : StreamWriter
     {
     }
 
+    public CsvFileWriter(string path, bool append)
+        : base(path, append)
+    {
+    }
+
     public CsvFileWriter(string path, bool append, Encoding encoding)
         : base(path, append, encoding)
     {
+    }
+
+    /// <summary>
+    /// A row of a name and its value.
+    /// </summary>
+    public void WriteLine(string name, object value)
+    {
+        WriteRow(new CsvRow { name, Convert.ToString(value, FormatProvider) });
     }
 
     public void WriteRow(CsvRow row)

@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ArcAir.Common;
 using ArcAir.Controls;
-using ArcAir.Extensions;
 using ArcAir.Handler;
 using ArcAir.Logging;
 using ArcAir.Models;
@@ -19,7 +18,6 @@ using ArcAir.Properties;
 using Arc.Common.Interfaces;
 using Arc.Common.Util;
 using Arc.Communication.Common;
-using Arc.Communication.Common.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -235,8 +233,8 @@ namespace ArcAir.FileLayer
             bool result = true;
             try
             {
-                WeldetixLicences.LicencesFileData licenceFileData =
-                    JsonConvert.DeserializeObject<WeldetixLicences.LicencesFileData>(licenceFileDataJson);
+                Models.WeldetixLicences.LicencesFileData licenceFileData =
+                    JsonConvert.DeserializeObject<Models.WeldetixLicences.LicencesFileData>(licenceFileDataJson);
                 StoreLicenceFile(licenceFileData);
             }
             catch (Exception ex)
@@ -249,7 +247,7 @@ namespace ArcAir.FileLayer
             return result;
         }
 
-        private void StoreLicenceFile(WeldetixLicences.LicencesFileData model)
+        private void StoreLicenceFile(Models.WeldetixLicences.LicencesFileData model)
         {
             try
             {
@@ -323,7 +321,7 @@ namespace ArcAir.FileLayer
             {
                 // Forward slashes are converted to Windows separators because the path arrives
                 // from the web interface.
-                string exportPath = loggingConfiguration.ExportPath.Replace('/', '\\');
+                string exportPath = loggingConfiguration.ExportPath.Replace('/', Path.DirectorySeparatorChar);
                 string filePath = exportPath + Constants.FilePathSep + loggingConfiguration.LoggingName + Constants.CsvSuffix.Replace('/', '\\');
 
                 // check if the file exists first

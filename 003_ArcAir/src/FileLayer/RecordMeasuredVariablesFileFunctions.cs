@@ -64,16 +64,16 @@ namespace ArcAir.FileLayer
             {
                 await Task.Run(() =>
                 {
-                    using (var csv = new CsvFileWriter(traceFileStructure.TraceFilePath))
+                    using (var csv = new CsvFileWriter(Path.Combine(traceFileStructure.FilePath, traceFileStructure.FileName)))
                     {
-                        CreateTraceFileHeader(traceFileStructure.ProductName, csv);
+                        CreateTraceFileHeader(traceFileStructure.HeaderSection, csv);
 
                         CreateMeasurementHeader(csv, traceFileStructure.MeasurementColumns);
                     }
 
                     // Runs only after the header is written; if writing fails, the old lock for
                     // this sensor stays in place.
-                    AddAndReplaceFileStream(sensorGuid, traceFileStructure.TraceFilePath);
+                    AddAndReplaceFileStream(sensorGuid, Path.Combine(traceFileStructure.FilePath, traceFileStructure.FileName));
                 });
 
                 return true;
@@ -210,13 +210,13 @@ namespace ArcAir.FileLayer
             {
                 await Task.Run(() =>
                 {
-                    var filePath = traceFileDataContent.TraceFilePath;
+                    var filePath = Path.Combine(traceFileDataContent.FilePath, traceFileDataContent.FileName);
 
                     // The true argument opens the file in append mode, so the header written
                     // earlier is kept.
                     using (var csv = new CsvFileWriter(filePath, true))
                     {
-                        WriteLine(csv, traceFileDataContent.Record);
+                        WriteLine(csv, traceFileDataContent.ColumnData);
                     }
                 });
             }

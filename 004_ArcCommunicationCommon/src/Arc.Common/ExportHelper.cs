@@ -18,6 +18,19 @@ namespace Arc.Common.Util
             return FormatValueString(value, "0.00");
         }
 
+        /// <summary>
+        /// A value given as text (invariant culture); text that is not a number gives an empty cell.
+        /// </summary>
+        public static string FormatValueString(string value, string format)
+        {
+            return FormatValueString(double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double number) ? number : null, format);
+        }
+
+        public static string Format2DecimalPlaceString(string value)
+        {
+            return FormatValueString(value, "0.00");
+        }
+
         public static string ConvertFloatToString(double? value)
         {
             return value.HasValue ? value.Value.ToString(CultureInfo.InvariantCulture) : string.Empty;

@@ -1,3 +1,4 @@
+using Arc.Common.Util;
 using Newtonsoft.Json;
 
 namespace Arc.Communication.Common.Data
@@ -72,6 +73,12 @@ namespace Arc.Communication.Common.Data
             get { return _dataId; }
             set { _dataId = value; }
         }
+
+        /// <summary>
+        /// The permittivity as export text.
+        /// </summary>
+        [JsonIgnore]
+        public string DisplayValue => ExportHelper.ConvertFloatToString(_permittivity);
         #endregion
     }
 }

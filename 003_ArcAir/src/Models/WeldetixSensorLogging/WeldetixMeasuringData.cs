@@ -46,19 +46,19 @@ namespace ArcAir.Models.WeldetixSensorLogging
             TemperatureValue = ExportHelper.Format2DecimalPlaceString((double)weldetixSensorScanData.Pmc6Value);
 
             // Freq of the steepest slope
-            FcValue = weldetixSensorScanData.WeldetixData.GetMeasurementChannel2DecimalPlaceString(Arc.Communication.Common.Data.MeasurementChannelNumber.FrequencyOfMaxima);
+            FcValue = weldetixSensorScanData.WeldetixData.GetMeasurementChannel2DecimalPlaceString(Arc.Communication.Common.Data.MeasurementChannelNumber.Fc);
 
             // Delta Eps
-            DeltaEps = weldetixSensorScanData.WeldetixData.GetMeasurementChannel2DecimalPlaceString(Arc.Communication.Common.Data.MeasurementChannelNumber.DeltaEpsilon);
+            DeltaEps = weldetixSensorScanData.WeldetixData.GetMeasurementChannel2DecimalPlaceString(Arc.Communication.Common.Data.MeasurementChannelNumber.DeltaEps);
 
             // Alpha
-            Alpha = weldetixSensorScanData.WeldetixData.GetMeasurementChannelStringValue(Arc.Communication.Common.Data.MeasurementChannelNumber.ConeAlphaValue, "#0.000000");
+            Alpha = weldetixSensorScanData.WeldetixData.GetMeasurementChannelStringValue(Arc.Communication.Common.Data.MeasurementChannelNumber.Alpha, "#0.000000");
 
             // R2
-            ColeFitR2 = weldetixSensorScanData.WeldetixData.GetMeasurementChannel2DecimalPlaceString(Arc.Communication.Common.Data.MeasurementChannelNumber.R2);
+            ColeFitR2 = weldetixSensorScanData.WeldetixData.GetMeasurementChannel2DecimalPlaceString(Arc.Communication.Common.Data.MeasurementChannelNumber.ColeFitR2);
 
             // RMSE
-            ColeFitRmse = weldetixSensorScanData.WeldetixData.GetMeasurementChannel2DecimalPlaceString(Arc.Communication.Common.Data.MeasurementChannelNumber.RMSE);
+            ColeFitRmse = weldetixSensorScanData.WeldetixData.GetMeasurementChannel2DecimalPlaceString(Arc.Communication.Common.Data.MeasurementChannelNumber.ColeFitRmse);
         }
 
         /// <summary>
