@@ -32,7 +32,7 @@ public class CsvFileWriter : StreamWriter
     /// <summary>
     /// A row of a name and its value.
     /// </summary>
-    public void WriteLine(string name, object value)
+    public new void WriteLine(string name, object value)
     {
         WriteRow(new CsvRow { name, Convert.ToString(value, FormatProvider) });
     }
