@@ -12,11 +12,3 @@ namespace ArcAir.Common
         }
     }
 }
-
-namespace ArcAir.Common.Util
-{
-}
-
-namespace ArcAir.Logging.Extensions
-{
-}
