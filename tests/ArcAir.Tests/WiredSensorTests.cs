@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Arc.Communication.Common;
 using Arc.Communication.Common.Data;
 using Arc.Communication.Common.Enums;
@@ -78,11 +79,11 @@ namespace ArcAir.Tests
             return sensor;
         }
 
-        private SensorScanData ScanAndConnect()
+        private async Task<SensorScanData> ScanAndConnect()
         {
             var sensor = ScanAndStop();
             Facade.RegisterForSensorConnectionEvents(events);
-            Assert.Equal(0, Facade.ConnectToSensor(sensor).Result);
+            Assert.Equal(0, await Facade.ConnectToSensor(sensor));
             return sensor;
         }
 
@@ -154,46 +155,46 @@ namespace ArcAir.Tests
         }
 
         [Fact]
-        public void ConnectedSensorReadsAndWritesRegistersAndRecordData()
+        public async Task ConnectedSensorReadsAndWritesRegistersAndRecordData()
         {
-            var sensor = ScanAndConnect();
+            var sensor = await ScanAndConnect();
 
             Assert.False(Facade.RegisterForSensorConnectionEvents(events));
-            Assert.Equal(0, Facade.WriteRegister(sensor, SimulatedSensor.MeasuringPointRegister, ModbusText("Tank 7")).Result);
-            var read = Facade.ReadRegister(sensor, SimulatedSensor.MeasuringPointRegister, SimulatedSensor.MeasuringPointLength).Result;
-            var record = Facade.ReadRecordData(sensor).Result;
+            Assert.Equal(0, await Facade.WriteRegister(sensor, SimulatedSensor.MeasuringPointRegister, ModbusText("Tank 7")));
+            var read = await Facade.ReadRegister(sensor, SimulatedSensor.MeasuringPointRegister, SimulatedSensor.MeasuringPointLength);
+            var record = await Facade.ReadRecordData(sensor);
 
             Assert.Equal(ModbusText("Tank 7"), read.Item2);
             Assert.Equal("Tank 7", DefaultSensor.GetMeasuringPoint());
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, record.Item2);
-            Assert.Equal(0, Facade.DisconnectFromSensor(sensor).Result);
+            Assert.Equal(0, await Facade.DisconnectFromSensor(sensor));
             Assert.Equal(new[] { ConnectionState.Connected, ConnectionState.Disconnected }, events.States);
             Assert.Equal(new ushort[] { 3, 3 }, new[] { DefaultSensor.Registers[4352], DefaultSensor.Registers[4288] });
         }
 
         [Fact]
-        public void RegisterCallsNeedTheConnectedSensorAndARegisterThatAnswers()
+        public async Task RegisterCallsNeedTheConnectedSensorAndARegisterThatAnswers()
         {
-            var sensor = ScanAndConnect();
+            var sensor = await ScanAndConnect();
             var other = new SensorScanData { CommunicationType = CommunicationType.Wired1, RfAddress = new byte[0], ModbusAddress = 9, SensorType = SensorType.EASYLINE };
 
-            Assert.Equal(108, Facade.ReadRegister(other, 2048, 2).Result.Item1);
-            Assert.Equal(108, Facade.WriteRegister(other, 2048, new byte[2]).Result);
-            Assert.Equal((int)Error.ArcApi_InvalidRegistersCount, Facade.ReadRegister(sensor, 65604, 2).Result.Item1);
-            Assert.Equal((int)Error.ArcApi_IllegalDataAddress, Facade.ReadRegister(sensor, 3000, 2).Result.Item1);
-            Assert.Equal(115, Facade.WriteRegister(sensor, 70000, new byte[2]).Result);
-            Assert.Equal((int)Error.Error_UnknownSensorDevice, Facade.ConnectToSensor(new SensorScanData { CommunicationType = CommunicationType.Wired1, SensorType = "OTHER" }).Result);
-            Assert.Equal(0, Facade.DisconnectFromSensor(sensor).Result);
-            Assert.Equal(108, Facade.ReadRegister(sensor, 2048, 2).Result.Item1);
+            Assert.Equal(108, (await Facade.ReadRegister(other, 2048, 2)).Item1);
+            Assert.Equal(108, await Facade.WriteRegister(other, 2048, new byte[2]));
+            Assert.Equal((int)Error.ArcApi_InvalidRegistersCount, (await Facade.ReadRegister(sensor, 65604, 2)).Item1);
+            Assert.Equal((int)Error.ArcApi_IllegalDataAddress, (await Facade.ReadRegister(sensor, 3000, 2)).Item1);
+            Assert.Equal(115, await Facade.WriteRegister(sensor, 70000, new byte[2]));
+            Assert.Equal((int)Error.Error_UnknownSensorDevice, await Facade.ConnectToSensor(new SensorScanData { CommunicationType = CommunicationType.Wired1, SensorType = "OTHER" }));
+            Assert.Equal(0, await Facade.DisconnectFromSensor(sensor));
+            Assert.Equal(108, (await Facade.ReadRegister(sensor, 2048, 2)).Item1);
 
             // A sensor given without its identity is asked for it; one that does not answer fails to connect.
             var stored = new SensorScanData { CommunicationType = CommunicationType.Wired1, RfAddress = new byte[0], ModbusAddress = 1, SensorType = SensorType.EASYLINE };
-            Assert.Equal(0, Facade.ConnectToSensor(stored).Result);
+            Assert.Equal(0, await Facade.ConnectToSensor(stored));
             Assert.Equal(("10001", "20001"), (stored.RawReferenceNumber, stored.RawSerialNumber));
-            Facade.DisconnectFromSensor(stored).Wait();
-            Assert.Equal((int)Error.ArcApi_NoResponse, Facade.ConnectToSensor(other).Result);
+            await Facade.DisconnectFromSensor(stored);
+            Assert.Equal((int)Error.ArcApi_NoResponse, await Facade.ConnectToSensor(other));
             Assert.Equal(ConnectionState.ConnectFailed, events.States.Last());
-            Assert.Equal((int)CommunicationExitStatus.eArcDev_notValidParameter, Facade.ConnectToSensor(new SensorScanData { CommunicationType = CommunicationType.Bluetooth }).Result);
+            Assert.Equal((int)CommunicationExitStatus.eArcDev_notValidParameter, await Facade.ConnectToSensor(new SensorScanData { CommunicationType = CommunicationType.Bluetooth }));
         }
 
         [Fact]
@@ -246,19 +247,26 @@ namespace ArcAir.Tests
         }
 
         [Fact]
-        public void ExitDisconnectsTheSensorsAndFreesThePorts()
+        public async Task ExitDisconnectsTheSensorsAndFreesThePorts()
         {
-            // Exit ends a facade for good, so it runs on one of its own, joined as CommunicationFactory joins it.
+            // Exit ends a facade for good, so it runs on one of its own, joined as CommunicationFactory joins it;
+            // the shared facade first lets go of the port.
             ScanAndStop();
             var facade = new CommunicationFacade(new UsbSupportedChannelsProvider(LoggingFactory.Instance), new DevicesScanner(LoggingFactory.Instance), LoggingFactory.Instance);
             facade.SetSupportedComPorts(Whitelist(SimulatedDevice.DefaultManufacturer));
             var sensor = new SensorScanData { CommunicationType = CommunicationType.Wired1, RfAddress = new byte[0], ModbusAddress = 1, SensorType = SensorType.EASYLINE };
-            Assert.Equal(0, facade.ConnectToSensor(sensor).Result);
+            Assert.Equal(0, await facade.ConnectToSensor(sensor));
 
             facade.Exit();
 
             WaitFor(() => { lock (SimulatedDevice.SyncRoot) { return DefaultSensor.Registers.ContainsKey(4352); } });
-            WaitFor(() => Facade.ConnectToSensor(sensor).Result == 0);
+            var connected = -1;
+            for (var tries = 0; tries < 100 && connected != 0; tries++)
+            {
+                await Task.Delay(20);
+                connected = await Facade.ConnectToSensor(sensor);
+            }
+            Assert.Equal(0, connected);
         }
 
         private class Events : ISensorScanDelegate, ISensorConnectionDelegate
