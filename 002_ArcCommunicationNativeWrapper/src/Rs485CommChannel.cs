@@ -83,6 +83,7 @@ namespace Arc.Communication.NativeWrapper
                     sw = System.Diagnostics.Stopwatch.StartNew();
                 }
                 CheckAdvancedVersion();                
+                // A channel without a port has nothing to scan; it must not fail the whole scan.
                 if (ComPort < 0)
                 {
                     return new Tuple<int, List<SensorScanData>>(0, new List<SensorScanData>());
