@@ -9,21 +9,30 @@ namespace Arc.Communication.NativeWrapper
     {
         /// <summary>
         /// The sensor becomes the connected one before its first register read, since those reads
-        /// require it.
+        /// require it. Another sensor that is connected stays so and the connect fails with 108.
         /// </summary>
-        private void SetConnectedSensor(SensorScanData sensor)
+        private int SetConnectedSensor(SensorScanData sensor, out SensorScanData previousSensor, out bool communicationAvailable)
         {
             lock (ArcComLibLock)
             {
+                previousSensor = ConnectedSensor;
+                communicationAvailable = CommunicationAvailable;
+                if (ConnectedSensor != null && !ConnectedSensor.Equals(sensor))
+                {
+                    Logger?.Information(Strings.ConnectedSensormeasuringPointPerformedOn, ConnectedSensor.MeasuringPoint, sensor.MeasuringPoint);
+                    return 108;
+                }
                 ConnectedSensor = sensor;
+                return 0;
             }
         }
 
         /// <summary>
-        /// On success the watchdog starts and listeners hear Connected; on failure the sensor is
-        /// no longer the connected one and listeners hear ConnectFailed.
+        /// On success the watchdog starts and listeners hear Connected; on failure the channel is
+        /// left as it was before the connect (connected sensor, port closed if it was) and
+        /// listeners hear ConnectFailed.
         /// </summary>
-        private int CompleteConnect(SensorScanData sensor, int error)
+        private int CompleteConnect(SensorScanData sensor, int error, SensorScanData previousSensor, bool communicationAvailable)
         {
             if (error == 0)
             {
@@ -33,7 +42,12 @@ namespace Arc.Communication.NativeWrapper
             }
             lock (ArcComLibLock)
             {
-                ConnectedSensor = null;
+                ConnectedSensor = previousSensor;
+                if (!communicationAvailable && CommunicationAvailable)
+                {
+                    GetCommunication().CloseComPort();
+                    CommunicationAvailable = false;
+                }
             }
             NotifySensorConnectionStateChanged(sensor, ConnectionState.ConnectFailed);
             return error;

@@ -300,7 +300,11 @@ namespace Arc.Communication.NativeWrapper
                 {
                     case SensorType.EASYLINE:
                         ProductionData productionData = null;
-                        SetConnectedSensor(sensor);
+                        error = SetConnectedSensor(sensor, out var previousSensor, out var communicationAvailable);
+                        if (error != 0)
+                        {
+                            return error;
+                        }
                         if (sensor.CommunicationType == CommunicationType.Radio)
                         {
                             // For radio sensors, a sensor with RfAddress of 1600 or more also
@@ -342,7 +346,7 @@ namespace Arc.Communication.NativeWrapper
                         {
                             error = ReadDummyRegister(sensor);
                         }
-                        return CompleteConnect(sensor, error);
+                        return CompleteConnect(sensor, error, previousSensor, communicationAvailable);
                     default:
                         return (int) Error.Error_UnknownSensorDevice;
                 }

@@ -192,7 +192,7 @@ namespace ArcComLibDotNet
         {
             lock (SimulatedDevice.SyncRoot)
             {
-                return IsPortOpen() ? 0 : (int)Error.ArcApi_ComPortNotOpen;
+                return Find(sensor, out _);
             }
         }
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CefSharp.Enums;
-using CefSharp.Wpf;
 
 namespace CefSharp
 {
@@ -14,11 +13,6 @@ namespace CefSharp
         /// <summary>Takes the settings and reports success; no browser process is started.</summary>
         public static bool Initialize(CefSettingsBase settings)
         {
-            if (settings == null)
-            {
-                throw new ArgumentNullException(nameof(settings));
-            }
-
             return true;
         }
 
@@ -50,11 +44,6 @@ namespace CefSharp
         /// <summary>Keeps the scheme with the settings; nothing serves it here.</summary>
         public void RegisterScheme(CefCustomScheme scheme)
         {
-            if (scheme == null)
-            {
-                throw new ArgumentNullException(nameof(scheme));
-            }
-
             schemes.Add(scheme);
         }
 
@@ -101,9 +90,6 @@ namespace CefSharp
     {
         JavascriptBindingSettings Settings { get; }
 
-        /// <summary>The objects registered so far, by their JavaScript name.</summary>
-        IReadOnlyDictionary<string, object> Objects { get; }
-
         void Register(string name, object obj, bool isAsync = false, BindingOptions options = null);
     }
 
@@ -114,21 +100,9 @@ namespace CefSharp
 
         public JavascriptBindingSettings Settings { get; } = new JavascriptBindingSettings();
 
-        public IReadOnlyDictionary<string, object> Objects => objects;
-
         /// <summary>Binds <paramref name="obj"/> under <paramref name="name"/>; a name is bound once.</summary>
         public void Register(string name, object obj, bool isAsync = false, BindingOptions options = null)
         {
-            if (name == null)
-            {
-                throw new ArgumentNullException(nameof(name));
-            }
-
-            if (obj == null)
-            {
-                throw new ArgumentNullException(nameof(obj));
-            }
-
             objects.Add(name, obj);
         }
     }
@@ -157,8 +131,6 @@ namespace CefSharp
         public bool Success { get; set; }
 
         public string Message { get; set; }
-
-        public object Result { get; set; }
     }
 
     // ---- Browser ----
@@ -188,20 +160,6 @@ namespace CefSharp
 
     public static class WebBrowserExtensions
     {
-        /// <summary>Hands the script to <see cref="ChromiumWebBrowser.ExecuteScriptAsync"/>, which only records it.</summary>
-        public static void ExecuteScriptAsync(this IWebBrowser browser, string script)
-        {
-            if (browser == null)
-            {
-                throw new ArgumentNullException(nameof(browser));
-            }
-
-            if (browser is ChromiumWebBrowser chromiumWebBrowser)
-            {
-                chromiumWebBrowser.ExecuteScriptAsync(script);
-            }
-        }
-
         /// <summary>There are no developer tools here.</summary>
         public static void ShowDevTools(this IBrowser browser)
         {

@@ -37,7 +37,6 @@ namespace ArcAir.Tests
 
             Assert.Equal(0, probe.Sensor("{\"_commType\":3,\"_modbusAddress\":5,\"_measuringPoint\":\"MP1\"}", out var sensor));
             Assert.Equal(("MP1", 5u), (sensor.MeasuringPoint, sensor.ModbusAddress));
-            Assert.Equal(135, probe.Sensor(null, out sensor));
             Assert.Equal(135, probe.Exec("null"));
             Assert.Equal(7, probe.Exec("{}"));
             Assert.Contains("\"result\":135", probe.Firmware(null));

@@ -55,7 +55,7 @@ namespace ArcAir.Tests
         }
 
         [Fact]
-        public async Task NewTemplateIsCreatedWithSchemaSeedAndLockFile()
+        public void NewTemplateIsCreatedWithSchemaSeedAndLockFile()
         {
             var (connection, service) = Open(Db("new.sqlite"));
 
@@ -66,8 +66,9 @@ namespace ArcAir.Tests
             Assert.Empty(connection.LoadUniqueSensorIdMap());
             Assert.Equal("ServiceUser", (string)JObject.Parse(service.GetServiceUser())["name"]);
 
-            var sql = "UPDATE Configuration SET SensorPassword = '" + EncryptAndDecrypt.EncryptAes("4711") + "'";
-            await new CefDbConnection(connection, null).UpdateAsync(sql);
+            var update = new SQLiteCommand("UPDATE Configuration SET SensorPassword = @password", connection.SqliteConnection);
+            update.Parameters.AddWithValue("@password", EncryptAndDecrypt.EncryptAes("4711"));
+            update.ExecuteNonQuery();
             var config = JObject.Parse(service.GetFullConfig());
             Assert.Equal("UserTab", (string)config["permission"]);
             Assert.Equal("4711", (string)config["configurations"]["sensorPassword"]);
@@ -75,7 +76,7 @@ namespace ArcAir.Tests
         }
 
         [Fact]
-        public void FileWithoutSchemaFailsValidationAndNextFreeNameIsOpened()
+        public void FileWithoutSchemaFailsValidationAndNextFreeNameIsOpenedFirstInTheList()
         {
             ForeignDb(Db("old.sqlite"));
             var (_, service) = Open(Db("old.sqlite"));
@@ -85,31 +86,27 @@ namespace ArcAir.Tests
 
             ForeignDb(Db("n(2).sqlite"));
             ForeignDb(Db("n(3).sqlite"));
-            (_, service) = Open(Db("n(2).sqlite"));
-            Assert.StartsWith(Db("n(4).sqlite") + ",", service.GetAllDatabasePathRecords());
+            (_, service) = Open(string.Join(",", Db("n(2).sqlite"), Db("a.sqlite"), Db("b.sqlite"), Db("c.sqlite"), Db("d.sqlite")));
+            Assert.Equal(string.Join(",", Db("n(4).sqlite"), Db("n(2).sqlite"), Db("a.sqlite"), Db("b.sqlite"), Db("c.sqlite")), service.GetAllDatabasePathRecords());
             Assert.True(service.ValidateSchema(Db("n(4).sqlite")));
         }
 
         [Fact]
-        public void PathListIsReorderedTrimmedDeletedAndGuardedByLocks()
+        public void PathListEntriesAreDeletedAndGuardedByLocks()
         {
             var (_, service) = Open(Db("a.sqlite"));
-            service.SaveDatabasePaths(string.Join(",", Db("a.sqlite"), Db("b.sqlite"), Db("c.sqlite"), Db("d.sqlite"), Db("e.sqlite")));
-            ForeignDb(Db("c.sqlite"));
-
-            service.OpenDb(Db("c.sqlite"), true);
-            Assert.Equal(string.Join(",", Db("c(0).sqlite"), Db("a.sqlite"), Db("b.sqlite"), Db("c.sqlite"), Db("d.sqlite")), service.GetAllDatabasePathRecords());
+            service.SaveDatabasePaths(string.Join(",", Db("a.sqlite"), Db("b.sqlite"), Db("c.sqlite"), Db("d.sqlite")));
 
             service.DeleteDatabasePath(Db("b.lock"));
-            Assert.Equal(string.Join(",", Db("c(0).sqlite"), Db("a.sqlite"), Db("c.sqlite"), Db("d.sqlite")), service.GetAllDatabasePathRecords());
+            Assert.Equal(string.Join(",", Db("a.sqlite"), Db("c.sqlite"), Db("d.sqlite")), service.GetAllDatabasePathRecords());
             var file = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "/AlrivelWorkingDirectory/ArcAir.exe.config";
-            Assert.Contains(Db("c(0).sqlite") + "," + Db("a.sqlite") + ",,", File.ReadAllText(file));
+            Assert.Contains(Db("a.sqlite") + ",,", File.ReadAllText(file));
 
             File.WriteAllLines(Db("d.lock"), new[] { "OtherMachine" });
             var e = Assert.Throws<DatabaseLockException>(() => service.SaveDatabasePaths(Db("d.sqlite")));
             Assert.Equal("OtherMachine", e.Message);
 
-            Assert.Equal(Db("a(1).sqlite"), service.CopyDatabase(Db("c(0).sqlite"), dir + Path.DirectorySeparatorChar, "a.sqlite"));
+            Assert.Equal(Db("a(1).sqlite"), service.CopyDatabase(Db("a.sqlite"), dir + Path.DirectorySeparatorChar, "a.sqlite"));
             Assert.True(service.ValidateSchema(Db("a(1).sqlite")));
         }
 

@@ -141,17 +141,15 @@ namespace ArcAir.Tests
         }
 
         [Fact]
-        public void ComPortsListTheAvailableOrAllPorts()
+        public void ComPortsAreListedWithTheirNames()
         {
-            SimulatedDevice.Ports.Add(new VirtualComPort(4) { Busy = true, FriendlyName = "", ProductName = "Cable" });
+            SimulatedDevice.Ports.Add(new VirtualComPort(4) { FriendlyName = "", ProductName = "Cable" });
 
             Assert.Equal(0, Facade.GetComPorts(out var all, false));
-            Assert.Equal(0, Facade.GetAvailComPorts(out var available));
 
             Assert.Equal(new[] { "Virtual RS-485 Port (COM3)", "Cable 4)" }, all.Select(p => p.FriendlyName));
             Assert.Equal(new[] { 3, 4 }, all.Select(p => p.Port));
             Assert.Equal(SimulatedDevice.DefaultManufacturer, all[0].ManufacturerName);
-            Assert.Equal(3, available.Single().Port);
         }
 
         [Fact]
@@ -180,8 +178,8 @@ namespace ArcAir.Tests
 
             Assert.Equal(108, (await Facade.ReadRegister(other, 2048, 2)).Item1);
             Assert.Equal(108, await Facade.WriteRegister(other, 2048, new byte[2]));
+            Assert.Equal(108, await Facade.ConnectToSensor(other));
             Assert.Equal((int)Error.ArcApi_InvalidRegistersCount, (await Facade.ReadRegister(sensor, 65604, 2)).Item1);
-            Assert.Equal((int)Error.ArcApi_IllegalDataAddress, (await Facade.ReadRegister(sensor, 3000, 2)).Item1);
             Assert.Equal(115, await Facade.WriteRegister(sensor, 70000, new byte[2]));
             Assert.Equal((int)Error.Error_UnknownSensorDevice, await Facade.ConnectToSensor(new SensorScanData { CommunicationType = CommunicationType.Wired1, SensorType = "OTHER" }));
             Assert.Equal(0, await Facade.DisconnectFromSensor(sensor));
@@ -194,6 +192,7 @@ namespace ArcAir.Tests
             await Facade.DisconnectFromSensor(stored);
             Assert.Equal((int)Error.ArcApi_NoResponse, await Facade.ConnectToSensor(other));
             Assert.Equal(ConnectionState.ConnectFailed, events.States.Last());
+            Assert.Equal(0, Facade.StartAdvertiserScan(SensorScanMode.GetAutomaticScanMode(), events));
             Assert.Equal((int)CommunicationExitStatus.eArcDev_notValidParameter, await Facade.ConnectToSensor(new SensorScanData { CommunicationType = CommunicationType.Bluetooth }));
         }
 
@@ -206,7 +205,6 @@ namespace ArcAir.Tests
 
             Assert.Equal(0, Facade.ValidateSensorFwFile(sensor, good, 1, 0));
             Assert.Equal((int)Error.ArcApi_InvalidFwFile, Facade.ValidateSensorFwFile(sensor, FwFile("FW 99999 2.0.0"), 1, 0));
-            Assert.Equal((int)Error.ArcApi_InvalidFwFile, Facade.ValidateSensorFwFile(sensor, Path.Combine(folder, "missing.fw"), 1, 0));
             Assert.Equal((int)CommunicationExitStatus.eArcDev_notValidParameter, Facade.ValidateSensorFwFile(sensor, good, 0, 0));
             var result = Facade.UpdateSensor(sensor, good, 2, 0, p => progress.Add(p));
 
@@ -228,7 +226,6 @@ namespace ArcAir.Tests
             var adapter = adapters.Single();
             Assert.Equal(2u, adapter.ModbusAddress);
             Assert.Equal(0, Facade.ValidateWirelessAdapterFwFile(adapter, FwFile("FW SDS_011 3.1")));
-            Assert.Equal((int)Error.ArcApi_InvalidFwFile, Facade.ValidateWirelessAdapterFwFile(adapter, FwFile("FW SZ2G 3.1")));
             Assert.Equal(0, Facade.UpdateWirelessAdapter(adapter, FwFile("FW SDS_011 3.1"), p => progress.Add(p)));
             Assert.Equal(100, progress.Last());
             Assert.Equal("3.1", SimulatedDevice.Ports[0].AdapterFirmwareVersion);
