@@ -161,6 +161,11 @@ namespace CefSharp
     public static class WebBrowserExtensions
     {
         /// <summary>There are no developer tools here.</summary>
+        public static void ShowDevTools(this IWebBrowser browser)
+        {
+        }
+
+        /// <summary>There are no developer tools here.</summary>
         public static void ShowDevTools(this IBrowser browser)
         {
         }
@@ -251,8 +256,26 @@ namespace CefSharp
     {
     }
 
-    /// <summary>A region of the page that drags the window; ArcAir only passes regions on.</summary>
+    /// <summary>A region of the page (in page pixels) that drags the window, or, if not Draggable, does not.</summary>
     public struct DraggableRegion
     {
+        public DraggableRegion(int width, int height, int x, int y, bool draggable)
+        {
+            Width = width;
+            Height = height;
+            X = x;
+            Y = y;
+            Draggable = draggable;
+        }
+
+        public int Width { get; }
+
+        public int Height { get; }
+
+        public int X { get; }
+
+        public int Y { get; }
+
+        public bool Draggable { get; }
     }
 }

@@ -145,7 +145,7 @@ namespace ArcAir.BusinessLogic
             {
                 window.Height = height;
                 window.Width = width;
-                ((CustomChromiumWebBrowser)window.Tab1Content.Content).AdjustWidthForResize(width);
+                browser.AdjustWidthForResize(width);
             });
         }
 

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -6,6 +8,24 @@ namespace ArcAir.Common
 {
     public static class ChecksumCalculator
     {
+        /// <summary>
+        /// SHA-256 over every file of the folder and its subfolders, as 64 hex characters: each file's
+        /// path relative to the folder, then its content, in ordinal order of the paths. A missing folder throws.
+        /// </summary>
+        public static string CalculateFolderChecksum(string folder)
+        {
+            using (var sha = IncrementalHash.CreateHash(HashAlgorithmName.SHA256))
+            {
+                foreach (var file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
+                {
+                    sha.AppendData(Encoding.UTF8.GetBytes(Path.GetRelativePath(folder, file)));
+                    sha.AppendData(File.ReadAllBytes(file));
+                }
+
+                return Convert.ToHexString(sha.GetHashAndReset());
+            }
+        }
+
         /// <summary>
         /// MD5 of the UTF-8 text as 32 hex characters.
         /// </summary>

@@ -1,8 +1,24 @@
-// Namespaces that DatabaseService imports and that hold no type of their own.
+// Namespaces that DatabaseService and MainWindow import and that hold no type of their own.
 namespace ArcAir.Common.Util
 {
 }
 
 namespace ArcAir.Logging.Extensions
+{
+}
+
+namespace ArcAir.BusinessLogic.Interfaces
+{
+}
+
+namespace Arc.Common.Enums
+{
+}
+
+namespace Arc.Common.Exceptions
+{
+}
+
+namespace Arc.Communication.Common.StateMachines
 {
 }

@@ -14,6 +14,9 @@ namespace ArcAir.Logging
     /// </summary>
     internal class LoggingFactory : ILoggingFactory
     {
+        // Serilog's default line with the Source and MethodName that CefLogging and the other loggers push.
+        private const string OutputTemplate = "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Source} {MethodName} {Message:lj}{NewLine}{Exception}";
+
         private static ILoggingFactory _instance;
 
         private LoggingFactory()
@@ -31,13 +34,15 @@ namespace ArcAir.Logging
                         restrictedToMinimumLevel: Serilog.Events.LogEventLevel.Warning,
                         rollingInterval: RollingInterval.Day,
                         fileSizeLimitBytes: 20971520, // 20 MB
-                        rollOnFileSizeLimit: true
+                        rollOnFileSizeLimit: true,
+                        outputTemplate: OutputTemplate
                     ))
                 .WriteTo.Logger(configure => configure.WriteTo.File(
                          logFileDirectory + "debug\\ArcAir - debug_.txt",
                         rollingInterval: RollingInterval.Hour,
                         fileSizeLimitBytes: 20971520, // 20 MB
-                        rollOnFileSizeLimit: true))
+                        rollOnFileSizeLimit: true,
+                        outputTemplate: OutputTemplate))
                 .CreateLogger();
         }
 
