@@ -52,6 +52,15 @@ namespace Arc.Communication.Common.Data
             get { return _channel; }
             set { _channel = value; }
         }
+        /// <summary>
+        /// The PMC number: the channel under the name the BLE scan data uses.
+        /// </summary>
+        [JsonIgnore]
+        public uint Number
+        {
+            get { return Channel; }
+            set { Channel = value; }
+        }
 	    /// <summary>
         /// Gets or sets the value.
         /// </summary>

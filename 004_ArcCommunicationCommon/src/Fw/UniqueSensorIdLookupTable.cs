@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Arc.Communication.Common.Data;
 
-namespace Arc.Communication.Common.Fw
+namespace Arc.Communication.Common
 {
     /// <summary>
     /// Process-wide table, shared by all callers, that maps a reference number plus an optional

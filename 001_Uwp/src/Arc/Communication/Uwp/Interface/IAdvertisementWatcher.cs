@@ -1,0 +1,13 @@
+namespace Arc.Communication.Uwp.Interface;
+
+/// <summary>
+/// Listens to the advertisements of the BLE sensors around.
+/// </summary>
+public interface IAdvertisementWatcher
+{
+    bool IsStarted { get; }
+
+    void Start();
+
+    void Stop();
+}

@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Arc.Communication.Common;
+using Arc.Communication.Common.Data;
+using Arc.Communication.Common.Enums;
+using Arc.Communication.Common.Interfaces;
+using Arc.Communication.Uwp.Ble;
+using ArcAir.BusinessLogic;
+using ArcAir.Common;
+using ArcAir.Logging;
+using ArcComLibDotNet;
+using Constants = Arc.Communication.Uwp.Ble.Constants;
+using Windows.Devices.Bluetooth.Simulation;
+using Xunit;
+
+namespace ArcAir.Tests
+{
+    /// <summary>
+    /// The BLE central jobs of the facade as MainWindow builds it with the Uwp configuration, down to the
+    /// simulated Bluetooth radio.
+    /// </summary>
+    [Collection("Global")]
+    public class BleSensorTests : IDisposable
+    {
+        private const ulong ExtendedAddress = 0xC0FFEE000001, LegacyAddress = 0xC0FFEE000002;
+
+        /// <summary>
+        /// A run makes its one facade from the configured provider; the tests of the USB configuration share
+        /// theirs, so these get a facade of their own and put the shared one back afterwards.
+        /// </summary>
+        private static readonly FieldInfo SharedFacade = typeof(CommunicationFactory).GetField("communicationFacade", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly object previousFacade = SharedFacade.GetValue(null);
+        private readonly Events events = new Events();
+        private readonly ICommunicationFacade Facade;
+
+        public BleSensorTests()
+        {
+            SimulatedDevice.Reset();
+            SimulatedBluetooth.Reset();
+            BluetoothInstance.ReleaseAdapter();
+            SimulatedBluetooth.Sensors.Add(NewSensor(ExtendedAddress, ExtendedFrame(4711, 815, "Tank 1", 21.5f)));
+            SimulatedBluetooth.Sensors.Add(NewSensor(LegacyAddress, LegacyFrames("Tank 2", "Pressure", 1.25f)));
+            SharedFacade.SetValue(null, null);
+            var timeOuts = new MobileCommunicationTimeOuts { TimeOutMobileConnectionWriteToMobileOperation = 5000, WaitCounterMobileConnectionReadFromMobileOperation = 100, SleepTimeMobileConnectionReadFromMobileOperation = 50 };
+            Facade = CommunicationFactory.Instance.GetCommunicationHandler(new UwpSupportedChannelsProvider(timeOuts, LoggingFactory.Instance));
+            Facade.SetSupportedComPorts(new List<SupportedComPort> { new SupportedComPort { ManufacturerName = SimulatedDevice.DefaultManufacturer, ProductName = SimulatedDevice.DefaultProduct } });
+        }
+
+        public void Dispose()
+        {
+            Facade.StopAdvertiserScan();
+            Facade.DisconnectAllSensors().Wait();
+            Facade.DisconnectFromSensor(new SensorScanData { CommunicationType = CommunicationType.Wired1, SensorType = SensorType.EASYLINE }).Wait();
+            Facade.UnregisterFromSensorConnectionEvents();
+            SharedFacade.SetValue(null, previousFacade);
+        }
+
+        private static SimulatedBleSensor NewSensor(ulong address, params byte[][] frames)
+        {
+            var sensor = new SimulatedBleSensor(address, Guid.Parse(Constants.BleSensorService),
+                Guid.Parse(Constants.BleSensorNotifySendCharacteristic), Guid.Parse(Constants.BleSensorNotifyReceiveCharacteristic));
+            sensor.Advertisements.AddRange(frames);
+            return sensor;
+        }
+
+        private static SimulatedBleSensor Sensor(ulong address) => SimulatedBluetooth.Sensors.Single(s => s.Address == address);
+
+        /// <summary>BLE 5.0 extended frame: reference number, serial number, measuring point and PMC1.</summary>
+        private static byte[] ExtendedFrame(ulong reference, uint serial, string measuringPoint, float pmc1)
+        {
+            var frame = new byte[86];
+            frame[0] = 0x01;
+            Array.Copy(reference.ULongToByteArray(), 3, frame, 1, 5);
+            Array.Copy(serial.UIntToByteArray(), 0, frame, 9, 4);
+            Encoding.Latin1.GetBytes(measuringPoint.PadRight(16)).CopyTo(frame, 14);
+            frame[69] = 0x01;
+            Array.Copy(BitConverter.GetBytes(pmc1).Reverse().ToArray(), 0, frame, 70, 4);
+            frame[77] = 7;
+            return frame;
+        }
+
+        /// <summary>BLE 4.0 frames: one register each (measuring point, PMC1 description, PMC1 and PMC6 data).</summary>
+        private static byte[][] LegacyFrames(string measuringPoint, string description, float pmc1)
+        {
+            byte[] Frame(ushort register, byte[] data) => new byte[] { 0x00 }.Concat(register.UShortToByteArray()).Concat(data).ToArray();
+            var value = BitConverter.GetBytes(pmc1).Reverse().ToArray().ExchangeByteArrayPairwise(0, 4);
+            var pmc = new byte[] { 3 }.Concat(value).Concat(new byte[12]).ToArray();
+            return new[] { Frame(1599, ModbusText(measuringPoint, 16)), Frame(2079, ModbusText(description, 16)), Frame(2089, pmc), Frame(2409, pmc) };
+        }
+
+        private static byte[] ModbusText(string text, int length)
+        {
+            var bytes = Encoding.Latin1.GetBytes(text.PadRight(length));
+            return Helper.ExchangeByteArrayOneByOne(bytes, 0, bytes.Length);
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < 5000)
+            {
+                Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+
+        private List<SensorScanData> Scan(int count)
+        {
+            Assert.Equal(0, Facade.StartAdvertiserScan(SensorScanMode.GetDefaultManualScanMode(), events));
+            WaitFor(() => events.Last()?.Count == count);
+            return events.Last();
+        }
+
+        private async Task<SensorScanData> ScanAndConnect(ulong address)
+        {
+            var sensor = Scan(3).Single(s => s.RfAddress.SequenceEqual(address.ULongToByteArray()));
+            Facade.StopAdvertiserScan();
+            Facade.RegisterForSensorConnectionEvents(events);
+            Assert.Equal(0, await Facade.ConnectToSensor(sensor));
+            return sensor;
+        }
+
+        [Fact]
+        public void ScanFindsTheBleSensorsInTheirAdvertisingFormatsBesideTheWiredSensor()
+        {
+            var found = Scan(3);
+
+            Assert.Equal(new[] { "Measuring point 1", "Tank 1", "Tank 2" }, found.Select(s => s.MeasuringPoint).OrderBy(m => m));
+            var extended = found.Single(s => s.MeasuringPoint == "Tank 1");
+            var legacy = found.Single(s => s.MeasuringPoint == "Tank 2");
+            Assert.Equal((CommunicationType.Bluetooth, "4711", "815", -60), (extended.CommunicationType, extended.RawReferenceNumber, extended.RawSerialNumber, (int)extended.Strength));
+            Assert.Equal((1u, 21.5f, 7u), (extended.Measurements.Single().Number, extended.Measurements.Single().Value, extended.Measurements.Single().Unit));
+            Assert.Equal("Pressure", legacy.SensorType);
+            Assert.Equal(new[] { 1.25f, 1.25f }, legacy.Measurements.Select(m => m.Value));
+            Assert.Equal(CommunicationType.Wired1, found.Single(s => s.MeasuringPoint == "Measuring point 1").CommunicationType);
+
+            // Out of reach, a sensor no longer advertises and drops out of the next results.
+            Sensor(LegacyAddress).OutOfReach = true;
+            WaitFor(() => events.Last()?.Count == 2);
+            Facade.StopAdvertiserScan();
+            Assert.Equal(0, Facade.GetSupportedBluetoothFeatures(out var features));
+            Assert.Equal(new[] { BluetoothFeature.Unencrypted, BluetoothFeature.EncryptedArcWi, BluetoothFeature.EncryptedArcWi3G }, features);
+        }
+
+        [Fact]
+        public async Task ConnectedBleSensorWritesAndReadsBackRegisters()
+        {
+            var sensor = await ScanAndConnect(ExtendedAddress);
+
+            Assert.Equal(0, await Facade.WriteRegister(sensor, 4096, new byte[] { 1, 2, 3, 4 }));
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, (await Facade.ReadRegister(sensor, 4096, 2)).Item2);
+            Assert.Equal((ushort)0x0304, Sensor(ExtendedAddress).Registers[4097]);
+            // A reply that is also an advertising frame (here the measuring point register) updates the scan data.
+            Assert.Equal(0, await Facade.WriteRegister(sensor, 1600, ModbusText("Tank 7", 16)));
+            Assert.Equal(0, (await Facade.ReadRegister(sensor, 1600, 8)).Item1);
+            Assert.Equal("Tank 7", sensor.MeasuringPoint);
+            Assert.Equal(0, await Facade.DisconnectFromSensor(sensor));
+
+            Assert.Equal(new[] { ConnectionState.Connected, ConnectionState.Disconnected }, events.States);
+            Assert.Equal(108, (await Facade.ReadRegister(sensor, 4096, 2)).Item1);
+        }
+
+        [Fact]
+        public async Task ConnectAndRegisterCallsFailAsTheSensorAnswers()
+        {
+            var sensor = await ScanAndConnect(LegacyAddress);
+            Sensor(LegacyAddress).WriteProtected.Add(4096);
+
+            Assert.Equal(130, await Facade.WriteRegister(sensor, 4096, new byte[2]));
+            Assert.Equal(116, (await Facade.ReadRegister(sensor, 5000, 1)).Item1);
+            // The link drops when the sensor goes out of reach; connecting again fails.
+            Sensor(LegacyAddress).OutOfReach = true;
+            Assert.Equal(new[] { ConnectionState.Connected, ConnectionState.Disconnected }, events.States);
+            Assert.Equal(108, await Facade.WriteRegister(sensor, 4096, new byte[2]));
+            Assert.Equal(106, await Facade.ConnectToSensor(sensor));
+            Assert.Equal(106, await Facade.ConnectToSensor(new SensorScanData { CommunicationType = CommunicationType.Bluetooth, RfAddress = 0xBADUL.ULongToByteArray() }));
+        }
+
+        [Fact]
+        public async Task TheAdapterIsFetchedAgainWhenReinitialized()
+        {
+            Assert.Equal(0, Facade.IsBluetoothConnectionActive(out var before));
+            SimulatedBluetooth.AdapterPresent = false;
+            Facade.IsBluetoothConnectionActive(out var cached);
+
+            await BluetoothInstance.ReinitializeAdapter(LoggingFactory.Instance);
+
+            Facade.IsBluetoothConnectionActive(out var after);
+            Assert.Equal((true, true, false), (before, cached, after));
+            Assert.Equal(0, Facade.StartAdvertiserScan(SensorScanMode.GetDefaultManualScanMode(), events));
+            WaitFor(() => events.Stopped > 0);
+        }
+
+        private class Events : ISensorScanDelegate, ISensorConnectionDelegate
+        {
+            public int Stopped;
+            private readonly List<List<SensorScanData>> results = new List<List<SensorScanData>>();
+            public readonly List<ConnectionState> States = new List<ConnectionState>();
+
+            public void AdvertiserScanStarted()
+            {
+            }
+
+            public void AdvertiserScanStopped() => Stopped++;
+
+            public void NewDeviceScanResultAvailable(List<SensorScanData> scannedSensors, DeviceScanResult deviceScanResult)
+            {
+                lock (results)
+                {
+                    results.Add(scannedSensors);
+                }
+            }
+
+            public List<SensorScanData> Last()
+            {
+                lock (results)
+                {
+                    return results.LastOrDefault();
+                }
+            }
+
+            public void AdvancedDongle()
+            {
+            }
+
+            public void SensorConnectionStateChanged(SensorScanData sensor, ConnectionState connectionState) => States.Add(connectionState);
+        }
+    }
+}
