@@ -232,4 +232,39 @@ namespace ArcAir.Tests
             public void SensorConnectionStateChanged(SensorScanData sensor, ConnectionState connectionState) => States.Add(connectionState);
         }
     }
+
+    /// <summary>
+    /// The BLE 5.0 legacy format spreads a sensor over four packages.
+    /// </summary>
+    public class BleScanDataTests
+    {
+        private static byte[] Package(byte type, byte[] content)
+        {
+            var frame = new byte[20];
+            frame[0] = type;
+            content.CopyTo(frame, 1);
+            return frame;
+        }
+
+        [Fact]
+        public void ALegacySensorIsCompleteOnceAllFourPackagesCameAndThenWithEachOne()
+        {
+            var scanData = new UwpSensorScanData(0xC0FFEE000003);
+            var mask = new byte[12].Concat(new byte[] { 0, 0, 0, 0x01 }).ToArray();
+            var pmc1 = new byte[] { 0, 0, 0, 0, 5 }.Concat(BitConverter.GetBytes(3.5f).Reverse()).ToArray();
+
+            scanData.SetAdvScanData(Package(0x02, mask));
+            scanData.SetAdvScanData(Package(0x03, Encoding.Latin1.GetBytes("Tank 3".PadRight(16))));
+            scanData.SetAdvScanData(Package(0x04, pmc1));
+            var withoutValues = scanData.ScanDataComplete();
+            scanData.SetAdvScanData(Package(0x05, new byte[0]));
+
+            Assert.Equal((false, true), (withoutValues, scanData.ScanDataComplete()));
+            Assert.Equal(("Tank 3", 3.5f, 5u), (scanData.MeasuringPoint, scanData.Measurements.Single().Value, scanData.Measurements.Single().Unit));
+            scanData.ResetScanDataReception();
+            Assert.False(scanData.ScanDataComplete());
+            scanData.SetAdvScanData(Package(0x03, Encoding.Latin1.GetBytes("Tank 3".PadRight(16))));
+            Assert.True(scanData.ScanDataComplete());
+        }
+    }
 }

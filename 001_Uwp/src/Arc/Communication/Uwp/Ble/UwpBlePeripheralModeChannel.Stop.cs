@@ -13,8 +13,9 @@ namespace Arc.Communication.Uwp.Ble
             {
                 if (gattServiceProvider != null)
                 {
-                    gattServiceProvider.AdvertisementStatusChanged -= GattServiceProviderAdvertisementStatusChanged;
+                    // The stop is still reported to the handler, which drops a session.
                     gattServiceProvider.StopAdvertising();
+                    gattServiceProvider.AdvertisementStatusChanged -= GattServiceProviderAdvertisementStatusChanged;
                     gattServiceProvider = null;
                 }
 
