@@ -303,7 +303,7 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
     }
 
     /// <summary>A local GATT service that the PC offers; advertised between StartAdvertising and StopAdvertising.</summary>
-    public sealed class GattServiceProvider
+    public sealed partial class GattServiceProvider
     {
         private GattServiceProvider(Guid serviceUuid)
         {
@@ -343,6 +343,7 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
         private void SetStatus(GattServiceProviderAdvertisementStatus status)
         {
             AdvertisementStatus = status;
+            Advertise(status == GattServiceProviderAdvertisementStatus.Started);
             AdvertisementStatusChanged?.Invoke(this, new GattServiceProviderAdvertisementStatusChangedEventArgs(status));
         }
     }
@@ -412,7 +413,7 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
     /// A characteristic of a local service. Clients (a phone) subscribe to it and write to it; a
     /// notification reaches each subscribed client whose session is active.
     /// </summary>
-    public sealed class GattLocalCharacteristic
+    public sealed partial class GattLocalCharacteristic
     {
         private readonly List<GattSubscribedClient> _subscribedClients = new List<GattSubscribedClient>();
 
@@ -438,6 +439,7 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
         public IAsyncOperation<IReadOnlyList<GattClientNotificationResult>> NotifyValueAsync(IBuffer value)
         {
+            Deliver(value);
             IReadOnlyList<GattClientNotificationResult> results = SubscribedClients
                 .Select(c => new GattClientNotificationResult(c, c.Session.SessionStatus == GattSessionStatus.Active
                     ? GattCommunicationStatus.Success : GattCommunicationStatus.Unreachable))
