@@ -16,7 +16,7 @@ namespace ArcAir.DatabaseLayer
     /// Owns the one SQLite connection of the open template. The connection object is never replaced,
     /// so every query and bound object holding this instance follows a switch of template.
     /// </summary>
-    public class DatabaseConnection
+    public partial class DatabaseConnection
     {
         private const string DefaultLanguage = "en-us";
 

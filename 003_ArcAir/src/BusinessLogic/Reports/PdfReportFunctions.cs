@@ -40,7 +40,7 @@ namespace ArcAir.BusinessLogic.Reports
         public DatabaseConnection Connection
         {
             get => connection;
-            set => connection = value;
+            set => connection = Reports.ReportPrint.Connection = value;
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace ArcAir.BusinessLogic.Reports
 
                 document.Info.CreationDate = DateTime.Now;
                 document.Info.Creator = "";
-                document.Info.Subtitle = "";
+                document.Info.Subject = "";
                 document.Info.Title = "";
 
                 // Security settings must be applied before Save to take effect in the written
@@ -138,11 +138,11 @@ namespace ArcAir.BusinessLogic.Reports
 
             reports.ForEach(report =>
             {
-                if (reportIds.Contains(report.Id))
+                if (reportIds.Contains(report.Id.ToString()))
                 {
                     var reportType = GetReportType(report.ReportType);
 
-                    filenameMap.Add(report.Id, reportType);
+                    filenameMap.Add(report.Id.ToString(), reportType);
                 }
             });
 
@@ -195,7 +195,6 @@ namespace ArcAir.BusinessLogic.Reports
         {
             var securitySettings = document.SecuritySettings;
 
-            securitySettings.PermitAccessibilityExtractContent = false;
             // Annotations, form filling and printing stay allowed; editing, assembling and content
             // extraction are blocked.
             securitySettings.PermitAnnotations = true;

@@ -164,8 +164,8 @@ namespace ArcAir.BusinessLogic.Reports
             var reportEventLogs = dbConnection.FetchReportListBy<ReportEventLog>(validation.ReportId, true);
             // Max and Min scan the logs once each. The span reads "earliest - latest" in UI
             // culture format.
-            var maxDateTime = reportEventLogs.Max(e => e.DateTime);
-            var minDateTime = reportEventLogs.Min(e => e.DateTime);
+            var maxDateTime = reportEventLogs.Max(e => e.Timestamp);
+            var minDateTime = reportEventLogs.Min(e => e.Timestamp);
             var maxDateTimeStr = maxDateTime.ToUiCultureString();
             var minDateTimeStr = minDateTime.ToUiCultureString();
             validation.AuditTrailTimeSpan = minDateTimeStr + " - " + maxDateTimeStr;
@@ -315,7 +315,7 @@ namespace ArcAir.BusinessLogic.Reports
         {
             // Anything other than "NOK" counts as active, including "---" for a missing register
             // and the case-insensitive variants.
-            return !status.Equals("NOK", StringComparison.InvariantCultureIgnoreCase);
+            return !status.Equals("NOK", StringComparison.InvariantCultureIgnoreCase) && status != OfflineCorrelationReportHelper.GetStatus(0);
         }
 
         internal void FillArcWiCalibrationReport(ReportDataParams reportDataParams)
@@ -420,7 +420,7 @@ namespace ArcAir.BusinessLogic.Reports
             List<Role> roleList = reportDataParams.DbConnection.LoadRoles();
             foreach (var user in userListObjs)
             {
-                var role = roleList.Find(r => r.Id.ToString() == user.RoleId);
+                var role = roleList.Find(r => r.Id.ToString() == user.RoleId.ToString());
                 if (role != null)
                 {
                     user.RoleName = role.Name;
@@ -832,7 +832,7 @@ namespace ArcAir.BusinessLogic.Reports
         private void FillVerificationHeader(Validation validation, List<ValidationData> validationDataList)
         {
             // SensorType needs at least three characters, or Substring throws.
-            if (validation.SensorType.Substring(1, 2) != Hammi2Co2)
+            if (validation.SensorType.Substring(0, 3) != Hammi2Co2)
             {
                 return;
             }
@@ -1224,7 +1224,7 @@ namespace ArcAir.BusinessLogic.Reports
             // Only an exact "NOK" marks the correlation as failed. Lowercase variants counted as
             // inactive above do not set the flag.
             string result = new[] { validation.CorrelationPoint1[0], validation.CorrelationPoint2[0], validation.CorrelationPoint3[0], validation.CorrelationPoint4[0], validation.CorrelationPoint5[0], validation.CorrelationPoint6[0] }
-                .FirstOrDefault(value => value == "NOK");
+                .FirstOrDefault(value => value == "NOK" || OfflineCorrelationReportHelper.IsFailedCorrelation(value));
 
             validation.HasFailedCorrelation = !string.IsNullOrEmpty(result);
         }
@@ -2579,7 +2579,7 @@ namespace ArcAir.BusinessLogic.Reports
         public string GetReportTemplatePath(Validation validation)
         {
             // The templates live in Reports\Templates next to the executing assembly.
-            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Reports\\Templates\\";
+            string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Reports", "Templates") + Path.DirectorySeparatorChar;
 
             path += GetFileName(validation.ReportType);
 

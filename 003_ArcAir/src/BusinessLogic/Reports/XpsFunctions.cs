@@ -344,7 +344,7 @@ namespace ArcAir.BusinessLogic.Reports
         {
             try
             {
-                var nodeList = fixedPageNode?.SelectNodes("./default:FixedPage.Resources/default:DrawingBrush", manager);
+                var nodeList = fixedPageNode?.SelectNodes(".//default:FixedPage.Resources/default:DrawingBrush", manager);
 
                 if (nodeList != null)
                 {

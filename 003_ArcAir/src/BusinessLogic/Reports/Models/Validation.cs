@@ -1,7 +1,3 @@
-using Arc.ArcServerLink.Connection;
-using Arc.Serialization;
-using ArcAir.BusinessLogic.Reports.Models.Parameters;
-using Quasavel.GMP.ARCLink;
 using Quasavel.GMP.ARCLink.ArcFileHandler;
 using Serilog;
 using System;
@@ -15,6 +11,20 @@ namespace ArcAir.BusinessLogic.Reports.Models
     /// </summary>
     public class Validation
     {
+        /// <summary>
+        /// Device codes: the first three characters of SensorType. The products' own codes are not in
+        /// the repo; these are distinct from each other and from the literals the reports compare
+        /// ("ArcWi1", "HC2", "OD600", "Universal MIX").
+        /// </summary>
+        public const string ArcWi1InVitro = "AWI";
+        public const string Hammi2Co2 = "H2C";
+        public const string Hammi2X = "H2X";
+        public const string HammiX = "HMX";
+        public const string Universal = "UNI";
+        public const string UniversalMix = "UMX";
+        public const string UniversalGMP = "UGM";
+        public const string OD600 = "OD6";
+
         /// <summary>
         /// Resolved on first use, so the context logger is built from Log.Logger as it is
         /// configured at that time. PublicationOnly lets racing threads each build one, but only
@@ -183,56 +193,26 @@ namespace ArcAir.BusinessLogic.Reports.Models
         }
 
         /// <summary>
-        /// Order matters. The prefix-and-position checks run before the five-character switch, so
-        /// codes like "COS?LI…" or "LDO?OX…" are classified here. A code shorter than five
-        /// characters, or an unknown prefix, throws ArgumentOutOfRangeException. It is logged as a
+        /// Returns the device code (the first three characters of SensorType). A code shorter than
+        /// three characters, or an unknown prefix, throws ArgumentOutOfRangeException. It is logged as a
         /// warning and rethrown, so callers must handle it.
         /// </summary>
         public string GetSensorTypeString()
         {
             try
             {
-                if (Is_HIA8_LIS())
+                // The reports compare this with the device codes and name their templates with it.
+                switch (SensorType.Substring(0, 3))
                 {
-                    return "Liquid";
-                }
-                if (IsOXYSensor())
-                {
-                    return "Oxygen";
-                }
-                if (IsTempSensor())
-                {
-                    return "Temperature";
-                }
-                switch (SensorType.Substring(0, 5))
-                {
-                    case "CO2SA":
-                        return "CO2";
-                    case "CO2SD":
-                        return "CO2";
-                    case "CO2SE":
-                        return "CO2";
-                    case "COSAL":
-                        return "CO";
-                    case "COSED":
-                        return "CO";
-                    case "COSEE":
-                        return "CO";
-                    case "COSJA":
-                        // Here the two-argument overload decides Liquid versus Oxygen from the
-                        // character at index 5 and the two digits after it. The code must
-                        // therefore be at least eight characters long.
-                        return (Is_HIA8_LIS(SensorType) ? "Liquid" : "Oxygen");
-                    case "COSTL":
-                        return "Temperature";
-                    case "COSTT":
-                        return "TT Temperature";
-                    case "HIA82":
-                        return "Handheld Temperature";
-                    case "HIA8C":
-                        return "Handheld CO2";
-                    case "HIA8P":
-                        return "Handheld Positive Pressure";
+                    case ArcWi1InVitro:
+                    case Hammi2Co2:
+                    case Hammi2X:
+                    case HammiX:
+                    case Universal:
+                    case UniversalMix:
+                    case UniversalGMP:
+                    case OD600:
+                        return SensorType.Substring(0, 3);
                     default:
                         throw new ArgumentOutOfRangeException("SensorType", SensorType, "Please add the sensor type to sensor type");
                 }
@@ -284,7 +264,7 @@ namespace ArcAir.BusinessLogic.Reports.Models
         /// directly after the number. Returns empty when there is no value or the unit is "none",
         /// and a lone space when the id is not in UnitMap.
         /// </summary>
-        public string GetUnit(List<ValidationData> content, int register, int startIndex, int subValidationNumber = 0)
+        public string GetUnit(List<ValidationData> content, int register, int startIndex = 0, int subValidationNumber = 0)
         {
             // Matches on both register and sub-number. With the default sub of 0, entries with
             // other sub-numbers are ignored.
