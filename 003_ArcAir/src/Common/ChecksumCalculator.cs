@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
+using ArcAir.Models.AuditTrail;
 
 namespace ArcAir.Common
 {
@@ -12,6 +14,29 @@ namespace ArcAir.Common
         public static string CalculateMvdaFileChecksum(string json)
         {
             return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(json)));
+        }
+
+        /// <summary>
+        /// How an audit-trail entry's time is stored and checksummed, so that a stored entry checks out.
+        /// </summary>
+        public const string AuditTrailTimestampFormat = "yyyy-MM-dd HH:mm:ss.fffffff";
+
+        /// <summary>
+        /// SHA-256 as hex over the entry's stored fields, each followed by a unit separator.
+        /// </summary>
+        public static string CalculateAuditTrailChecksum(AbstractEventLog eventLog)
+        {
+            var text = new StringBuilder();
+            foreach (var field in new[]
+            {
+                eventLog.Id.ToString(), eventLog.Timestamp.ToString(AuditTrailTimestampFormat, CultureInfo.InvariantCulture), eventLog.EventName,
+                eventLog.UserId, eventLog.ChangedData, eventLog.Source, eventLog.DetailInfo, eventLog.Comment, eventLog.Information,
+            })
+            {
+                text.Append(field).Append('\u001f');
+            }
+
+            return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text.ToString())));
         }
     }
 }

@@ -81,7 +81,7 @@ namespace ArcAir.DatabaseLayer
         {
             List<User> users = Connection.LoadUsers();
             int usersCount = users.Count;
-            bool isNotDefaultUser = users.Find(user => user.UserId != "DefaultUser") != null;
+            bool isNotDefaultUser = users.Find(user => user.Name != "DefaultUser") != null;
             return (usersCount > 0 && isNotDefaultUser);
         }
 
@@ -451,10 +451,10 @@ namespace ArcAir.DatabaseLayer
             // The path is relative to the process working directory, not to the executable
             // location. A file that disappears between Exists and the read is handled by the
             // catch.
-            if (File.Exists("..\\Program\\conf\\WeldetixVerificationConfig.json"))
+            if (File.Exists(Path.Combine("..", "Program", "conf", "WeldetixVerificationConfig.json")))
             {
                 string textFromFile;
-                try { textFromFile =  File.ReadAllText("..\\Program\\conf\\WeldetixVerificationConfig.json"); }
+                try { textFromFile =  File.ReadAllText(Path.Combine("..", "Program", "conf", "WeldetixVerificationConfig.json")); }
                 catch (IOException) { return null;}
 
                 string weldetixVerificationConfigText;
@@ -480,7 +480,7 @@ namespace ArcAir.DatabaseLayer
             string weldetixCalibrationConfigText;
             try
             {
-                string textFromFile = File.ReadAllText("..\\Program\\conf\\WeldetixCalibrationConfig.json");
+                string textFromFile = File.ReadAllText(Path.Combine("..", "Program", "conf", "WeldetixCalibrationConfig.json"));
                 // Unlike the verification config, any JSON member the model does not declare is
                 // rejected, and the method returns null.
                 var settings = new JsonSerializerSettings { MissingMemberHandling = MissingMemberHandling.Error };
@@ -534,7 +534,7 @@ namespace ArcAir.DatabaseLayer
             {
                 // Both paths are normalised with a trailing backslash so the prefix check below
                 // compares whole folder names, e.g. "C:\\cal\\" does not match "C:\\calx\\x.csv".
-                string baseFolder = Path.GetFullPath(path.EndsWith("\\") ? path : (path + "\\"));
+                string baseFolder = Path.GetFullPath(Path.EndsInDirectorySeparator(path) ? path : (path + Path.DirectorySeparatorChar));
                 string sensorFileName = Path.GetFullPath(baseFolder + weldetixCalibrationFileData.SensorId + ".csv");
                 // SensorId comes from the JSON, so ".." or a rooted value in it can resolve
                 // outside the chosen folder; such a path fails this prefix test and nothing is
@@ -695,7 +695,7 @@ namespace ArcAir.DatabaseLayer
 
             Connection.SaveLang(language);
 
-            string configFilename = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\AlrivelWorkingDirectory\\ArcAir.exe.config";
+            string configFilename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "AlrivelWorkingDirectory", "ArcAir.exe.config");
 
             var config = ConfigurationFileHelper.Instance.GetConfiguration(configFilename);
             // The indexer returns null when the key is absent, and then this line throws before

@@ -16,7 +16,7 @@ namespace ArcAir.DatabaseLayer
     /// Owns the one SQLite connection of the open template. The connection object is never replaced,
     /// so every query and bound object holding this instance follows a switch of template.
     /// </summary>
-    public class DatabaseConnection
+    public partial class DatabaseConnection
     {
         private const string DefaultLanguage = "en-us";
 
@@ -156,7 +156,7 @@ namespace ArcAir.DatabaseLayer
         /// </summary>
         public List<User> LoadUsers()
         {
-            return ReadUsers("SELECT * FROM Users WHERE IsActive = 1 AND IsServiceUser = 0");
+            return WithProcesses(ReadUsers("SELECT * FROM Users WHERE IsActive = 1 AND IsServiceUser = 0"));
         }
 
         public User GetServiceUser()
