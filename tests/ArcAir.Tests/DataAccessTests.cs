@@ -187,6 +187,10 @@ namespace ArcAir.Tests
             Assert.Equal("FScan", (string)available["licenceType"]);
             data.RemoveTransferredWeldetixLicenceBy(available.ToString());
             Assert.Equal("[]", data.GetAvailableWeldetixSensors("own"));
+            File.WriteAllLines(Path.Combine(dir, "lic.txt"), new[] { "Sensor: W", "Id: 1234", "Licence: FScan", "Key: K1", "Transfer: Transferable" });
+            var licence = JObject.Parse(data.GetWeldetixLicencesFileData(Path.Combine(dir, "lic.txt")));
+            Assert.Equal(("1234", "K1", true), ((string)licence["sensorId"], (string)licence["licenceKey"], (bool)licence["isTransfer"]));
+            Assert.Null(data.GetWeldetixLicencesFileData(Path.Combine(dir, "missing.txt")));
 
             string[] file = { "#Sensor: Weldetix 1234", "", "#Factor: 1,5", "", "#Ccal [pF]", "10 kHz 20 kHz", "1,1 1,2", "2,1 2,2", "", "#Gcal [uS]", "x", "3,1 3,2", "4,1 4,2" };
             var path = Path.Combine(dir, "cal.txt");
