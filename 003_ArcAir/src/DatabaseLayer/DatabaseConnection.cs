@@ -156,7 +156,7 @@ namespace ArcAir.DatabaseLayer
         /// </summary>
         public List<User> LoadUsers()
         {
-            return ReadUsers("SELECT * FROM Users WHERE IsActive = 1 AND IsServiceUser = 0");
+            return WithProcesses(ReadUsers("SELECT * FROM Users WHERE IsActive = 1 AND IsServiceUser = 0"));
         }
 
         public User GetServiceUser()
