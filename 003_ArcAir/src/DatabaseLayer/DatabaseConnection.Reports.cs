@@ -165,33 +165,6 @@ namespace ArcAir.DatabaseLayer
             }
         }
 
-        public ReportSettings LoadReportSettings()
-        {
-            using (Lock())
-            using (var command = new SQLiteCommand("SELECT * FROM ReportSettings WHERE Id = 1", SqliteConnection))
-            using (var reader = command.ExecuteReader())
-            {
-                if (!reader.Read())
-                {
-                    return new ReportSettings();
-                }
-
-                return new ReportSettings
-                {
-                    Subtitle = reader.GetStringOrNull("Subtitle"),
-                    ReportLogo = reader.GetStringOrNull("ReportLogo"),
-                    ReportLogoName = reader.GetStringOrNull("ReportLogoName"),
-                    Notice = reader.GetStringOrNull("Notice"),
-                    Color = reader.GetStringOrNull("Color"),
-                    CompanyName = reader.GetStringOrNull("CompanyName"),
-                    Street = reader.GetStringOrNull("Street"),
-                    Zip = reader.GetStringOrNull("Zip"),
-                    City = reader.GetStringOrNull("City"),
-                    Country = reader.GetStringOrNull("Country"),
-                };
-            }
-        }
-
         /// <summary>
         /// A command whose "{0}" is an IN list of one parameter per report id.
         /// </summary>

@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using ArcAir.BusinessLogic;
+using ArcAir.BusinessLogic.Reports;
+using ArcAir.BusinessLogic.Reports.Models;
+using ArcAir.DatabaseLayer;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace ArcAir.Tests
+{
+    // Stored reports on a template, as MainWindow joins them: DatabaseService.OpenDb on the one connection,
+    // DataAccess and PdfReportFunctions over it. The filling is what ReportPrint and WindowReportView run
+    // before the (WPF) rendering.
+    [Collection("Global")]
+    public class ReportTests : IDisposable
+    {
+        private const string DefaultUser = "00000000-0000-0000-0000-000000000001";
+        private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ArcAirRp" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly DatabaseConnection connection = new DatabaseConnection();
+        private readonly DataAccess data;
+        private readonly PdfReportFunctions reports;
+
+        public ReportTests()
+        {
+            var service = new DatabaseService(connection);
+            service.SaveDatabasePaths(Path.Combine(dir, "t.sqlite"));
+            service.OpenDb(string.Empty, true);
+            data = new DataAccess(connection);
+            reports = new PdfReportFunctions(connection);
+        }
+
+        public void Dispose()
+        {
+            connection.Close();
+            Directory.Delete(dir, true);
+        }
+
+        private static string Reg(int register, int source, string hex, int sub = 0) =>
+            $"{{\"registerData\":{{\"register\":{register},\"dataSource\":{source},\"subValidationNumber\":{sub},\"validationNumber\":1,\"value\":\"{hex}\"}}}}";
+
+        private string Save(int type, string sensorType, string extra, params string[] registers) =>
+            data.SaveReport($"{{\"reportType\":{type},\"timestamp\":\"2026-01-02T03:04:05\",\"userId\":\"{DefaultUser}\",\"sensorId\":\"S-{type}\",\"sensorType\":\"{sensorType}\"{extra}}}",
+                "[" + string.Join(",", registers) + "]");
+
+        private Validation Fill(string id) => ReportPrint.FillValidations(connection, connection.LoadValidationList(new List<string> { id })).Single();
+
+        [Fact]
+        public void UnitMapsAreSavedPerSensorAndLoadedForItsReports()
+        {
+            var id = Save(7, "UNI4711", "");
+            var other = Save(4, "UNI4711", "");
+            Assert.Equal("true", reports.SaveReportUnitMaps("[{\"sensorId\":\"S-7\",\"sensorType\":\"UNI\",\"measuringPoint\":\"MP\",\"unitMap\":\"{\\\"12\\\":\\\"g/l\\\"}\"}]"));
+            Assert.Equal("true", reports.SaveReportUnitMaps("[{\"sensorId\":\"S-7\",\"sensorType\":\"UNI\",\"measuringPoint\":\"MP\",\"unitMap\":\"{\\\"12\\\":\\\"mg/l\\\"}\"}]"));
+
+            var maps = JArray.Parse(reports.LoadReportUnitMaps($"[\"{id}\"]"));
+            Assert.Equal("{\"12\":\"mg/l\"}", (string)maps.Single()["unitMap"]);
+            Assert.Equal("[]", reports.LoadReportUnitMaps($"[\"{other}\"]"));
+        }
+
+        [Fact]
+        public void ConfigurationReportIsFilledFromItsRegisters()
+        {
+            var id = Save(7, "UNI4711", "",
+                Reg(1032, 0, "554E493437313100"),        // sensor type text "UNI4711"
+                Reg(1280, 0, "54616E6B203700"),          // sensor text "Tank 7"
+                Reg(1280, 1, "5665722041"),              // handheld text "Ver A" at the same register
+                Reg(2090, 0, "0000000C40E80000"),        // unit id 12, value 7.25
+                Reg(4102, 0, "00000004"),                // baud rate code
+                Reg(1286, 1, "00000001"));               // verification status
+            reports.SaveReportUnitMaps("[{\"sensorId\":\"S-7\",\"unitMap\":\"{\\\"12\\\":\\\"mg/l\\\"}\"}]");
+
+            var validation = Fill(id);
+            Assert.Equal("Universal", validation.SensorTypeDisp);
+            Assert.Equal("UNI4711", validation.SensorData[7]);
+            Assert.Equal("Tank 7", validation.SensorData[1]);
+            Assert.Equal("Ver A", validation.VerificationData1[0]);
+            Assert.Equal("7.25 mg/l", validation.MeasurementData[0]);
+            Assert.Equal("19200", validation.DigiCommData[1]);
+            Assert.Equal("Passed", validation.VerificationData1[8]);
+            Assert.Equal(ReportHelper.MissingRegisterDisplay, validation.SensorData[0]); // register 1288 was not stored
+        }
+
+        [Fact]
+        public void OfflineCorrelationStatusesComeFromStatusBits()
+        {
+            var offset = Register.OfflineCorrelationPointOffset;
+            var id = Save(165, "OD6123", ",\"unitMap\":\"{\\\"12\\\":\\\"%\\\"}\"",
+                Reg(Register.OfflineCorrelationPointStatus, 0, "70000000"),              // active, initialized, assigned
+                Reg(Register.OfflineCorrelationPointStatus + offset, 0, "10080000"),     // active with temperature too high
+                Reg(Register.OfflineCorrelationPointStatus + offset * 2, 0, "00000000"), // inactive
+                Reg(Register.OfflineCorrelationTransmissionValue, 0, "000000000000000C3FC00000"));
+
+            var validation = Fill(id);
+            Assert.Equal("OfflineCorrelationStatusTextAssigned", validation.CorrelationPoint1[0]);
+            Assert.Equal("OfflineCorrelationStatusTextFailed", validation.CorrelationPoint2[0]);
+            Assert.Equal("TemperatureTooHighText</br>OfflineCorrelationStatusActiveText", validation.CorrelationPoint2[1]);
+            Assert.Equal("OfflineCorrelationStatusTextInactive", validation.CorrelationPoint3[0]);
+            Assert.Equal("1.5 %", validation.CorrelationPoint1[2]);
+            Assert.True(validation.HasFailedCorrelation);
+            Assert.Equal("5", validation.CorrelationPointsCount); // points 4-6 have no register: "---" counts as active
+        }
+
+        [Fact]
+        public void EveryTemplateNameExistsAndBindsValidationProperties()
+        {
+            var types = new[] { Validation.ValidationType.Configuration, Validation.ValidationType.Communication, Validation.ValidationType.OfflineCorrelation,
+                Validation.ValidationType.ArcWiCalibration, Validation.ValidationType.UserList, Validation.ValidationType.AuditTrail };
+            var codes = new[] { "---", Validation.ArcWi1InVitro, Validation.Hammi2Co2, Validation.Hammi2X, Validation.HammiX, Validation.Universal,
+                Validation.UniversalMix, Validation.UniversalGMP, Validation.OD600 };
+            foreach (var type in types)
+            foreach (var code in codes)
+            foreach (var singleUse in new[] { false, true })
+            {
+                var path = ReportFunctions.Instance.GetReportTemplatePath(new Validation(code == "---" ? code : code + "12") { ReportType = type, IsSingleUse = singleUse });
+                var document = XDocument.Load(path);
+                Assert.Equal(Constant.DynamicPageNamespace, document.Root.Name.NamespaceName);
+                foreach (Match field in Regex.Matches(document.ToString(), Constant.MarkupFullSchema))
+                {
+                    Assert.NotNull(typeof(Validation).GetProperty(Regex.Match(field.Value, @"^\w+").Value));
+                }
+            }
+        }
+    }
+}
