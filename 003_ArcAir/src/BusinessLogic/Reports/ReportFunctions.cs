@@ -313,8 +313,8 @@ namespace ArcAir.BusinessLogic.Reports
 
         private bool IsCorrelationPointActive(string status)
         {
-            // Anything other than "NOK" counts as active, including "---" for a missing register
-            // and the case-insensitive variants.
+            // Anything other than "NOK" or the offline inactive status counts as active, including
+            // "---" for a missing register and the case-insensitive variants.
             return !status.Equals("NOK", StringComparison.InvariantCultureIgnoreCase) && status != OfflineCorrelationReportHelper.GetStatus(0);
         }
 
@@ -1221,8 +1221,8 @@ namespace ArcAir.BusinessLogic.Reports
 
         private void GetAcceptableFailedResult(Validation validation)
         {
-            // Only an exact "NOK" marks the correlation as failed. Lowercase variants counted as
-            // inactive above do not set the flag.
+            // Only an exact "NOK" or the offline failed status marks the correlation as failed.
+            // Lowercase variants counted as inactive above do not set the flag.
             string result = new[] { validation.CorrelationPoint1[0], validation.CorrelationPoint2[0], validation.CorrelationPoint3[0], validation.CorrelationPoint4[0], validation.CorrelationPoint5[0], validation.CorrelationPoint6[0] }
                 .FirstOrDefault(value => value == "NOK" || OfflineCorrelationReportHelper.IsFailedCorrelation(value));
 
