@@ -13,6 +13,14 @@ namespace ArcAir.Common
             return dateTime.ToString(CultureInfo.CurrentUICulture);
         }
 
+        /// <summary>
+        /// Event times as stored in the database: one fixed (invariant) form, compared as text.
+        /// </summary>
+        public static string ToCultureString(this DateTime dateTime)
+        {
+            return dateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+        }
+
         public static DateTime ToDateTime(this string text)
         {
             return DateTime.Parse(text, CultureInfo.CurrentUICulture);

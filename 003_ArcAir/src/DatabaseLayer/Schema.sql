@@ -82,31 +82,92 @@ CREATE TABLE measurement (
     measurement_value TEXT, measurement_unit TEXT NOT NULL, measurement_speed TEXT, pitot_constant INTEGER, dpt_offset TEXT,
     PRIMARY KEY (measurement_time, link_sensor_serial_number, instrument_index, measurement_unit));
 
+-- Experiments (ExperimentQuery and the Excel export). One row per experiment, sensor position and measurement.
 CREATE TABLE Experiment (
     Id TEXT PRIMARY KEY, Name TEXT, BatchName TEXT, SamplingTime INTEGER, TemperatureSensor TEXT, StartDate TEXT,
     AutoScale INTEGER, Active INTEGER, ExportPath TEXT, DataLogin INTEGER, SortOrder INTEGER, ScaleStartX REAL,
-    ScaleEndX REAL, Comment TEXT, AutomationProtocol TEXT);
+    ScaleEndX REAL, Comment TEXT, AutomationProtocol TEXT,
+    -- The start extra data is inserted INTO EXPERIMENT, which is this table (names ignore case); the trigger
+    -- below moves such a row (it has no Id) to ExperimentStartExtraData.
+    EXPERIMENT_ID TEXT, CELL_FACTOR REAL, CELL_TYPE_MODE TEXT, SERIAL_NO TEXT, F_HIGH_UNIT TEXT, F_HIGH_VALUE REAL, FC_UNIT TEXT,
+    FC_VALUE REAL, MOVING_AVERAGE INTEGER, OFFSET REAL, FIRW_VER TEXT, CONN_TYPE TEXT, CORRECT_MODEL TEXT, CHKSUM_VAL TEXT,
+    CORRECT_MODEL_CREATION_DATE DATETIME, WELDETIX_ADVANCED INTEGER, SENSOR_TYPE TEXT, GUID TEXT);
+CREATE TABLE ExperimentStartExtraData (
+    ExperimentId TEXT, Guid TEXT, CellFactor REAL, CellTypeMode TEXT, SerialNumber TEXT, FHighUnit TEXT, FHighValue REAL,
+    FcUnit TEXT, FcValue REAL, MovingAverage INTEGER, Offset REAL, FirmwareVersion TEXT, ConnectionType TEXT,
+    CorrelationModel TEXT, ChecksumValue TEXT, CreationDateOfCorrelationModel DATETIME, IsWeldetixAdvanced INTEGER DEFAULT 0,
+    SensorType TEXT);
+CREATE TRIGGER ExperimentStartExtraInsert AFTER INSERT ON Experiment WHEN NEW.Id IS NULL BEGIN
+    INSERT INTO ExperimentStartExtraData VALUES (NEW.EXPERIMENT_ID, NEW.GUID, NEW.CELL_FACTOR, NEW.CELL_TYPE_MODE, NEW.SERIAL_NO,
+        NEW.F_HIGH_UNIT, NEW.F_HIGH_VALUE, NEW.FC_UNIT, NEW.FC_VALUE, NEW.MOVING_AVERAGE, NEW.OFFSET, NEW.FIRW_VER, NEW.CONN_TYPE,
+        NEW.CORRECT_MODEL, NEW.CHKSUM_VAL, NEW.CORRECT_MODEL_CREATION_DATE, IFNULL(NEW.WELDETIX_ADVANCED, 0), NEW.SENSOR_TYPE);
+    DELETE FROM Experiment WHERE rowid = NEW.rowid; END;
 CREATE TABLE SensorPosition (ExperimentId TEXT NOT NULL, Position INTEGER, Guid TEXT, IsVCDSUWave INTEGER DEFAULT 0);
+-- One row per sensor and sampling time; Sensor1..Sensor6 are the per-sensor views the queries write through.
 CREATE TABLE ExperimentData (
-    Id INTEGER PRIMARY KEY AUTOINCREMENT, ExperimentId TEXT, Timestamp TEXT, TimestampMod TEXT, Note_Temperature TEXT);
+    Id INTEGER PRIMARY KEY AUTOINCREMENT, ExperimentId TEXT, Timestamp TEXT, TimestampMod TEXT, Note_Temperature TEXT,
+    Guid TEXT, MeasuringPoint TEXT, Pmc1Name TEXT, Pmc1Value REAL, Pmc1Unit TEXT, SensorStatus TEXT, TemperatureValue REAL,
+    TemperatureUnit TEXT, Note TEXT, CondValue REAL, CondUnit TEXT, CondComment TEXT);
+CREATE VIEW Sensor1 AS SELECT Id, Timestamp, ExperimentId, MeasuringPoint AS MeasuringPointSensor1, Guid AS GuidSensor1, Pmc1Name AS Pmc1NameSensor1, Pmc1Value AS Pmc1ValueSensor1, Pmc1Unit AS Pmc1UnitSensor1, SensorStatus AS SensorStatusSensor1, TemperatureValue AS TemperatureSensor1, TemperatureUnit AS TemperatureUnitSensor1, Note AS NoteSensor1, CondValue AS CondValueSensor1, CondUnit AS CondUnitSensor1, CondComment AS CondCommentSensor1 FROM ExperimentData;
+CREATE TRIGGER Sensor1Insert INSTEAD OF INSERT ON Sensor1 BEGIN INSERT INTO ExperimentData (Timestamp, ExperimentId, MeasuringPoint, Guid, Pmc1Name, Pmc1Value, Pmc1Unit, SensorStatus, TemperatureValue, TemperatureUnit, Note, CondValue, CondUnit, CondComment)
+    VALUES (NEW.Timestamp, NEW.ExperimentId, NEW.MeasuringPointSensor1, NEW.GuidSensor1, NEW.Pmc1NameSensor1, NEW.Pmc1ValueSensor1, NEW.Pmc1UnitSensor1, NEW.SensorStatusSensor1, NEW.TemperatureSensor1, NEW.TemperatureUnitSensor1, NEW.NoteSensor1, NEW.CondValueSensor1, NEW.CondUnitSensor1, NEW.CondCommentSensor1); END;
+CREATE TRIGGER Sensor1Delete INSTEAD OF DELETE ON Sensor1 BEGIN DELETE FROM ExperimentData WHERE Id = OLD.Id; END;
+CREATE VIEW Sensor2 AS SELECT Id, Timestamp, ExperimentId, MeasuringPoint AS MeasuringPointSensor2, Guid AS GuidSensor2, Pmc1Name AS Pmc1NameSensor2, Pmc1Value AS Pmc1ValueSensor2, Pmc1Unit AS Pmc1UnitSensor2, SensorStatus AS SensorStatusSensor2, TemperatureValue AS TemperatureSensor2, TemperatureUnit AS TemperatureUnitSensor2, Note AS NoteSensor2, CondValue AS CondValueSensor2, CondUnit AS CondUnitSensor2, CondComment AS CondCommentSensor2 FROM ExperimentData;
+CREATE TRIGGER Sensor2Insert INSTEAD OF INSERT ON Sensor2 BEGIN INSERT INTO ExperimentData (Timestamp, ExperimentId, MeasuringPoint, Guid, Pmc1Name, Pmc1Value, Pmc1Unit, SensorStatus, TemperatureValue, TemperatureUnit, Note, CondValue, CondUnit, CondComment)
+    VALUES (NEW.Timestamp, NEW.ExperimentId, NEW.MeasuringPointSensor2, NEW.GuidSensor2, NEW.Pmc1NameSensor2, NEW.Pmc1ValueSensor2, NEW.Pmc1UnitSensor2, NEW.SensorStatusSensor2, NEW.TemperatureSensor2, NEW.TemperatureUnitSensor2, NEW.NoteSensor2, NEW.CondValueSensor2, NEW.CondUnitSensor2, NEW.CondCommentSensor2); END;
+CREATE TRIGGER Sensor2Delete INSTEAD OF DELETE ON Sensor2 BEGIN DELETE FROM ExperimentData WHERE Id = OLD.Id; END;
+CREATE VIEW Sensor3 AS SELECT Id, Timestamp, ExperimentId, MeasuringPoint AS MeasuringPointSensor3, Guid AS GuidSensor3, Pmc1Name AS Pmc1NameSensor3, Pmc1Value AS Pmc1ValueSensor3, Pmc1Unit AS Pmc1UnitSensor3, SensorStatus AS SensorStatusSensor3, TemperatureValue AS TemperatureSensor3, TemperatureUnit AS TemperatureUnitSensor3, Note AS NoteSensor3, CondValue AS CondValueSensor3, CondUnit AS CondUnitSensor3, CondComment AS CondCommentSensor3 FROM ExperimentData;
+CREATE TRIGGER Sensor3Insert INSTEAD OF INSERT ON Sensor3 BEGIN INSERT INTO ExperimentData (Timestamp, ExperimentId, MeasuringPoint, Guid, Pmc1Name, Pmc1Value, Pmc1Unit, SensorStatus, TemperatureValue, TemperatureUnit, Note, CondValue, CondUnit, CondComment)
+    VALUES (NEW.Timestamp, NEW.ExperimentId, NEW.MeasuringPointSensor3, NEW.GuidSensor3, NEW.Pmc1NameSensor3, NEW.Pmc1ValueSensor3, NEW.Pmc1UnitSensor3, NEW.SensorStatusSensor3, NEW.TemperatureSensor3, NEW.TemperatureUnitSensor3, NEW.NoteSensor3, NEW.CondValueSensor3, NEW.CondUnitSensor3, NEW.CondCommentSensor3); END;
+CREATE TRIGGER Sensor3Delete INSTEAD OF DELETE ON Sensor3 BEGIN DELETE FROM ExperimentData WHERE Id = OLD.Id; END;
+CREATE VIEW Sensor4 AS SELECT Id, Timestamp, ExperimentId, MeasuringPoint AS MeasuringPointSensor4, Guid AS GuidSensor4, Pmc1Name AS Pmc1NameSensor4, Pmc1Value AS Pmc1ValueSensor4, Pmc1Unit AS Pmc1UnitSensor4, SensorStatus AS SensorStatusSensor4, TemperatureValue AS TemperatureSensor4, TemperatureUnit AS TemperatureUnitSensor4, Note AS NoteSensor4, CondValue AS CondValueSensor4, CondUnit AS CondUnitSensor4, CondComment AS CondCommentSensor4 FROM ExperimentData;
+CREATE TRIGGER Sensor4Insert INSTEAD OF INSERT ON Sensor4 BEGIN INSERT INTO ExperimentData (Timestamp, ExperimentId, MeasuringPoint, Guid, Pmc1Name, Pmc1Value, Pmc1Unit, SensorStatus, TemperatureValue, TemperatureUnit, Note, CondValue, CondUnit, CondComment)
+    VALUES (NEW.Timestamp, NEW.ExperimentId, NEW.MeasuringPointSensor4, NEW.GuidSensor4, NEW.Pmc1NameSensor4, NEW.Pmc1ValueSensor4, NEW.Pmc1UnitSensor4, NEW.SensorStatusSensor4, NEW.TemperatureSensor4, NEW.TemperatureUnitSensor4, NEW.NoteSensor4, NEW.CondValueSensor4, NEW.CondUnitSensor4, NEW.CondCommentSensor4); END;
+CREATE TRIGGER Sensor4Delete INSTEAD OF DELETE ON Sensor4 BEGIN DELETE FROM ExperimentData WHERE Id = OLD.Id; END;
+CREATE VIEW Sensor5 AS SELECT Id, Timestamp, ExperimentId, MeasuringPoint AS MeasuringPointSensor5, Guid AS GuidSensor5, Pmc1Name AS Pmc1NameSensor5, Pmc1Value AS Pmc1ValueSensor5, Pmc1Unit AS Pmc1UnitSensor5, SensorStatus AS SensorStatusSensor5, TemperatureValue AS TemperatureSensor5, TemperatureUnit AS TemperatureUnitSensor5, Note AS NoteSensor5, CondValue AS CondValueSensor5, CondUnit AS CondUnitSensor5, CondComment AS CondCommentSensor5 FROM ExperimentData;
+CREATE TRIGGER Sensor5Insert INSTEAD OF INSERT ON Sensor5 BEGIN INSERT INTO ExperimentData (Timestamp, ExperimentId, MeasuringPoint, Guid, Pmc1Name, Pmc1Value, Pmc1Unit, SensorStatus, TemperatureValue, TemperatureUnit, Note, CondValue, CondUnit, CondComment)
+    VALUES (NEW.Timestamp, NEW.ExperimentId, NEW.MeasuringPointSensor5, NEW.GuidSensor5, NEW.Pmc1NameSensor5, NEW.Pmc1ValueSensor5, NEW.Pmc1UnitSensor5, NEW.SensorStatusSensor5, NEW.TemperatureSensor5, NEW.TemperatureUnitSensor5, NEW.NoteSensor5, NEW.CondValueSensor5, NEW.CondUnitSensor5, NEW.CondCommentSensor5); END;
+CREATE TRIGGER Sensor5Delete INSTEAD OF DELETE ON Sensor5 BEGIN DELETE FROM ExperimentData WHERE Id = OLD.Id; END;
+CREATE VIEW Sensor6 AS SELECT Id, Timestamp, ExperimentId, MeasuringPoint AS MeasuringPointSensor6, Guid AS GuidSensor6, Pmc1Name AS Pmc1NameSensor6, Pmc1Value AS Pmc1ValueSensor6, Pmc1Unit AS Pmc1UnitSensor6, SensorStatus AS SensorStatusSensor6, TemperatureValue AS TemperatureSensor6, TemperatureUnit AS TemperatureUnitSensor6, Note AS NoteSensor6, CondValue AS CondValueSensor6, CondUnit AS CondUnitSensor6, CondComment AS CondCommentSensor6 FROM ExperimentData;
+CREATE TRIGGER Sensor6Insert INSTEAD OF INSERT ON Sensor6 BEGIN INSERT INTO ExperimentData (Timestamp, ExperimentId, MeasuringPoint, Guid, Pmc1Name, Pmc1Value, Pmc1Unit, SensorStatus, TemperatureValue, TemperatureUnit, Note, CondValue, CondUnit, CondComment)
+    VALUES (NEW.Timestamp, NEW.ExperimentId, NEW.MeasuringPointSensor6, NEW.GuidSensor6, NEW.Pmc1NameSensor6, NEW.Pmc1ValueSensor6, NEW.Pmc1UnitSensor6, NEW.SensorStatusSensor6, NEW.TemperatureSensor6, NEW.TemperatureUnitSensor6, NEW.NoteSensor6, NEW.CondValueSensor6, NEW.CondUnitSensor6, NEW.CondCommentSensor6); END;
+CREATE TRIGGER Sensor6Delete INSTEAD OF DELETE ON Sensor6 BEGIN DELETE FROM ExperimentData WHERE Id = OLD.Id; END;
 CREATE TABLE Event (
     Id INTEGER PRIMARY KEY AUTOINCREMENT, ExperimentId TEXT, ExperimentDataId INTEGER, EventDatetime TEXT,
-    FieldName TEXT, NewValue TEXT);
+    FieldName TEXT, NewValue REAL);
 CREATE TABLE MEASUREMENT_CHANNEL (
-    CHANNEL_NO INTEGER, EXPERIMENT_ID TEXT, SENSOR_NO INTEGER, IS_PRIMARY INTEGER, NAME TEXT, VALUE TEXT, UNIT TEXT,
-    MIN TEXT, MAX TEXT);
+    CHANNEL_NO INTEGER, EXPERIMENT_ID TEXT, SENSOR_NO INTEGER, IS_PRIMARY INTEGER, NAME TEXT, VALUE REAL, UNIT TEXT,
+    MIN REAL, MAX REAL);
 CREATE TABLE WELDETIX_INTERVAL_VALUES (
-    SENSOR_NO INTEGER, EXPERIMENT_ID TEXT, FREQUENCY TEXT, FREQUENCY_UNIT TEXT, PERMITTIVITY TEXT, PERMITTIVITY_UNT TEXT,
-    CONDUCTIVITY TEXT, CONDUCTIVITY_UNIT TEXT);
+    SENSOR_NO INTEGER, EXPERIMENT_ID TEXT, FREQUENCY REAL, FREQUENCY_UNIT TEXT, PERMITTIVITY REAL, PERMITTIVITY_UNT TEXT,
+    CONDUCTIVITY REAL, CONDUCTIVITY_UNIT TEXT);
 CREATE TABLE Glucose (
-    ExperimentConfigurationGuid TEXT, ExperimentEnumeration INTEGER, S1Value TEXT, S2Value TEXT, S3Value TEXT, S4Value TEXT,
-    ATR1Value TEXT, ATR2Value TEXT, ATR3Value TEXT, ATR4Value TEXT, ATRUnit TEXT, REF1Value TEXT, REF2Value TEXT,
-    REF3Value TEXT, REF4Value TEXT, REFUnit TEXT, MeasurementWarnings TEXT, CalibrationWarnings TEXT,
-    InterfaceWarnings TEXT, HardwareWarnings TEXT, MeasurementErrors TEXT, CalibrationErrors TEXT,
-    InterfaceErrors TEXT, HardwareErrors TEXT);
+    ExperimentConfigurationGuid TEXT, ExperimentEnumeration INTEGER, S1Value REAL, S2Value REAL, S3Value REAL, S4Value REAL,
+    ATR1Value REAL, ATR2Value REAL, ATR3Value REAL, ATR4Value REAL, ATRUnit TEXT, REF1Value REAL, REF2Value REAL,
+    REF3Value REAL, REF4Value REAL, REFUnit TEXT, MeasurementWarnings INTEGER, CalibrationWarnings INTEGER,
+    InterfaceWarnings INTEGER, HardwareWarnings INTEGER, MeasurementErrors INTEGER, CalibrationErrors INTEGER,
+    InterfaceErrors INTEGER, HardwareErrors INTEGER, Lactate REAL, LactateUnit TEXT);
 CREATE TABLE Dencytee (
-    ExperimentConfigurationGuid TEXT, ExperimentEnumeration INTEGER, TransmissionValue TEXT, TransmissionUnit TEXT,
-    ReflectionValue TEXT, ReflectionUnit TEXT);
+    ExperimentConfigurationGuid TEXT, ExperimentEnumeration INTEGER, TransmissionValue REAL, TransmissionUnit TEXT,
+    ReflectionValue REAL, ReflectionUnit TEXT);
+CREATE TRIGGER ExperimentDelete AFTER DELETE ON Experiment BEGIN
+    DELETE FROM SensorPosition WHERE ExperimentId = OLD.Id; DELETE FROM ExperimentStartExtraData WHERE ExperimentId = OLD.Id;
+    DELETE FROM MEASUREMENT_CHANNEL WHERE EXPERIMENT_ID = OLD.Id; DELETE FROM WELDETIX_INTERVAL_VALUES WHERE EXPERIMENT_ID = OLD.Id;
+    DELETE FROM Glucose WHERE ExperimentConfigurationGuid = OLD.Id; DELETE FROM Dencytee WHERE ExperimentConfigurationGuid = OLD.Id; END;
+-- What the Excel export and the event list read, in their column names.
+CREATE VIEW WeldetixMeasurementChannel AS SELECT m.*, m.EXPERIMENT_ID AS ExperimentId, d.Guid, d.MeasuringPoint, d.Timestamp
+    FROM MEASUREMENT_CHANNEL m JOIN ExperimentData d ON d.Id = m.SENSOR_NO;
+CREATE VIEW WeldetixFScanValue AS SELECT w.*, w.EXPERIMENT_ID AS ExperimentId, d.Guid, d.MeasuringPoint, d.Timestamp
+    FROM WELDETIX_INTERVAL_VALUES w JOIN ExperimentData d ON d.Id = w.SENSOR_NO;
+CREATE VIEW GlucoseData AS SELECT g.*, g.ExperimentConfigurationGuid AS ExperimentId FROM Glucose g;
+CREATE VIEW DencyteeData AS SELECT t.*, t.ExperimentConfigurationGuid AS ExperimentId FROM Dencytee t;
+CREATE VIEW ExperimentEvents AS SELECT e.ExperimentId, d.Guid, d.MeasuringPoint, d.Timestamp, e.FieldName AS EventName,
+    e.EventDatetime AS EventTime, e.NewValue AS EventValue FROM Event e JOIN ExperimentData d ON d.Id = e.ExperimentDataId;
+-- The event list matches events by experiment id in Guid and joins the sampling times.
+CREATE VIEW Events_ AS SELECT e.ExperimentId AS Guid, e.FieldName AS EventName, e.EventDatetime AS EventTime,
+    e.NewValue AS EventValue, d.MeasuringPoint, d.Timestamp AS ExperimentData_Timestamp
+    FROM Event e JOIN ExperimentData d ON d.Id = e.ExperimentDataId;
+CREATE VIEW ExperimentData_ AS SELECT DISTINCT Timestamp AS TimestampsString FROM ExperimentData;
 CREATE TABLE YAxisConfiguration (Id INTEGER PRIMARY KEY, SensorNumberId TEXT);
 CREATE TABLE AxisScale (Scale TEXT, Sensor TEXT);
 

@@ -31,9 +31,17 @@ namespace Arc.Common.Util
             return FormatValueString(value, "0.00");
         }
 
-        public static string ConvertFloatToString(double? value)
+        public static string ConvertFloatToString(this double? value)
         {
             return value.HasValue ? value.Value.ToString(CultureInfo.InvariantCulture) : string.Empty;
+        }
+
+        /// <summary>
+        /// A status word as 8 hex digits; an empty cell when there is none.
+        /// </summary>
+        public static string ToHex8(uint? value)
+        {
+            return value.HasValue ? value.Value.ToString("X8", CultureInfo.InvariantCulture) : string.Empty;
         }
     }
 }

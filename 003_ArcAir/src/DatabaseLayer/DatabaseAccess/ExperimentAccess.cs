@@ -34,7 +34,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 
         public async Task<string> LoadExperimentsAsync()
         {
-            var experiments = await GetApi().LoadExperiments();
+            var experiments = await GetApi().GetExperimentList();
             var result = JsonConvert.SerializeObject(experiments);
             return result;
         }
@@ -57,7 +57,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 
         public async Task<string> GetEventsByExperimentIdAsync(string experimentId)
         {
-            var events = await GetApi().GetEventsByExperimentId(experimentId);
+            var events = await GetApi().LoadExperimentEventAsync(experimentId);
             var result = JsonConvert.SerializeObject(events);
 
             return result;
@@ -67,7 +67,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         {
             // The id must be a valid Guid string; new Guid throws FormatException on a malformed
             // value and ArgumentNullException on null, before any query runs.
-            var sensorList = await GetApi().LoadSensorsBy(new Guid(experimentId));
+            var sensorList = await GetApi().GetOnPredektionByDevice(new Guid(experimentId));
             var result = JsonConvert.SerializeObject(sensorList);
 
             return result;
@@ -106,12 +106,12 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         /// </summary>
         public async Task<string[]> ExportExperimentDataAsync(string experimentId, string softwareVersion, string userMode, IJavascriptCallback progress)
         {
-            return await GetApi().ExportExperimentData(experimentId, softwareVersion, userMode, progress);
+            return await GetApi().WriteToExcel(experimentId, progress, softwareVersion, userMode);
         }
 
         public async Task<bool> OpenExportFolderAsync(string experimentId)
         {
-            return await GetApi().OpenExportFolder(experimentId);
+            return await GetApi().OpenExperimentExport(experimentId);
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 
         public async Task SaveExperimentStatusAsync(string experimentId, bool active)
         {
-            await GetApi().SaveExperimentStatus(experimentId, active);
+            await GetApi().ToggleActiveExperiment(experimentId, active);
         }
 
         public async Task DeleteExperimentAsync(string experimentId)
@@ -176,7 +176,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         {
             // Deserializes into WeldetixSuWaveModel, so the page must send that model's fields.
             var cvdsuWaveModel = JsonConvert.DeserializeObject<Models.Experiments.WeldetixSuWaveModel>(jsonData);
-            await GetApi().UpdateIsVCDSUWaveFlag(cvdsuWaveModel);
+            await GetApi().SaveWeldetixWave(cvdsuWaveModel);
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         public async Task SaveExperimentStartExtraDataAsync(string weldetixDataJson)
         {
             var weldetixData = JsonConvert.DeserializeObject<Models.ExperimentStartExtraData>(weldetixDataJson);
-            await GetApi().SaveExperimentStartExtraData(weldetixData);
+            await GetApi().SaveExperiment(weldetixData);
         }
 
         public async Task SaveAxesScaleAsync(string configuration)
@@ -200,7 +200,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
             // Same array shape as the y-axis configuration: a single object throws, an empty array
             // is forwarded.
             var axesScale = JsonConvert.DeserializeObject<AxisScale[]>(configuration);
-            await GetApi().SaveAxesScale(axesScale);
+            await GetApi().SaveOriginalAxisScale(axesScale);
         }
 
         public async Task SaveAutoScaleAsync(string experimentId, bool autoScale)

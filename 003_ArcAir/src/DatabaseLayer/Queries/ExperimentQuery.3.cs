@@ -4,11 +4,8 @@ using System.Data;
 using System.Data.SQLite;
 using System.Threading.Tasks;
 using ArcAir.Common;
-using ArcAir.FilesExport.Dtos.Experiment;
 using ArcAir.Models;
 using ArcAir.Models.Experiments;
-using ArcAir.Models.Filters;
-using ArcAir.Models.Ranges;
 using Event = ArcAir.Models.Event;
 
 namespace ArcAir.DatabaseLayer.Queries
@@ -153,9 +150,9 @@ namespace ArcAir.DatabaseLayer.Queries
             // different keys.
             var experimentIdVal = data.ExperimentId.ToString();
 
-            await SaveWaveData(data.WeldetixDataSensor5, experimentId, experimentIdVal);
-            await SaveWaveData(data.DencyteeDataSensor5, experimentId, experimentIdVal);
-            await SaveWaveData(data.GlucoseDataSensor5, experimentId, experimentIdVal);
+            await SaveWeldetixData(data.WeldetixDataSensor5, experimentId, experimentIdVal);
+            await SaveWeldetixData(data.DencyteeDataSensor5, experimentId, experimentIdVal);
+            await SaveWeldetixData(data.GlucoseDataSensor5, experimentId, experimentIdVal);
 
             // A null event list means there are no events to save, not an error.
             if (data.Events != null)
@@ -178,10 +175,10 @@ namespace ArcAir.DatabaseLayer.Queries
             command.Parameters.Add(new SQLiteParameter("@key", key));
             command.Parameters.Add(new SQLiteParameter("@weldetixWaveStatus", weldetixWaveStatus));
 
-            // The reader is not disposed here; ReadExperimentStartExtraData receives it and is
+            // The reader is not disposed here; ReadExtraData receives it and is
             // left to read and release it.
             var reader = command.ExecuteReader();
-            return await ReadExperimentStartExtraData(reader);
+            return await ReadExtraData(reader);
         }
 
         public async Task SaveWeldetixWave(WeldetixSuWaveModel model)

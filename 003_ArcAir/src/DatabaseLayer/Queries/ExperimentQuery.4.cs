@@ -1,4 +1,3 @@
-using ARCLink.Data;
 using Arc.Communication.Common.Data;
 using ArcAir.Common;
 using ArcAir.DatabaseLayer.Queries.Parameters;
@@ -105,8 +104,8 @@ WHERE {Experiments.GUID} = @{ExperimentsParams.GUID}";
                         experiment.Comment = selectReader.GetValue<string>(Experiments.COMMENTARY);
                         // Sensor order and sensors are loaded while this reader is still open on
                         // the same connection.
-                        experiment.SensorOrder = await this.LoadSensorOrder(experiment.Id);
-                        experiment.Sensors = await this.LoadSensorsBy(experiment.Id);
+                        experiment.SensorOrder = await this.GetSensorOrder(experiment.Id);
+                        experiment.Sensors = await this.GetOnPredektionByDevice(experiment.Id);
                         experiment.SortOrder = selectReader.GetValue<int>(Experiments.SORT_ORDER);
                     }
                 }
@@ -187,11 +186,11 @@ WHERE {Experiments.GUID} = @{ExperimentsParams.GUID}";
             var vector = (int)this.Connection.SqliteConnection.LastInsertRowId;
 
             // Weldetix Glucose Data
-            await this.SaveEachGlucoseType(data.WeldetixDataSensor2, vector, data.ExperimentId.ToString());
+            await this.SaveWeldetixData(data.WeldetixDataSensor2, vector, data.ExperimentId.ToString());
             // Dencyte Glucose data
-            await this.SaveEachGlucoseType(data.DencyteeDataSensor2, vector, data.ExperimentId.ToString());
+            await this.SaveWeldetixData(data.DencyteeDataSensor2, vector, data.ExperimentId.ToString());
             // Glucose Data
-            await this.SaveEachGlucoseType(data.GlucoseDataSensor2, vector, data.ExperimentId.ToString());
+            await this.SaveWeldetixData(data.GlucoseDataSensor2, vector, data.ExperimentId.ToString());
 
             // Save events
             if (data.Events != null)

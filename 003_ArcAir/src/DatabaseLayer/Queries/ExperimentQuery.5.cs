@@ -174,8 +174,8 @@ namespace ArcAir.DatabaseLayer.Queries
         {
             // The experiment is loaded first, then the sensors. Both awaits complete before the
             // export object is built.
-            var experiment = await avd(guid);
-            var sensors = await LoadSensorsBy(Guid.Parse(guid));
+            var experiment = await LoadExperimentById(guid);
+            var sensors = await GetOnPredektionByDevice(Guid.Parse(guid));
             
             var exportDataTask = new ExperimentDataForExport
             {
@@ -186,7 +186,7 @@ namespace ArcAir.DatabaseLayer.Queries
             };
             // The callback is passed straight to the export so it can report back to the browser
             // side. The returned strings come from that call unchanged.
-            return avc.WriteToExcel(exportDataTask, callback);
+            return m_experimentExcelFunctions.WriteToExcel(exportDataTask, callback);
         }
 
         /// <summary>
@@ -316,19 +316,19 @@ namespace ArcAir.DatabaseLayer.Queries
                 // A sensor slot is handled only when its measuring point is non-empty. Slots left
                 // empty add no parameters and trigger no execution.
                 if (!string.IsNullOrEmpty(experimentData.MeasuringPointSensor1))
-                    await avd(experimentData, sqlCommand);
+                    await StoreSensor(experimentData, sqlCommand, 1);
                 if (!string.IsNullOrEmpty(experimentData.MeasuringPointSensor2))
-                    await ave(experimentData, sqlCommand);
+                    await StoreSensor(experimentData, sqlCommand, 2);
                 if (!string.IsNullOrEmpty(experimentData.MeasuringPointSensor3))
-                    await avf(experimentData, sqlCommand);
+                    await StoreSensor(experimentData, sqlCommand, 3);
                 if (!string.IsNullOrEmpty(experimentData.MeasuringPointSensor4))
-                    await avg(experimentData, sqlCommand);
+                    await StoreSensor(experimentData, sqlCommand, 4);
                 // The checks run through six slots, even though the INSERT lists columns for four
                 // sensors only.
                 if (!string.IsNullOrEmpty(experimentData.MeasuringPointSensor5))
-                    await avh(experimentData, sqlCommand);
+                    await StoreSensor(experimentData, sqlCommand, 5);
                 if (!string.IsNullOrEmpty(experimentData.MeasuringPointSensor6))
-                    await avi(experimentData, sqlCommand);
+                    await StoreSensor(experimentData, sqlCommand, 6);
             }
         }
 

@@ -211,10 +211,10 @@ namespace ArcAir.DatabaseLayer.Queries
             {
                 try
                 {
-                    var experiment = await GetExperiment(experimentId);
-                    // Process.Start with a bare path opens the file with the program associated
+                    var experiment = await LoadExperimentById(experimentId);
+                    // Process.Start through the shell opens the file or folder with the program associated
                     // with its type.
-                    Process.Start(experiment.ExportPath);
+                    System.Diagnostics.Process.Start(new ProcessStartInfo(experiment.ExportPath) { UseShellExecute = true });
                     return true;
                 }
                 catch

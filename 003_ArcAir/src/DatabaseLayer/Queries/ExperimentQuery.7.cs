@@ -77,7 +77,7 @@ namespace ArcAir.DatabaseLayer.Queries
                         // connection, so every experiment costs two extra queries before the next
                         // row is read.
                         exp.SensorOrder = await GetSensorOrder(exp.Id);
-                        exp.Sensors = await LoadSensorsBy(exp.Id);
+                        exp.Sensors = await GetOnPredektionByDevice(exp.Id);
                         // SortOrder is read only after the sensor lookups, from the row the reader
                         // is still positioned on.
                         exp.SortOrder = reader.GetValue<int>("SortOrder");
@@ -168,9 +168,9 @@ namespace ArcAir.DatabaseLayer.Queries
             var expId = data.ExperimentId.ToString();
             // All three data series and the events below are linked to the same sensor row through
             // pmc1Id, and they are saved one after another.
-            await SaveRecordedData(data.WeldetixDataSensor4, pmc1Id, expId);
-            await SaveRecordedData(data.DencyteeDataSensor4, pmc1Id, expId);
-            await SaveRecordedData(data.GlucoseDataSensor4, pmc1Id, expId);
+            await SaveWeldetixData(data.WeldetixDataSensor4, pmc1Id, expId);
+            await SaveWeldetixData(data.DencyteeDataSensor4, pmc1Id, expId);
+            await SaveWeldetixData(data.GlucoseDataSensor4, pmc1Id, expId);
 
             if (data.Events != null)
             {

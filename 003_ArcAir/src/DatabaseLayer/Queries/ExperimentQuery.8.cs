@@ -34,9 +34,9 @@ namespace ArcAir.DatabaseLayer.Queries
             string experimentDataId = experimentData.ExperimentId.ToString();
             // The optional values are saved only after the main row exists, because they are keyed
             // by its row id.
-            await SaveExperimentDataOptionalValueAsync(experimentData.WeldetixDataSensor3, currRecordId, experimentDataId);
-            await SaveExperimentDataOptionalValueAsync(experimentData.DencyteeDataSensor3, currRecordId, experimentDataId);
-            await SaveExperimentDataOptionalValueAsync(experimentData.GlucoseDataSensor3, currRecordId, experimentDataId);
+            await SaveWeldetixData(experimentData.WeldetixDataSensor3, currRecordId, experimentDataId);
+            await SaveWeldetixData(experimentData.DencyteeDataSensor3, currRecordId, experimentDataId);
+            await SaveWeldetixData(experimentData.GlucoseDataSensor3, currRecordId, experimentDataId);
 
             // A null Events list is allowed and simply saves no events.
             if (experimentData.Events != null)
@@ -180,7 +180,7 @@ namespace ArcAir.DatabaseLayer.Queries
                 {
                     while (await reader.ReadAsync())
                     {
-                        experimentData.Add(InitializeExperimentDataItem(reader));
+                        experimentData.Add(ReadExperimentData(reader));
                     }
                 }
 
@@ -257,27 +257,27 @@ namespace ArcAir.DatabaseLayer.Queries
                 command.Parameters.Add(new SQLiteParameter("@ExperimentData_Timestamp", experimentData.TimestampOriginal));
                 if (!string.IsNullOrEmpty(experimentData.MeasuringPointSensor1))
                 {
-                    await UpdateSensor1Events(experimentData, updateConditions, command);
+                    await UpdateSensorEvents(experimentData, command, 1);
                 }
                 if (!string.IsNullOrEmpty(experimentData.MeasuringPointSensor2))
                 {
-                    await UpdateSensor2Events(experimentData, updateConditions, command);
+                    await UpdateSensorEvents(experimentData, command, 2);
                 }
                 if (!string.IsNullOrEmpty(experimentData.MeasuringPointSensor3))
                 {
-                    await UpdateSensor3Events(experimentData, updateConditions, command);
+                    await UpdateSensorEvents(experimentData, command, 3);
                 }
                 if (!string.IsNullOrEmpty(experimentData.MeasuringPointSensor4))
                 {
-                    await UpdateSensor4Events(experimentData, updateConditions, command);
+                    await UpdateSensorEvents(experimentData, command, 4);
                 }
                 if (!string.IsNullOrEmpty(experimentData.MeasuringPointSensor5))
                 {
-                    await UpdateSensor5Events(experimentData, updateConditions, command);
+                    await UpdateSensorEvents(experimentData, command, 5);
                 }
                 if (!string.IsNullOrEmpty(experimentData.MeasuringPointSensor6))
                 {
-                    await UpdateSensor6Events(experimentData, updateConditions, command);
+                    await UpdateSensorEvents(experimentData, command, 6);
                 }
             }
         }

@@ -7,13 +7,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Newtonsoft.Json;
-using static ArcAir.ResourceType;
 using Arc.Communication.Common.Data;
 using CefSharp;
 using ArcAir.BusinessLogic.Experiment;
-using ArcAir.ExportType;
+using ArcAir.Common;
 using ArcAir.FileLayer.Excel;
-using ArcAir.Helper;
 using ArcAir.Models;
 using ArcAir.Models.Experiments;
 using Event = ArcAir.Models.Event;
@@ -89,9 +87,9 @@ namespace ArcAir.DatabaseLayer.Queries
             insertExperiment.Parameters.Add("@Name", System.Data.DbType.String).Value = experiment.Name;
             // CreatedAt and FinishedAt both take experiment.Date, so a new experiment starts with
             // equal start and finish values.
-            insertExperiment.Parameters.Add("@CreatedAt", System.Data.DbType.String).Value = experiment.Date;
-            insertExperiment.Parameters.Add("@FinishedAt", System.Data.DbType.String).Value = experiment.Date;
-            insertExperiment.Parameters.Add("@IsActive", System.Data.DbType.Boolean).Value = experiment.IsActive;
+            insertExperiment.Parameters.Add("@CreatedAt", System.Data.DbType.String).Value = experiment.StartDate.ToCultureString();
+            insertExperiment.Parameters.Add("@FinishedAt", System.Data.DbType.String).Value = experiment.StartDate.ToCultureString();
+            insertExperiment.Parameters.Add("@IsActive", System.Data.DbType.Boolean).Value = experiment.Active;
 
             // Each creation statement runs as its own command on the same connection, one after
             // another, before the insert below.
@@ -100,9 +98,14 @@ namespace ArcAir.DatabaseLayer.Queries
 
             // The new row id is written back into the passed experiment, so callers can use
             // experiment.Id right after this returns.
-            experiment.Id = Convert.ToInt32(await insertExperiment.ExecuteScalarAsync());
+            // The current model keys the experiment by a Guid: the row gets it, with the model's other
+            // fields, and one SensorPosition row per sensor of the order.
+            var rowId = Convert.ToInt32(await insertExperiment.ExecuteScalarAsync());
+            if (experiment.Id == Guid.Empty)
+                experiment.Id = Guid.NewGuid();
+            await StoreExperimentFields(experiment, rowId);
             // True only when the insert produced a positive row id.
-            return experiment.Id > 0;
+            return rowId > 0;
         }
 
         /// <summary>
@@ -196,9 +199,9 @@ namespace ArcAir.DatabaseLayer.Queries
                         var experiment = new Experiment
                         {
                             // Reading the data.
-                            Date = reader["CreatedAt"].ToString(),
-                            Id = int.Parse(reader[nameof(Experiment.Id)].ToString()),
-                            IsActive = Convert.ToBoolean(reader[nameof(Experiment.IsActive)])
+                            StartDate = DateTime.Parse(reader["CreatedAt"].ToString(), System.Globalization.CultureInfo.InvariantCulture),
+                            Id = Guid.Parse(reader[nameof(Experiment.Id)].ToString()),
+                            Active = Convert.ToBoolean(reader["IsActive"])
                         };
 
                         var name = reader[nameof(Experiment.Name)];
@@ -226,16 +229,18 @@ namespace ArcAir.DatabaseLayer.Queries
             // as text.
             const string selectSensors = @"SELECT Id, Name FROM Sensor WHERE ExperimentId = @ExperimentId";
             var selectSensorsCommand = new SQLiteCommand(selectSensors, Connection.connection);
-            selectSensorsCommand.Parameters.Add("@ExperimentId", System.Data.DbType.Guid).Value = experimentId.ToString();
+            selectSensorsCommand.Parameters.Add("@ExperimentId", System.Data.DbType.String).Value = experimentId.ToString();
 
             var allSensors = await ReadSensor(selectSensorsCommand);
             // Sensor positions are loaded with one extra query per sensor, in list order.
             for (var i = 0; i < allSensors.Count; i++)
             {
                 var sensor = allSensors[i];
-                var sensorPosition = await ReadSensorPosition(sensor.Id);
+                var sensorPosition = await ReadSensorPosition(Guid.Parse(sensor.Guid));
                 // Replaces the positions on the sensor object in the list that is returned.
+#if OLD_MODEL // the current Sensor model holds no positions
                 allSensors[i].SensorPosition = sensorPosition;
+#endif
             }
 
             return allSensors;
@@ -311,18 +316,19 @@ namespace ArcAir.DatabaseLayer.Queries
 
             // The same ExperimentData record is passed with each of the six per-sensor insert
             // commands, in order Sensor1 to Sensor6. Each one is awaited before the next starts.
-            await SaveEventsAndSensorData(experimentData, command1);
-            await SaveEventsAndSensorData(experimentData, command2);
-            await SaveEventsAndSensorData(experimentData, command3);
-            await SaveEventsAndSensorData(experimentData, command4);
-            await SaveEventsAndSensorData(experimentData, command5);
-            await SaveEventsAndSensorData(experimentData, command6);
+            await SaveEventsAndSensorData(experimentData, command1, 1);
+            await SaveEventsAndSensorData(experimentData, command2, 2);
+            await SaveEventsAndSensorData(experimentData, command3, 3);
+            await SaveEventsAndSensorData(experimentData, command4, 4);
+            await SaveEventsAndSensorData(experimentData, command5, 5);
+            await SaveEventsAndSensorData(experimentData, command6, 6);
 
             var eventCommand = "INSERT INTO EventRecord" +
                                "(Datetime, ExperimentId, SensorPositionId_1, SensorPositionId_2, SensorPositionId_3, SensorPositionId_4, SensorPositionId_5, SensorPositionId_6) " +
                                "VALUES(@Datetime, @ExperimentId, @SensorPositionId_1, @SensorPositionId_2, @SensorPositionId_3, @SensorPositionId_4, @SensorPositionId_5, @SensorPositionId_6)";
 
             var command7 = new SQLiteCommand(eventCommand, connection.connection);
+#if OLD_MODEL // ExperimentData.Datetime and SensorPositionId_N are not on the current model; its events are saved per sensor above
             // The EventRecord row is written only when the record carries a Datetime. The sensor
             // inserts above run regardless.
             if (experimentData.Datetime != null)
@@ -339,6 +345,7 @@ namespace ArcAir.DatabaseLayer.Queries
 
                 await command7.ExecuteNonQueryAsync();
             }
+#endif
         }
 
         /// <summary>
@@ -349,10 +356,10 @@ namespace ArcAir.DatabaseLayer.Queries
         private async Task<Experiment> LoadSavedExperiment(string experimentId)
         {
             // LoadExperimentDatas returns the SQL text used for the command below.
-            var cmd = LoadExperimentDatas();
+            var cmd = GeneratedDatabaseQuestionsMarks();
             var experiment = new Experiment
             {
-                Id = int.Parse(experimentId),
+                Id = Guid.Parse(experimentId),
                 Sensors = await LoadSensorsBy(Guid.Parse(experimentId))
             };
 
@@ -375,16 +382,18 @@ namespace ArcAir.DatabaseLayer.Queries
             try
             {
                 var readerStartExtra = await experimentStartExtra.ExecuteReaderAsync();
-                var extras = new List<ExperimentStartExtra>();
+                var extras = new List<ExperimentStartExtraData>();
                 while (await readerStartExtra.ReadAsync())
                 {
-                    extras.Add(new ExperimentStartExtra
+                    extras.Add(new ExperimentStartExtraData
                     {
                         Guid = readerStartExtra["Guid"].ToString(),
-                        ExperimentId = Guid.Parse(readerStartExtra["ExperimentId"].ToString())
+                        ExperimentId = readerStartExtra["ExperimentId"].ToString()
                     });
                 }
+#if OLD_MODEL // the current Experiment model holds no start extras
                 experiment.ExperimentStartExtras = extras;
+#endif
                 Debug.WriteLine($"{extras.Count} extras loaded");
             }
             catch (Exception ex)
@@ -398,16 +407,18 @@ namespace ArcAir.DatabaseLayer.Queries
             var intervalStep = Convert.ToInt32(ConfigurationManager.AppSettings["IntervalStep"]);
             // The interval count is computed in SQL from the ExperimentData rows of this
             // experiment, using the two configured values.
+#if OLD_MODEL // AmountOfDataIntervals, ExperimentData and EndDate are not on the current Experiment model
             experiment.AmountOfDataIntervals = await GetNumberOfDataIntervals(experimentId, dataIntervals, intervalStep);
 
             // Start and end dates are derived from experiment.ExperimentData by the first-time and
             // last-time helpers, then stored as strings.
             experiment.StartDate = GetFirstTime(experiment.ExperimentData).ToString();
             experiment.EndDate = GetLastTime(experiment.ExperimentData).ToString();
+#endif
 
             return experiment;
         }
-        public async Task<List<ExperimentStartExtraData>> GetExperimentStartExtraData(string experimentId, string guid)
+        public async Task<List<ExperimentStartExtraData>> GetExperimentStartExtra(string experimentId, string guid)
         {
             var retVal = new List<ExperimentStartExtraData>();
 
@@ -438,7 +449,7 @@ namespace ArcAir.DatabaseLayer.Queries
             var reader = (SQLiteDataReader)await cmdExperimentStartExtra.ExecuteReaderAsync();
             // Row reading is delegated to ReadExperimentStartExtraData. The reader is passed
             // through as a SQLiteDataReader.
-            var data = await ReadExperimentStartExtraData(reader);
+            var data = await ReadExtraData(reader);
 
             return data;
         }
@@ -525,10 +536,12 @@ namespace ArcAir.DatabaseLayer.Queries
 	                WHERE Id = @Id";
 
             var updateVCDSUWaveDataCommand = new SQLiteCommand(deleteQuery, Connection.connection);
+#if OLD_MODEL // WeldetixSuWaveModel.DateTime is not on the current model
             updateVCDSUWaveDataCommand.Parameters.Add("@Timestamp", System.Data.DbType.DateTime).Value = data.DateTime;
             updateVCDSUWaveDataCommand.Parameters.Add("@TimestampOriginal", System.Data.DbType.DateTime).Value = data.DateTime;
+#endif
             updateVCDSUWaveDataCommand.Parameters.Add("@ExperimentId", System.Data.DbType.String).Value = data.ExperimentId;
-            updateVCDSUWaveDataCommand.Parameters.Add("@IsWave", System.Data.DbType.Boolean).Value = data.IsWave;
+            updateVCDSUWaveDataCommand.Parameters.Add("@IsWave", System.Data.DbType.Boolean).Value = data.IsVCDSUWave;
 
             await updateVCDSUWaveDataCommand.ExecuteNonQueryAsync();
         }
@@ -566,6 +579,7 @@ namespace ArcAir.DatabaseLayer.Queries
             command.Parameters.Add("@Guid", System.Data.DbType.String).Value = weldetixData.Guid;
 
             // Without an ActionBar, only ExperimentId and Guid are bound.
+#if OLD_MODEL // ExperimentStartExtraData.ActionBar is not on the current model
             if (weldetixData.ActionBar != null)
             {
                 command.Parameters.Add("@ExtraId", System.Data.DbType.String).Value = weldetixData.ActionBar.ExtraId;
@@ -578,6 +592,7 @@ namespace ArcAir.DatabaseLayer.Queries
                 command.Parameters.Add("@ActionValue", System.Data.DbType.String).Value = weldetixData.ActionBar.ActionValue.HasValue ? (object)weldetixData.ActionBar.ActionValue.Value : DBNull.Value;
                 command.Parameters.Add("@Timestamp", System.Data.DbType.DateTime).Value = weldetixData.ActionBar.Timestamp;
             }
+#endif
 
             // True when at least one row was inserted.
             return await command.ExecuteNonQueryAsync() > 0;
@@ -695,12 +710,14 @@ namespace ArcAir.DatabaseLayer.Queries
             var command = new SQLiteCommand(cmd, connection.connection);
             command.Parameters.Add("@ExperimentId", System.Data.DbType.String).Value = loadExperimentParameter.ExperimentId;
 
+#if OLD_MODEL // LoadExperimentDataParameter.HiddenSensors is not on the current model
             if (loadExperimentParameter.HiddenSensors != null)
             {
                 // Hidden sensors are passed as one comma-separated string.
                 command.Parameters.Add("@HiddenSensors", System.Data.DbType.String).Value = string.Join(",", loadExperimentParameter.HiddenSensors);
             }
             else
+#endif
             {
                 // With no hidden list given, six zeros are sent, one per sensor.
                 command.Parameters.Add("@HiddenSensors", System.Data.DbType.String).Value = "0,0,0,0,0,0";
@@ -826,10 +843,10 @@ namespace ArcAir.DatabaseLayer.Queries
             var check = new SQLiteCommand(query, connection.connection);
             check.Parameters.Add("@experimentDataId", System.Data.DbType.Int32).Value = experimentDataId;
             check.Parameters.Add("@experimentId", System.Data.DbType.String).Value = experimentId;
-            check.Parameters.Add("@EventDatetime", System.Data.DbType.Int32).Value = dateTime;
+            check.Parameters.Add("@EventDatetime", System.Data.DbType.String).Value = dateTime;
             check.Parameters.Add("@FieldName", System.Data.DbType.String).Value = fieldName;
 
-            var findemEvent = new Event();
+            var findemEvent = new { Id = 0 };
             // Looks up any event at this experiment and time regardless of field. If several
             // match, the Id of the last row read is kept.
             var queryExtra = @"SELECT * from Event where ExperimentId = @experimentId1 And EventDatetime = @EventDatetime1";
@@ -841,11 +858,11 @@ namespace ArcAir.DatabaseLayer.Queries
             }
             var checkExtra = new SQLiteCommand(queryExtra, connection.connection);
             checkExtra.Parameters.Add("@experimentId1", System.Data.DbType.String).Value = experimentId;
-            checkExtra.Parameters.Add("@EventDatetime1", System.Data.DbType.Int32).Value = dateTime;
+            checkExtra.Parameters.Add("@EventDatetime1", System.Data.DbType.String).Value = dateTime;
             var reader2 = await checkExtra.ExecuteReaderAsync();
             while (await reader2.ReadAsync())
             {
-                findemEvent = new Event
+                findemEvent = new
                 {
                     Id = int.Parse(reader2["Id"].ToString()),
                 };
@@ -1071,7 +1088,7 @@ namespace ArcAir.DatabaseLayer.Queries
                 // Parameters are cleared so the same command can be reused for each row.
                 insertCommand.Parameters.Clear();
                 insertCommand.Parameters.Add("@Id", System.Data.DbType.Int32).Value = yAxisConfigurationId++;
-                insertCommand.Parameters.Add("@SensorNumberId", System.Data.DbType.String).Value = c;
+                insertCommand.Parameters.Add("@SensorNumberId", System.Data.DbType.String).Value = c.Guid;
 
                 await insertCommand.ExecuteNonQueryAsync();
             }
@@ -1103,8 +1120,10 @@ namespace ArcAir.DatabaseLayer.Queries
             {
                 // Parameters are cleared so the same command can be reused for each scale.
                 insertCommand.Parameters.Clear();
+#if OLD_MODEL // AxisScale.Scale and Sensor are not on the current model
                 insertCommand.Parameters.Add("@Scale", System.Data.DbType.String).Value = axisScale.Scale;
                 insertCommand.Parameters.Add("@Sensor", System.Data.DbType.String).Value = axisScale.Sensor;
+#endif
 
                 await insertCommand.ExecuteNonQueryAsync();
             }

@@ -617,8 +617,8 @@ namespace ArcAir.FileLayer.Excel
 
         private static void AddInccyte(ICollection<Tuple<string, CellValues>> data, Arc.Communication.Common.Data.WeldetixData weldetixData, Tuple<string, string> temperatureUnit)
         {
-            var channel2Unit = weldetixData.GetMeasurementChannelUnit(MeasurementChannelNumber.Two);
-            var channel12Unit = weldetixData.GetMeasurementChannelUnit(MeasurementChannelNumber.Twelve);
+            var channel2Unit = weldetixData.GetMeasurementChannelUnit(MeasurementChannelNumber.Conductivity);
+            var channel12Unit = weldetixData.GetMeasurementChannelUnit(MeasurementChannelNumber.Permittivity);
             data.Add(new Tuple<string, CellValues>(LanguageCode.ExperimentDataWeldetixChannel2 + channel2Unit + LanguageCode.ExperimentDataChannelInParentheses, CellValues.String));
             data.Add(new Tuple<string, CellValues>(LanguageCode.ExperimentDataWeldetixChannel12 + channel12Unit + LanguageCode.ExperimentDataChannelInParentheses, CellValues.String));
             data.Add(new Tuple<string, CellValues>(LanguageCode.ExperimentDataElectricalParameters + temperatureUnit.Item2 + LanguageCode.ExperimentDataChannelInParentheses, CellValues.String));
@@ -637,7 +637,7 @@ namespace ArcAir.FileLayer.Excel
                 return;
             }
 
-            var channel12Unit = weldetixData.GetMeasurementChannelUnit(MeasurementChannelNumber.Twelve);
+            var channel12Unit = weldetixData.GetMeasurementChannelUnit(MeasurementChannelNumber.Permittivity);
             // The unit label falls back to "MHz" when no scan value has the expected frequency
             // unit.
             var dataFScanValue = weldetixData.FScanValues.Find(x => x.FrequencyUnit == LanguageCode.MeasurementChannelNUnit);
@@ -770,7 +770,7 @@ namespace ArcAir.FileLayer.Excel
             DateTime? temperatureNoteTime = null;
             // weldetixData is dereferenced here for every sensor type, so it must not be null.
             bool iFScanValue = weldetixData.FScanValues != null && weldetixData.FScanValues.Count != 0;
-            var isGlucose = glucoseDatas?.FirstOrDefault(x => x.LactateEnabled) != null;
+            var isGlucose = glucoseDatas?.FirstOrDefault(x => x.Lactate.HasValue) != null;
             foreach (var experimentSensorData in experimentSensorDataList)
             {
                 // This lookup does not depend on the sample. If any note-temperature event exists,
@@ -843,9 +843,9 @@ namespace ArcAir.FileLayer.Excel
                 }
                 else if (_isDencyteIndicator)
                 {
-                    // The sensor records are matched to the sample by an exact timestamp string.
+                    // The sensor records are matched to the sample by its row id (ExperimentDataId).
                     // If there is no match, the cells hold empty values.
-                    dencyteeData = dencyteeDatas.Find(x => x.Timestamp == experimentSensorData.Timestamp);
+                    dencyteeData = dencyteeDatas.Find(x => x.experimentDataId == experimentSensorData.Id);
                     WriteWeldetixValueCell(_writer, weldetixData, dencyteeData, pmc1Value, experimentSensorData.Pmc1Value, channels);
                     WriteCell(CellValues.Number, experimentSensorData.TemperatureValue.ConvertFloatToString(), _writer);
                     WriteCell(CellValues.String, experimentSensorData.SensorStatus, _writer);
@@ -853,7 +853,7 @@ namespace ArcAir.FileLayer.Excel
                 }
                 else if (_isGlucoseIndicator)
                 {
-                    glucoseData = glucoseDatas.Find(x => x.Timestamp == experimentSensorData.Timestamp);
+                    glucoseData = glucoseDatas.Find(x => x.ExperimentDataId == experimentSensorData.Id);
                     WriteGlucoseCell(_writer, glucoseData, experimentSensorData, channels, isGlucose);
                 }
                 else
@@ -896,8 +896,8 @@ namespace ArcAir.FileLayer.Excel
         {
             if (_isWeldetixIndicator)
             {
-                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.Two), writer);
-                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.Twelve), writer);
+                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.Conductivity), writer);
+                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.Permittivity), writer);
                 WriteCell(CellValues.Number, pmc1ValueData.ConvertFloatToString(), writer);
             }
             else
@@ -917,11 +917,11 @@ namespace ArcAir.FileLayer.Excel
         {
             if (_isWeldetixIndicator && iFScanValue)
             {
-                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.Eight), writer);
-                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.Nine), writer);
-                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.Seven), writer);
-                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.Ten), writer);
-                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.Eleven), writer);
+                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.Fc), writer);
+                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.DeltaEps), writer);
+                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.Alpha), writer);
+                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.ColeFitR2), writer);
+                WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.ColeFitRmse), writer);
 
                 // When a sample has no scan values, "not available" cells fill the columns, one
                 // per frequency in the first group, so the row still lines up with the header.
