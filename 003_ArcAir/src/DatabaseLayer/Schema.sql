@@ -86,9 +86,9 @@ CREATE TABLE measurement (
 CREATE TABLE Experiment (
     Id TEXT PRIMARY KEY, Name TEXT, BatchName TEXT, SamplingTime INTEGER, TemperatureSensor TEXT, StartDate TEXT,
     AutoScale INTEGER, Active INTEGER, ExportPath TEXT, DataLogin INTEGER, SortOrder INTEGER, ScaleStartX REAL,
-    ScaleEndX REAL, Comment TEXT, AutomationProtocol TEXT,
+    ScaleEndX REAL, Comment TEXT, AutomationProtocol TEXT, CreatedAt TEXT, FinishedAt TEXT, IsActive INTEGER,
     -- The start extra data is inserted INTO EXPERIMENT, which is this table (names ignore case); the trigger
-    -- below moves such a row (it has no Id) to ExperimentStartExtraData.
+    -- below moves such a row to ExperimentStartExtraData.
     EXPERIMENT_ID TEXT, CELL_FACTOR REAL, CELL_TYPE_MODE TEXT, SERIAL_NO TEXT, F_HIGH_UNIT TEXT, F_HIGH_VALUE REAL, FC_UNIT TEXT,
     FC_VALUE REAL, MOVING_AVERAGE INTEGER, OFFSET REAL, FIRW_VER TEXT, CONN_TYPE TEXT, CORRECT_MODEL TEXT, CHKSUM_VAL TEXT,
     CORRECT_MODEL_CREATION_DATE DATETIME, WELDETIX_ADVANCED INTEGER, SENSOR_TYPE TEXT, GUID TEXT);
@@ -97,7 +97,7 @@ CREATE TABLE ExperimentStartExtraData (
     FcUnit TEXT, FcValue REAL, MovingAverage INTEGER, Offset REAL, FirmwareVersion TEXT, ConnectionType TEXT,
     CorrelationModel TEXT, ChecksumValue TEXT, CreationDateOfCorrelationModel DATETIME, IsWeldetixAdvanced INTEGER DEFAULT 0,
     SensorType TEXT);
-CREATE TRIGGER ExperimentStartExtraInsert AFTER INSERT ON Experiment WHEN NEW.Id IS NULL BEGIN
+CREATE TRIGGER ExperimentStartExtraInsert AFTER INSERT ON Experiment WHEN NEW.EXPERIMENT_ID IS NOT NULL BEGIN
     INSERT INTO ExperimentStartExtraData VALUES (NEW.EXPERIMENT_ID, NEW.GUID, NEW.CELL_FACTOR, NEW.CELL_TYPE_MODE, NEW.SERIAL_NO,
         NEW.F_HIGH_UNIT, NEW.F_HIGH_VALUE, NEW.FC_UNIT, NEW.FC_VALUE, NEW.MOVING_AVERAGE, NEW.OFFSET, NEW.FIRW_VER, NEW.CONN_TYPE,
         NEW.CORRECT_MODEL, NEW.CHKSUM_VAL, NEW.CORRECT_MODEL_CREATION_DATE, IFNULL(NEW.WELDETIX_ADVANCED, 0), NEW.SENSOR_TYPE);

@@ -20,11 +20,17 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         private readonly ExperimentQuery api;
 
         /// <summary>
+        /// The page calls these methods in parallel; each call holds the connection's gate.
+        /// </summary>
+        private readonly DatabaseConnection databaseConnection;
+
+        /// <summary>
         /// All methods share the one query object built here, so they all use the given connection.
         /// </summary>
         public ExperimentAccess(DatabaseConnection databaseConnection)
         {
             this.api = new ExperimentQuery(databaseConnection);
+            this.databaseConnection = databaseConnection;
         }
 
         private ExperimentQuery GetApi()
@@ -34,6 +40,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 
         public async Task<string> LoadExperimentsAsync()
         {
+            using var gate = databaseConnection.Lock();
             var experiments = await GetApi().GetExperimentList();
             var result = JsonConvert.SerializeObject(experiments);
             return result;
@@ -41,6 +48,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 
         public async Task<bool> SaveExperimentAsync(string experimentJson)
         {
+            using var gate = databaseConnection.Lock();
             // A JSON "null" yields a null Experiment, which is passed to SaveExperiment unchecked;
             // malformed JSON throws JsonReaderException here and nothing is saved.
             var experiment = JsonConvert.DeserializeObject<Experiment>(experimentJson);
@@ -51,12 +59,14 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 
         public async Task SaveExperimentDataAsync(string experimentDataJson)
         {
+            using var gate = databaseConnection.Lock();
             var experimentData = JsonConvert.DeserializeObject<ExperimentData>(experimentDataJson);
             await GetApi().SaveExperimentData(experimentData);
         }
 
         public async Task<string> GetEventsByExperimentIdAsync(string experimentId)
         {
+            using var gate = databaseConnection.Lock();
             var events = await GetApi().LoadExperimentEventAsync(experimentId);
             var result = JsonConvert.SerializeObject(events);
 
@@ -65,6 +75,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 
         public async Task<string> LoadSensorsByAsync(string experimentId)
         {
+            using var gate = databaseConnection.Lock();
             // The id must be a valid Guid string; new Guid throws FormatException on a malformed
             // value and ArgumentNullException on null, before any query runs.
             var sensorList = await GetApi().GetOnPredektionByDevice(new Guid(experimentId));
@@ -75,6 +86,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 
         public async Task<string> LoadExperimentDataAsync(string loadExperimentParameterJson)
         {
+            using var gate = databaseConnection.Lock();
             // Deserializes into the BusinessLogic parameter type, not a model, so the JSON keys
             // must match that type's properties; unmatched keys are ignored by Newtonsoft.
             var loadExperimentParameter = JsonConvert.DeserializeObject<BusinessLogic.Experiment.LoadExperimentDataParameter>(loadExperimentParameterJson);
@@ -86,17 +98,20 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 
         public async Task<int> GetExperimentDataIdAsync(string experimentId, string eventDatetime, string guid)
         {
+            using var gate = databaseConnection.Lock();
             int result = await GetApi().GetExperimentDataId(experimentId, eventDatetime, guid);
             return result;
         }
 
         public async Task<int> SaveEventsAsync(int? experimentDataId, string experimentId, string dateTime, string fieldName, double newValue)
         {
+            using var gate = databaseConnection.Lock();
             return await GetApi().SaveEvents(experimentDataId, experimentId, dateTime, fieldName, newValue);
         }
 
         public async Task<int> GetNumberOfDataIntervalsAsync(string experimentId, int  maxNumberOfDataPoints, int intervalStep)
         {
+            using var gate = databaseConnection.Lock();
             return await GetApi().GetNumberOfDataIntervals(experimentId, maxNumberOfDataPoints, intervalStep);
         }
 
@@ -106,11 +121,13 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         /// </summary>
         public async Task<string[]> ExportExperimentDataAsync(string experimentId, string softwareVersion, string userMode, IJavascriptCallback progress)
         {
+            using var gate = databaseConnection.Lock();
             return await GetApi().WriteToExcel(experimentId, progress, softwareVersion, userMode);
         }
 
         public async Task<bool> OpenExportFolderAsync(string experimentId)
         {
+            using var gate = databaseConnection.Lock();
             return await GetApi().OpenExperimentExport(experimentId);
         }
 
@@ -120,21 +137,25 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         /// </summary>
         public async Task<bool> openExportedFileAsync(string fullFileName)
         {
+            using var gate = databaseConnection.Lock();
             return await GetApi().OpenExportedFile(fullFileName);
         }
 
         public async Task SaveExperimentStatusAsync(string experimentId, bool active)
         {
+            using var gate = databaseConnection.Lock();
             await GetApi().ToggleActiveExperiment(experimentId, active);
         }
 
         public async Task DeleteExperimentAsync(string experimentId)
         {
+            using var gate = databaseConnection.Lock();
             await GetApi().DeleteExperiment(experimentId);
         }
 
         public async Task DeleteExperimentDataAsync(string experimentId)
         {
+            using var gate = databaseConnection.Lock();
             await GetApi().DeleteExperimentData(experimentId);
         }
 
@@ -144,18 +165,21 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         /// </summary>
         public async Task SaveNoteAsync(string temperatureSensor, string recordJson)
         {
+            using var gate = databaseConnection.Lock();
             var record = JsonConvert.DeserializeObject<ExperimentData>(recordJson);
             await GetApi().SaveNote(temperatureSensor, record);
         }
 
         public async Task<bool> SensorHasAttachedExperimentAsync(string guid)
         {
+            using var gate = databaseConnection.Lock();
             var sensorHasAttachedExperiment = await GetApi().SensorHasAttachedExperiment(guid);
             return sensorHasAttachedExperiment;
         }
 
         public async Task<string> GetAttachedExperimentsAsync(string guid)
         {
+            using var gate = databaseConnection.Lock();
             var experiments = await GetApi().GetAttachedExperiments(guid);
             var result = JsonConvert.SerializeObject(experiments);
 
@@ -168,12 +192,14 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         /// </summary>
         public async Task SaveYAxisConfigurationAsync(string configuration)
         {
+            using var gate = databaseConnection.Lock();
             var yAxisConfiguration = JsonConvert.DeserializeObject<YAxisConfiguration[]>(configuration);
             await GetApi().SaveYAxisConfiguration(yAxisConfiguration);
         }
 
         public async Task UpdateIsVCDSUWaveFlagAsync(string jsonData)
         {
+            using var gate = databaseConnection.Lock();
             // Deserializes into WeldetixSuWaveModel, so the page must send that model's fields.
             var cvdsuWaveModel = JsonConvert.DeserializeObject<Models.Experiments.WeldetixSuWaveModel>(jsonData);
             await GetApi().SaveWeldetixWave(cvdsuWaveModel);
@@ -185,18 +211,21 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         /// </summary>
         public async Task<List<Models.ExperimentStartExtraData>> GetExperimentStartExtraDataAsync(string experimentId, string guid)
         {
+            using var gate = databaseConnection.Lock();
             var weldetixData = await GetApi().GetExperimentStartExtraData(experimentId, guid);
             return weldetixData;
         }
 
         public async Task SaveExperimentStartExtraDataAsync(string weldetixDataJson)
         {
+            using var gate = databaseConnection.Lock();
             var weldetixData = JsonConvert.DeserializeObject<Models.ExperimentStartExtraData>(weldetixDataJson);
             await GetApi().SaveExperiment(weldetixData);
         }
 
         public async Task SaveAxesScaleAsync(string configuration)
         {
+            using var gate = databaseConnection.Lock();
             // Same array shape as the y-axis configuration: a single object throws, an empty array
             // is forwarded.
             var axesScale = JsonConvert.DeserializeObject<AxisScale[]>(configuration);
@@ -205,6 +234,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 
         public async Task SaveAutoScaleAsync(string experimentId, bool autoScale)
         {
+            using var gate = databaseConnection.Lock();
             await GetApi().SaveAutoScale(experimentId, autoScale);
         }
     }

@@ -144,7 +144,8 @@ WHERE {Experiments.GUID} = @{ExperimentsParams.GUID}";
             {
                 var used = true;
 
-                using (var selectConnection = this.Connection.SqliteConnection)
+                // The shared connection is only borrowed here: it is not disposed.
+                var selectConnection = this.Connection.SqliteConnection;
                 {
                     string command = $"SELECT COUNT(1) FROM {Experiments.TABLE_NAME} WHERE {Experiments.AUTOMATION_PROTOCOL}=@{ExperimentsParams.AUTOMATION_PROTOCOL}";
                     var selectCommand = new SQLiteCommand(command, selectConnection);

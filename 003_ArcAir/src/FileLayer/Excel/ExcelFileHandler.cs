@@ -215,11 +215,12 @@ namespace ArcAir.FileLayer.Excel
                 {
                     listAttributes.Add(new OpenXmlAttribute(LanguageCode.SpreadsheetStyleIdLb, null, LanguageCode.AttributeValueStyle1));
                     listAttributes.Add(new OpenXmlAttribute(LanguageCode.SpreadsheetTypeLb, null, LanguageCode.SpreadsheetCellValueDateLb));
-                    writer.WriteStartElement(new Cell(), listAttributes);
                     // The date string is parsed, converted to UTC and stored as an OLE Automation
                     // serial. For example, noon on 1 January 2000 becomes 36526.5. Whether the
-                    // shown time moves depends on the Kind that ToDateTime returns.
+                    // shown time moves depends on the Kind that ToDateTime returns. It is parsed
+                    // before the cell is opened, so a value that does not parse leaves no open cell.
                     var date = value.ToDateTime();
+                    writer.WriteStartElement(new Cell(), listAttributes);
                     date = date.ToUniversalTime();
                     writer.WriteElement(new CellValue(date.ToOADate()));
                     writer.WriteEndElement();

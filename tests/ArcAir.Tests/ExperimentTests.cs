@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Arc.Communication.Common.Data;
+using ArcAir.BusinessLogic;
+using ArcAir.DatabaseLayer;
+using ArcAir.DatabaseLayer.DatabaseAccess;
+using ArcAir.Models;
+using CefSharp;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace ArcAir.Tests
+{
+    // The bound "ExperimentAccess" on a template opened as MainWindow opens it.
+    [Collection("Global")]
+    public class ExperimentTests : IDisposable
+    {
+        private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ArcAirExp" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly DatabaseConnection connection = new DatabaseConnection();
+        private readonly ExperimentAccess access;
+
+        public ExperimentTests()
+        {
+            var service = new DatabaseService(connection);
+            service.SaveDatabasePaths(Path.Combine(dir, "template.sqlite"));
+            service.OpenDb(string.Empty, true);
+            access = new ExperimentAccess(connection);
+        }
+
+        public void Dispose()
+        {
+            connection.Close();
+            SQLiteConnection.ClearAllPools();
+            Directory.Delete(dir, true);
+        }
+
+        private sealed class Progress : IJavascriptCallback
+        {
+            public List<object> Values { get; } = new List<object>();
+            public bool IsDisposed => false;
+            public bool CanExecute => true;
+            public Task<JavascriptResponse> ExecuteAsync(params object[] parms)
+            {
+                Values.AddRange(parms);
+                return Task.FromResult(new JavascriptResponse { Success = true });
+            }
+            public void Dispose() { }
+        }
+
+        private static List<string[]> Rows(SpreadsheetDocument document, string sheetName)
+        {
+            var sheet = document.WorkbookPart.Workbook.Descendants<Sheet>().Single(s => s.Name == sheetName);
+            var part = (WorksheetPart)document.WorkbookPart.GetPartById(sheet.Id);
+            return part.Worksheet.Descendants<Row>().Select(r => r.Elements<Cell>().Select(c => c.CellValue?.Text).ToArray()).ToList();
+        }
+
+        [Fact]
+        public async Task ExperimentIsCreatedFilledListedExportedAndDeleted()
+        {
+            string weldetix = Guid.NewGuid().ToString(), glucose = Guid.NewGuid().ToString(), id = Guid.NewGuid().ToString();
+            // The sensor registry is the page's (written through DbConnectionService).
+            foreach (var (guid, mp, type) in new[] { (weldetix, "MP1", "Weldetix"), (glucose, "MP2", "Glucose") })
+            {
+                var insert = new SQLiteCommand("INSERT INTO Sensor (Guid, MeasuringPoint, Pmc1Name) VALUES (@g, @m, @t)", connection.SqliteConnection);
+                insert.Parameters.AddWithValue("@g", guid); insert.Parameters.AddWithValue("@m", mp); insert.Parameters.AddWithValue("@t", type);
+                insert.ExecuteNonQuery();
+            }
+
+            Assert.True(await access.SaveExperimentAsync(JsonConvert.SerializeObject(new Experiment
+            {
+                Id = Guid.Parse(id), Name = "Run 1", BatchName = "Batch 7", SamplingTime = 5, StartDate = new DateTime(2026, 1, 2, 10, 0, 0),
+                Active = true, ExportPath = dir, Comment = "first",
+                Sensors = new List<Sensor> { new Sensor { Guid = weldetix }, new Sensor { Guid = glucose } },
+                SensorOrder = new List<SensorPosition> { new SensorPosition { Position = 2, Guid = weldetix }, new SensorPosition { Position = 1, Guid = glucose } },
+            })));
+            await access.SaveExperimentStartExtraDataAsync(JsonConvert.SerializeObject(new ExperimentStartExtraData
+            {
+                ExperimentId = id, Guid = weldetix, SerialNumber = "SN-42", Offset = 0.5f, SensorType = FileLayer.Excel.SensorType.WeldetixSensor,
+            }));
+            Assert.Equal("SN-42", (await access.GetExperimentStartExtraDataAsync(id, weldetix)).Single().SerialNumber);
+
+            var record = new ExperimentData
+            {
+                ExperimentId = Guid.Parse(id), Timestamp = "2026-01-02 10:00:05",
+                MeasuringPointSensor1 = "MP1", GuidSensor1 = weldetix, Pmc1NameSensor1 = "Weldetix", Pmc1ValueSensor1 = 1.5f, TemperatureSensor1 = 21.5f,
+                WeldetixDataSensor1 = new WeldetixData
+                {
+                    FrequencyUnit = "MHz",
+                    MeasurementChannels = new List<MeasurementChannel> { new MeasurementChannel { ChannelNumber = 2, Name = "Cond", Value = 3.25, Unit = "mS/cm" } },
+                    FScanValues = new List<FScanValue> { new FScanValue { Frequency = 0.3, Permittivity = 7.5, Conductivity = 3.25 } },
+                },
+                DencyteeDataSensor1 = new DencyteeData { TransmissionValue = 0.8f, TransmissionUnit = "%" },
+                MeasuringPointSensor2 = "MP2", GuidSensor2 = glucose, Pmc1NameSensor2 = "Glucose", Pmc1ValueSensor2 = 4.5f,
+                GlucoseDataSensor2 = new GlucoseData { S1Value = 11.25f, ATRUnit = "mV" },
+                Events = new List<Event>
+                {
+                    new Event { Guid = weldetix, EventName = "Condition", EventTime = new DateTime(2026, 1, 2, 10, 0, 5), EventValue = 1 },
+                    new Event { Guid = glucose, EventName = "Revision", EventTime = new DateTime(2026, 1, 2, 10, 0, 6), EventValue = 2 },
+                },
+            };
+            await access.SaveExperimentDataAsync(JsonConvert.SerializeObject(record));
+            await access.SaveNoteAsync("SID1", JsonConvert.SerializeObject(record));
+            Assert.True(await access.GetExperimentDataIdAsync(id, record.Timestamp, weldetix) > 0);
+            Assert.Equal(1, await access.GetNumberOfDataIntervalsAsync(id, 100, 10));
+            Assert.Equal(new[] { "Condition", "Revision" }, JArray.Parse(await access.GetEventsByExperimentIdAsync(id)).Select(e => (string)e["eventName"]));
+
+            await access.SaveExperimentStatusAsync(id, false);
+            await access.SaveAutoScaleAsync(id, true);
+            await access.SaveAxesScaleAsync(JsonConvert.SerializeObject(new[] { new AxisScale { ExperimentId = Guid.Parse(id), IsTimeAxis = true, ScaleStart = 1, ScaleEnd = 9 } }));
+            await access.SaveYAxisConfigurationAsync(JsonConvert.SerializeObject(new[] { new YAxisConfiguration { ExperimentId = Guid.Parse(id), Guid = weldetix } }));
+            await access.UpdateIsVCDSUWaveFlagAsync(JsonConvert.SerializeObject(new Models.Experiments.WeldetixSuWaveModel { ExperimentId = id, Guid = weldetix, IsVCDSUWave = true }));
+            var listed = JsonConvert.DeserializeObject<List<Experiment>>(await access.LoadExperimentsAsync()).Single();
+            Assert.Equal(("Batch 7", false, true, 9f), (listed.BatchName, listed.Active, listed.AutoScale, listed.ScaleEndX));
+            Assert.Equal(new[] { glucose, weldetix }, listed.SensorOrder.Select(p => p.Guid));
+            Assert.Equal(new[] { "MP2", "MP1" }, listed.Sensors.Select(s => s.MeasuringPoint));
+            Assert.True(listed.Sensors[1].IsVCDSUWave);
+            Assert.True(await access.SensorHasAttachedExperimentAsync(weldetix));
+
+            var progress = new Progress();
+            var result = await access.ExportExperimentDataAsync(id, "9.1", "Expert", progress);
+            Assert.Equal("ExportFinished", result[0]);
+            Assert.Contains("100", progress.Values);
+            using (var document = SpreadsheetDocument.Open(result[1], false))
+            {
+                var weldetixRows = Rows(document, "MP1");
+                Assert.Contains(weldetixRows, r => r.SequenceEqual(new[] { "Name", "Batch 7" }));
+                Assert.Contains(weldetixRows, r => r.SequenceEqual(new[] { "Serial number", "SN-42" }));
+                var data = weldetixRows.Last(r => r.Contains("1.5"));
+                Assert.Contains("3.25", data);
+                Assert.Contains("21.5", data);
+                Assert.Contains("7.5", data);
+                Assert.Equal(record.Timestamp, data.Last()); // the note SaveNote marked
+                Assert.Contains(weldetixRows, r => r.Contains("Condition"));
+                Assert.Contains(Rows(document, "MP2"), r => r.Contains("11.25"));
+            }
+
+            await access.DeleteExperimentAsync(id);
+            Assert.Equal("[]", await access.LoadExperimentsAsync());
+            Assert.False(await access.SensorHasAttachedExperimentAsync(weldetix));
+        }
+
+        [Fact]
+        public async Task UnknownExperimentLoadsAsAnEmptyExperiment()
+        {
+            var unknown = Guid.NewGuid().ToString();
+
+            Assert.Equal("[]", await access.LoadSensorsByAsync(unknown));
+            Assert.Empty(await access.GetExperimentStartExtraDataAsync(unknown, unknown));
+            // LoadExperimentById gives a new Experiment without export path: the export reports an error, opening fails.
+            Assert.Equal(new[] { "ExportError", null }, await access.ExportExperimentDataAsync(unknown, "9.1", "Expert", new Progress()));
+            Assert.False(await access.OpenExportFolderAsync(unknown));
+            await Assert.ThrowsAsync<FormatException>(() => access.LoadSensorsByAsync("no guid"));
+        }
+    }
+}
