@@ -68,7 +68,7 @@ namespace ArcAir.Tests
             // The sensor registry is the page's (written through DbConnectionService).
             foreach (var (guid, mp, type) in new[] { (weldetix, "MP1", "Weldetix"), (glucose, "MP2", "Glucose") })
             {
-                var insert = new SQLiteCommand("INSERT INTO Sensor (Guid, MeasuringPoint, Pmc1Name) VALUES (@g, @m, @t)", connection.SqliteConnection);
+                var insert = new SQLiteCommand("INSERT INTO Sensor (Guid, MeasuringPoint, Pmc1Name, Pmc1Max) VALUES (@g, @m, @t, 100)", connection.SqliteConnection);
                 insert.Parameters.AddWithValue("@g", guid); insert.Parameters.AddWithValue("@m", mp); insert.Parameters.AddWithValue("@t", type);
                 insert.ExecuteNonQuery();
             }
@@ -121,6 +121,7 @@ namespace ArcAir.Tests
             Assert.Equal(new[] { glucose, weldetix }, listed.SensorOrder.Select(p => p.Guid));
             Assert.Equal(new[] { "MP2", "MP1" }, listed.Sensors.Select(s => s.MeasuringPoint));
             Assert.True(listed.Sensors[1].IsVCDSUWave);
+            Assert.Equal(100f, listed.Sensors[1].Pmc1Max);
             Assert.True(await access.SensorHasAttachedExperimentAsync(weldetix));
 
             var progress = new Progress();
