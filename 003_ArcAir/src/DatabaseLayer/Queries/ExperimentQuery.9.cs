@@ -139,11 +139,11 @@ namespace ArcAir.DatabaseLayer.Queries
         }
 
         /// <summary>
-        /// The data query with every intervalStep-th row of it.
+        /// The data query with every @IntervalStep-th row of it (the caller binds @IntervalStep).
         /// </summary>
         private string LoadExperimentData(string query, int intervalStep)
         {
-            return $"SELECT * FROM (SELECT *, ROW_NUMBER() OVER () AS RowNumber FROM ({query})) WHERE (RowNumber - 1) % {intervalStep} = 0";
+            return $"SELECT * FROM (SELECT *, ROW_NUMBER() OVER () AS RowNumber FROM ({query})) WHERE (RowNumber - 1) % @IntervalStep = 0";
         }
 
         public async Task<List<SensorPosition>> GetSensorOrder(Guid experimentId)

@@ -709,6 +709,7 @@ namespace ArcAir.DatabaseLayer.Queries
 
             var command = new SQLiteCommand(cmd, connection.connection);
             command.Parameters.Add("@ExperimentId", System.Data.DbType.String).Value = loadExperimentParameter.ExperimentId;
+            command.Parameters.Add("@IntervalStep", System.Data.DbType.Int32).Value = loadExperimentParameter.IntervalStep;
 
 #if OLD_MODEL // LoadExperimentDataParameter.HiddenSensors is not on the current model
             if (loadExperimentParameter.HiddenSensors != null)
