@@ -2,7 +2,7 @@ using Arc.Common.Enums;
 using Arc.Common.Exceptions;
 using Arc.Common.Interfaces;
 using Arc.Communication.Common;
-using Arc.Communication.Common.Fw;
+using Arc.Communication.Common.EventArgs;
 using Arc.Communication.Common.Interfaces;
 using Arc.Communication.Common.StateMachines;
 using ArcAir.BusinessLogic;

@@ -1,29 +1,18 @@
 using System;
-using System.ComponentModel;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Arc.Common.Util;
 using ArcAir.BusinessLogic;
 using ArcAir.Common;
 using ArcAir.DatabaseLayer;
 using ArcAir.DatabaseLayer.DatabaseAccess;
+using ArcAir.Logging;
 using Newtonsoft.Json.Linq;
 using Xunit;
-
-namespace ArcAir
-{
-    /// <summary>
-    /// Test double of the window for CefDbConnection, which calls it only on a disk I/O error.
-    /// </summary>
-    public class MainWindow
-    {
-        public void ShutdownOnDbError(object sender, CancelEventArgs e)
-        {
-        }
-    }
-}
 
 namespace ArcAir.Tests
 {
@@ -110,17 +99,27 @@ namespace ArcAir.Tests
             Assert.True(service.ValidateSchema(Db("a(1).sqlite")));
         }
 
+        // CefDbConnection's constructor and its update take the WPF window, which does not load here: the object is
+        // made without the constructor, with the two fields the constructor sets, and UpdateAsync is not called.
+        private static CefDbConnection Cef(DatabaseConnection connection)
+        {
+            var cef = (CefDbConnection)RuntimeHelpers.GetUninitializedObject(typeof(CefDbConnection));
+            typeof(CefDbConnection).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cef, connection);
+            typeof(CefDbConnection).GetField("_logger", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cef, LoggingFactory.Instance.GetLoggingAdapter(typeof(CefDbConnection)));
+            return cef;
+        }
+
         [Fact]
         public async Task RawSqlRoundTripsThroughCefDbConnection()
         {
             var connection = new DatabaseConnection();
-            var cef = new CefDbConnection(connection, null);
+            var cef = Cef(connection);
             Assert.Equal(string.Empty, await cef.QueryAsync("SELECT * FROM Rs485Devices"));
 
             new DatabaseService(connection).OpenDb(Db("raw.sqlite"), false);
             Assert.Equal(1, await cef.InsertAsync("INSERT INTO Rs485Devices (ManufacturerName) VALUES ('FTDI')", false));
             Assert.Equal(2, await cef.InsertAsync("INSERT INTO Rs485Devices (ManufacturerName) VALUES ('Prolific')", true));
-            Assert.Equal(1, await cef.UpdateAsync("UPDATE Rs485Devices SET ProductName = 'USB' WHERE Id = 2"));
+            await cef.ExecuteSqlScriptsAsync("[\"UPDATE Rs485Devices SET ProductName = 'USB' WHERE Id = 2\"]");
             Assert.Equal(1, await cef.DeleteAsync("DELETE FROM Rs485Devices WHERE Id = 1"));
             await cef.ExecuteSqlScriptsAsync("[\"UPDATE Rs485Devices SET IsDefault = 1\", \"INSERT INTO Rs485Devices (Id, ManufacturerName) VALUES (5, 'X')\"]");
 
@@ -134,7 +133,7 @@ namespace ArcAir.Tests
         public async Task DeviceDataLoadsLinkSensorsWithInstrumentsAndSaveFailsOnSqlite()
         {
             var (connection, _) = Open(Db("device.sqlite"));
-            await new CefDbConnection(connection, null).ExecuteSqlScriptsAsync("[\"INSERT INTO link_sensor VALUES ('LS1')\", \"INSERT INTO link_sensor VALUES ('LS2')\"," +
+            await Cef(connection).ExecuteSqlScriptsAsync("[\"INSERT INTO link_sensor VALUES ('LS1')\", \"INSERT INTO link_sensor VALUES ('LS2')\"," +
                 "\"INSERT INTO instrument VALUES ('LS1', 0, 'U1', 1, 0.5, 2, 'm/s')\", \"INSERT INTO instrument VALUES ('LS1', 1, NULL, 2, 0, 1, 'cfm')\"]");
             var devices = new DeviceDataAccess(connection);
 

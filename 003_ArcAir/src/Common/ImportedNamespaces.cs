@@ -15,10 +15,10 @@ namespace Arc.Common.Enums
 {
 }
 
-namespace Arc.Common.Exceptions
+namespace Arc.Communication.Common.StateMachines
 {
 }
 
-namespace Arc.Communication.Common.StateMachines
+namespace Arc.Communication.Common.EventArgs
 {
 }
