@@ -74,7 +74,7 @@ namespace Arc.Communication.Uwp.Fw
                 string currentFirmwareVersionString = sensorFirmwareVersionResult.Item2.ByteArrayFromModbusRegisterToEncodedString(0, 16);
                 sensorFirmwareUpdateResult.PreviousFirmwareVersion = currentFirmwareVersionString;
                 _logger.Information("[FwUpdate] Reading firmware version result: " + currentFirmwareVersionString);
-                if (!_operatorLevelToPassword.Values.Any(((string fwType) => fwType.Equals(currentFirmwareVersionString))))
+                if (!_fwTypeToSpecialFunction.Keys.Any(((string fwType) => fwType.Equals(currentFirmwareVersionString))))
                 {
                     _logger.Information(LoggerStrings.StepFwUpdateManualSudUpdateInProgress);
                     return new SensorFirmwareUpdateResult(72);
