@@ -49,15 +49,16 @@ namespace Arc.Communication.Common
         public static float ByteArrayToFloat(this byte[] data, int start) => BitConverter.ToSingle(BigEndian(data, start, 4), 0);
 
         /// <summary>
-        /// Swaps the 16-bit words of each 32-bit value in data[start..start+length) (Modbus word order).
+        /// Swaps the 16-bit words of each 32-bit value in data[start..start+length) (Modbus word order); a copy of
+        /// the whole array, the bytes outside that range as they are (SensorFwUpdater reads the swapped range in place).
         /// </summary>
         public static byte[] ExchangeByteArrayPairwise(this byte[] data, int start, int length)
         {
-            var result = new byte[length];
+            var result = (byte[])data.Clone();
             for (int i = 0; i < length; i++)
             {
                 int word = (i / 2) % 2 == 0 ? i + 2 : i - 2;
-                result[i] = data[start + (word < length ? word : i)];
+                result[start + i] = data[start + (word < length ? word : i)];
             }
             return result;
         }

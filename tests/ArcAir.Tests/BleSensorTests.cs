@@ -26,7 +26,7 @@ namespace ArcAir.Tests
     /// simulated Bluetooth radio.
     /// </summary>
     [Collection("Global")]
-    public class BleSensorTests : IDisposable
+    public partial class BleSensorTests : IDisposable
     {
         private const ulong ExtendedAddress = 0xC0FFEE000001, LegacyAddress = 0xC0FFEE000002;
 

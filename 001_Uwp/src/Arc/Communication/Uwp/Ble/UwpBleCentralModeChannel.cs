@@ -7,6 +7,7 @@ using Arc.Communication.Common;
 using Arc.Communication.Common.Data;
 using Arc.Communication.Common.Enums;
 using Arc.Communication.Common.Interfaces;
+using Arc.Communication.Uwp.Fw;
 using Arc.Communication.Uwp.Interface;
 using Arc.Communication.Uwp.Watchers;
 
@@ -225,18 +226,38 @@ namespace Arc.Communication.Uwp.Ble
 
         #region ISensorFirmwareUpdater
 
-        /// <summary>
-        /// The BLE firmware update (SensorFwUpdater) is not joined to the channel yet.
-        /// </summary>
         public int ValidateSensorFwFile(SensorScanMode scanMode, SensorScanData sensor, string path, uint opLevel, uint opLevelPwd)
         {
-            return (int)CommunicationExitStatus.eArcDev_notSupported;
+            return ExecuteFwOperation(true, sensor, path, opLevel, opLevelPwd, null).Result;
         }
 
         public SensorFirmwareUpdateResult UpdateSensorFw(SensorScanMode scanMode, SensorScanData sensor, string path, uint opLevel, uint opLevelPwd,
             ProgressCallback progressCallback)
         {
-            return new SensorFirmwareUpdateResult((int)CommunicationExitStatus.eArcDev_notSupported);
+            return ExecuteFwOperation(false, sensor, path, opLevel, opLevelPwd, progressCallback);
+        }
+
+        /// <summary>
+        /// Runs SensorFwUpdater (validate only, or flash) on a sensor that is not connected; operator level 1 or 2
+        /// is sent as OP1 or OP2.
+        /// </summary>
+        private SensorFirmwareUpdateResult ExecuteFwOperation(bool onlyValidate, SensorScanData sensor, string path, uint opLevel, uint opLevelPwd,
+            ProgressCallback progressCallback)
+        {
+            var bleSensor = FindSensor(sensor);
+            if (bleSensor == null)
+            {
+                return new SensorFirmwareUpdateResult(BLE_ERROR_DEVICE_NOT_FOUND);
+            }
+
+            var result = OperatorLevelUtils.ConvertOpLevel(opLevel, out var operatorLevel);
+            if (result != 0)
+            {
+                return new SensorFirmwareUpdateResult(result);
+            }
+
+            var updater = new SensorFwUpdater(bleSensor, new FwFileHandler(), _loggingFactory);
+            return Task.Run(() => updater.ExecuteFwOperation(onlyValidate, path, operatorLevel, opLevelPwd, progressCallback)).GetAwaiter().GetResult();
         }
 
         #endregion
