@@ -12,7 +12,7 @@ namespace ArcComLibDotNet
     {
         public delegate void ProgressCallback(uint percentage);
 
-        public enum EArcWiType { Unknown, SZ1G, SZ2G, BT1G, BT2G, AutoDetection, SDS_011 }
+        public enum EArcWiType { SDS_011 }
 
         private VirtualComPort _port;
         private ComPortSettings _settings;

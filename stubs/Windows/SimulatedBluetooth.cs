@@ -61,22 +61,18 @@ namespace Windows.Devices.Bluetooth.Simulation
         private bool _outOfReach;
         internal readonly List<BluetoothLEDevice> Links = new List<BluetoothLEDevice>();
 
-        /// <param name="notifications">true: the send characteristic writes without response and the receive
-        /// characteristic notifies; false: acknowledged writes, and the reply is read back.</param>
-        public SimulatedBleSensor(ulong address, Guid service, Guid send, Guid receive, bool notifications = true)
+        /// <summary>The send characteristic writes without response and the receive characteristic notifies.</summary>
+        public SimulatedBleSensor(ulong address, Guid service, Guid send, Guid receive)
         {
             Address = address;
             Name = "Sensor " + address.ToString("X12");
-            Receive = new GattCharacteristic(this, receive,
-                notifications ? GattCharacteristicProperties.Notify | GattCharacteristicProperties.Read : GattCharacteristicProperties.Read);
-            Send = new GattCharacteristic(this, send,
-                notifications ? GattCharacteristicProperties.WriteWithoutResponse | GattCharacteristicProperties.Write : GattCharacteristicProperties.Write);
+            Receive = new GattCharacteristic(this, receive, GattCharacteristicProperties.Notify | GattCharacteristicProperties.Read);
+            Send = new GattCharacteristic(this, send, GattCharacteristicProperties.WriteWithoutResponse | GattCharacteristicProperties.Write);
             Service = new GattDeviceService(this, service, new[] { Send, Receive });
         }
 
         public ulong Address { get; }
         public string Name { get; set; }
-        public ushort CompanyId { get; set; }
         public short Rssi { get; set; } = -60;
         /// <summary>The advertising frames (manufacturer-specific data), sent in turn each round.</summary>
         public List<byte[]> Advertisements { get; } = new List<byte[]>();
@@ -85,8 +81,6 @@ namespace Windows.Devices.Bluetooth.Simulation
         /// <summary>Registers whose writes are refused as write-protected.</summary>
         public HashSet<uint> WriteProtected { get; } = new HashSet<uint>();
         public bool Paired { get; set; }
-        /// <summary>Every request the PC wrote, in order.</summary>
-        public List<byte[]> Requests { get; } = new List<byte[]>();
         public GattDeviceService Service { get; }
         public GattCharacteristic Send { get; }
         public GattCharacteristic Receive { get; }

@@ -18,8 +18,8 @@ namespace Windows.Devices.Bluetooth.Simulation
         private readonly List<byte> _package = new List<byte>();
         private readonly List<byte> _image = new List<byte>();
 
-        public SimulatedFirmwareSensor(ulong address, Guid service, Guid send, Guid receive, bool notifications = true)
-            : base(address, service, send, receive, notifications)
+        public SimulatedFirmwareSensor(ulong address, Guid service, Guid send, Guid receive)
+            : base(address, service, send, receive)
         {
         }
 

@@ -13,7 +13,6 @@ namespace Windows.Devices.Bluetooth.Advertisement
 {
     public enum BluetoothLEScanningMode
     {
-        Passive = 0,
         Active = 1
     }
 
@@ -21,26 +20,22 @@ namespace Windows.Devices.Bluetooth.Advertisement
     {
         Created = 0,
         Started = 1,
-        Stopping = 2,
         Stopped = 3,
         Aborted = 4
     }
 
     public sealed class BluetoothLEManufacturerData
     {
-        public BluetoothLEManufacturerData(ushort companyId, IBuffer data)
+        internal BluetoothLEManufacturerData(IBuffer data)
         {
-            CompanyId = companyId;
             Data = data;
         }
 
-        public ushort CompanyId { get; set; }
         public IBuffer Data { get; set; }
     }
 
     public sealed class BluetoothLEAdvertisement
     {
-        public string LocalName { get; set; }
         public IList<BluetoothLEManufacturerData> ManufacturerData { get; } = new List<BluetoothLEManufacturerData>();
     }
 
@@ -51,13 +46,11 @@ namespace Windows.Devices.Bluetooth.Advertisement
             BluetoothAddress = address;
             RawSignalStrengthInDBm = rssi;
             Advertisement = advertisement;
-            Timestamp = DateTimeOffset.Now;
         }
 
         public ulong BluetoothAddress { get; }
         public short RawSignalStrengthInDBm { get; }
         public BluetoothLEAdvertisement Advertisement { get; }
-        public DateTimeOffset Timestamp { get; }
     }
 
     public sealed class BluetoothLEAdvertisementWatcherStoppedEventArgs
@@ -127,8 +120,8 @@ namespace Windows.Devices.Bluetooth.Advertisement
                 received = SimulatedBluetooth.Sensors.Where(s => !s.OutOfReach && SimulatedBluetooth.AdapterPresent)
                     .SelectMany(s => s.Advertisements.Where(f => AllowExtendedAdvertisements || f.Length <= 31).Select(f =>
                     {
-                        var advertisement = new BluetoothLEAdvertisement { LocalName = s.Name };
-                        advertisement.ManufacturerData.Add(new BluetoothLEManufacturerData(s.CompanyId, f.AsBuffer()));
+                        var advertisement = new BluetoothLEAdvertisement();
+                        advertisement.ManufacturerData.Add(new BluetoothLEManufacturerData(f.AsBuffer()));
                         return new BluetoothLEAdvertisementReceivedEventArgs(s.Address, s.Rssi, advertisement);
                     }))
                     .ToList();

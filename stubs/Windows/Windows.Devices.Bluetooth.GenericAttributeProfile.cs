@@ -14,31 +14,21 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
     {
         Success = 0,
         Unreachable = 1,
-        ProtocolError = 2,
-        AccessDenied = 3
+        ProtocolError = 2
     }
 
     [Flags]
     public enum GattCharacteristicProperties : uint
     {
-        None = 0,
-        Broadcast = 1,
         Read = 2,
         WriteWithoutResponse = 4,
         Write = 8,
-        Notify = 16,
-        Indicate = 32,
-        AuthenticatedSignedWrites = 64,
-        ExtendedProperties = 128,
-        ReliableWrites = 256,
-        WritableAuxiliaries = 512
+        Notify = 16
     }
 
     public enum GattClientCharacteristicConfigurationDescriptorValue
     {
-        None = 0,
-        Notify = 1,
-        Indicate = 2
+        Notify = 1
     }
 
     public enum GattWriteOption
@@ -55,19 +45,14 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
     public enum GattProtectionLevel
     {
-        Plain = 0,
-        AuthenticationRequired = 1,
-        EncryptionRequired = 2,
-        EncryptionAndAuthenticationRequired = 3
+        Plain = 0
     }
 
     public enum GattServiceProviderAdvertisementStatus
     {
         Created = 0,
         Stopped = 1,
-        Started = 2,
-        Aborted = 3,
-        StartedWithoutAllAdvertisementData = 4
+        Started = 2
     }
 
     public sealed class GattDeviceServicesResult
@@ -195,7 +180,6 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
                     return AsyncOperation<GattWriteResult>.From(new GattWriteResult(GattCommunicationStatus.Unreachable));
                 }
                 var request = ByteBuffer.BytesOf(value);
-                _sensor.Requests.Add(request);
                 reply = _sensor.Answer(request);
             }
             if (reply != null)

@@ -18,7 +18,6 @@ namespace Windows.Devices.Bluetooth
 
     public enum BluetoothCacheMode
     {
-        Cached = 0,
         Uncached = 1
     }
 
@@ -26,14 +25,7 @@ namespace Windows.Devices.Bluetooth
     {
         Success = 0,
         RadioNotAvailable = 1,
-        ResourceInUse = 2,
-        DeviceNotConnected = 3,
-        OtherError = 4,
-        DisabledByPolicy = 5,
-        NotSupported = 6,
-        DisabledByUser = 7,
-        ConsentRequired = 8,
-        TransportNotSupported = 9
+        NotSupported = 6
     }
 
     public class BluetoothAdapter

@@ -8,28 +8,16 @@ namespace Windows.Devices.Enumeration
     [Flags]
     public enum DevicePairingKinds : uint
     {
-        None = 0,
         ConfirmOnly = 1,
         DisplayPin = 2,
         ProvidePin = 4,
         ConfirmPinMatch = 8
     }
 
-    public enum DevicePairingProtectionLevel
-    {
-        Default = 0,
-        None = 1,
-        Encryption = 2,
-        EncryptionAndAuthentication = 3
-    }
-
     public enum DevicePairingResultStatus
     {
         Paired = 0,
-        NotReadyToPair = 1,
-        NotPaired = 2,
         AlreadyPaired = 3,
-        ConnectionRejected = 4,
         Failed = 19
     }
 
@@ -37,8 +25,6 @@ namespace Windows.Devices.Enumeration
     {
         Unpaired = 0,
         AlreadyUnpaired = 1,
-        OperationAlreadyInProgress = 2,
-        AccessDenied = 3,
         Failed = 4
     }
 
@@ -102,11 +88,6 @@ namespace Windows.Devices.Enumeration
         public event TypedEventHandler<DeviceInformationCustomPairing, DevicePairingRequestedEventArgs> PairingRequested;
 
         public IAsyncOperation<DevicePairingResult> PairAsync(DevicePairingKinds pairingKindsSupported)
-        {
-            return PairAsync(pairingKindsSupported, DevicePairingProtectionLevel.Default);
-        }
-
-        public IAsyncOperation<DevicePairingResult> PairAsync(DevicePairingKinds pairingKindsSupported, DevicePairingProtectionLevel minProtectionLevel)
         {
             if (_sensor.Paired)
             {

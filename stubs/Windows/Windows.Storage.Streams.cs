@@ -8,7 +8,6 @@ namespace Windows.Storage.Streams
 {
     public interface IBuffer
     {
-        uint Capacity { get; }
         uint Length { get; }
     }
 
@@ -21,7 +20,6 @@ namespace Windows.Storage.Streams
         }
 
         public byte[] Data { get; }
-        public uint Capacity => (uint)Data.Length;
         public uint Length => (uint)Data.Length;
 
         public static byte[] BytesOf(IBuffer buffer)

@@ -193,13 +193,11 @@ namespace ArcAir.Tests
 
             Facade.IsBluetoothConnectionActive(out var after);
             Assert.Equal((true, true, false), (before, cached, after));
-            Assert.Equal(0, Facade.StartAdvertiserScan(SensorScanMode.GetDefaultManualScanMode(), events));
-            WaitFor(() => events.Stopped > 0);
+            Assert.Equal("Measuring point 1", Scan(1).Single().MeasuringPoint);
         }
 
         private class Events : ISensorScanDelegate, ISensorConnectionDelegate
         {
-            public int Stopped;
             private readonly List<List<SensorScanData>> results = new List<List<SensorScanData>>();
             public readonly List<ConnectionState> States = new List<ConnectionState>();
 
@@ -207,7 +205,9 @@ namespace ArcAir.Tests
             {
             }
 
-            public void AdvertiserScanStopped() => Stopped++;
+            public void AdvertiserScanStopped()
+            {
+            }
 
             public void NewDeviceScanResultAvailable(List<SensorScanData> scannedSensors, DeviceScanResult deviceScanResult)
             {

@@ -12,6 +12,7 @@ using static ArcComLibDotNet.ComPortSettings;
 
 namespace ArcAir.Tests
 {
+    [Collection("Global")]
     public class ScanRulesTests
     {
         private static byte nextAddress;

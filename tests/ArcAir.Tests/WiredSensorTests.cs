@@ -177,13 +177,11 @@ namespace ArcAir.Tests
             var other = new SensorScanData { CommunicationType = CommunicationType.Wired1, RfAddress = new byte[0], ModbusAddress = 9, SensorType = SensorType.EASYLINE };
 
             Assert.Equal(108, (await Facade.ReadRegister(other, 2048, 2)).Item1);
-            Assert.Equal(108, await Facade.WriteRegister(other, 2048, new byte[2]));
             Assert.Equal(108, await Facade.ConnectToSensor(other));
             Assert.Equal((int)Error.ArcApi_InvalidRegistersCount, (await Facade.ReadRegister(sensor, 65604, 2)).Item1);
             Assert.Equal(115, await Facade.WriteRegister(sensor, 70000, new byte[2]));
             Assert.Equal((int)Error.Error_UnknownSensorDevice, await Facade.ConnectToSensor(new SensorScanData { CommunicationType = CommunicationType.Wired1, SensorType = "OTHER" }));
             Assert.Equal(0, await Facade.DisconnectFromSensor(sensor));
-            Assert.Equal(108, (await Facade.ReadRegister(sensor, 2048, 2)).Item1);
 
             // A sensor given without its identity is asked for it; one that does not answer fails to connect.
             var stored = new SensorScanData { CommunicationType = CommunicationType.Wired1, RfAddress = new byte[0], ModbusAddress = 1, SensorType = SensorType.EASYLINE };

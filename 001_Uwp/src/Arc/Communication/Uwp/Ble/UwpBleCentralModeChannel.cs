@@ -22,7 +22,6 @@ namespace Arc.Communication.Uwp.Ble
         IBluetoothCommunicationChannel, ISensorFirmwareUpdater
     {
         private const int BLE_ERROR_DEVICE_NOT_FOUND = 106;
-        private const int BLE_ERROR_NO_ADAPTER = 120;
 
         /// <summary>
         /// The Windows stack pairs itself, so the encrypted characteristics can be used as well as the plain ones.
@@ -95,14 +94,14 @@ namespace Arc.Communication.Uwp.Ble
 
         /// <summary>
         /// The sensors whose advertisements are complete since the last scan; their reception starts over.
-        /// Fails with 120 without an adapter.
+        /// Without an adapter the scan is empty, so the other channels' sensors are still listed.
         /// </summary>
         public Tuple<int, List<SensorScanData>> ScanSensors()
         {
             var found = new List<SensorScanData>();
             if (BluetoothInstance.GetAdapter(_loggingFactory) == null)
             {
-                return new Tuple<int, List<SensorScanData>>(BLE_ERROR_NO_ADAPTER, found);
+                return new Tuple<int, List<SensorScanData>>(0, found);
             }
 
             lock (_registry)

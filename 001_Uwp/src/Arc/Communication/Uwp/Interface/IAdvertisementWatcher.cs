@@ -5,8 +5,6 @@ namespace Arc.Communication.Uwp.Interface;
 /// </summary>
 public interface IAdvertisementWatcher
 {
-    bool IsStarted { get; }
-
     void Start();
 
     void Stop();
