@@ -29,8 +29,6 @@ namespace CefSharp
 
     public abstract class CefSettingsBase
     {
-        private readonly List<CefCustomScheme> schemes = new List<CefCustomScheme>();
-
         public string Locale { get; set; }
 
         public bool WindowlessRenderingEnabled { get; set; }
@@ -41,10 +39,9 @@ namespace CefSharp
 
         public CommandLineArgDictionary CefCommandLineArgs { get; } = new CommandLineArgDictionary();
 
-        /// <summary>Keeps the scheme with the settings; nothing serves it here.</summary>
+        /// <summary>Nothing serves a scheme here.</summary>
         public void RegisterScheme(CefCustomScheme scheme)
         {
-            schemes.Add(scheme);
         }
 
         /// <summary>There is no GPU process here, so there is nothing to disable.</summary>
@@ -259,15 +256,6 @@ namespace CefSharp
     /// <summary>A region of the page (in page pixels) that drags the window, or, if not Draggable, does not.</summary>
     public struct DraggableRegion
     {
-        public DraggableRegion(int width, int height, int x, int y, bool draggable)
-        {
-            Width = width;
-            Height = height;
-            X = x;
-            Y = y;
-            Draggable = draggable;
-        }
-
         public int Width { get; }
 
         public int Height { get; }

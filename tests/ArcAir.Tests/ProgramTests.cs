@@ -47,6 +47,23 @@ namespace ArcAir.Tests
             Assert.Contains("[WRN] Host:LoginPage onSubmit " + message, line);
         }
 
+        [Fact]
+        public void SavedCommunicationConfigurationIsReadAtTheNextStart()
+        {
+            var file = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath;
+            var original = File.ReadAllBytes(file);
+            try
+            {
+                new ConfigurationHandler(LoggingFactory.Instance).GetAppConfiguration().CommunicationConfiguration = CommunicationConfiguration.Uwp;
+                Assert.Equal(CommunicationConfiguration.Uwp, new ConfigurationHandler(LoggingFactory.Instance).GetAppConfiguration().CommunicationConfiguration);
+            }
+            finally
+            {
+                File.WriteAllBytes(file, original);
+                ConfigurationManager.RefreshSection("appSettings");
+            }
+        }
+
         private static string[] ReadShared(string path)
         {
             using var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
