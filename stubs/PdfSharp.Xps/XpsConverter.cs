@@ -18,7 +18,7 @@ namespace PdfSharp.Xps
         private static readonly PackageFontResolver Resolver = new PackageFontResolver();
 
         /// <summary>
-        /// Converts the fixed document at docIndex; the PDF is also saved when pdfFilename is not empty.
+        /// Converts the fixed document at docIndex; the caller saves the PDF (pdfFilename is not used).
         /// </summary>
         public static PdfDocument Convert(XpsDocument xpsDocument, string pdfFilename, int docIndex)
         {
@@ -44,11 +44,6 @@ namespace PdfSharp.Xps
                     graphics.ScaleTransform(0.75);
                     Draw(graphics, fixedPage);
                 }
-            }
-
-            if (!string.IsNullOrEmpty(pdfFilename))
-            {
-                pdf.Save(pdfFilename);
             }
 
             return pdf;

@@ -13,9 +13,6 @@ namespace PdfSharp.Xps.XpsModel
     {
         /// <summary>A part the document names must exist.</summary>
         Strict,
-
-        /// <summary>Parts that are missing are skipped.</summary>
-        Loose,
     }
 
     public class XpsDocument
@@ -38,10 +35,10 @@ namespace PdfSharp.Xps.XpsModel
             var start = package.GetRelationshipsByType(FixedRepresentation).FirstOrDefault()
                         ?? throw new InvalidDataException("The package has no XPS fixed representation.");
             var sequenceUri = PackUriHelper.ResolvePartUri(new Uri("/", UriKind.Relative), start.TargetUri);
-            foreach (var documentUri in References(package, sequenceUri, "DocumentReference", conformance))
+            foreach (var documentUri in References(package, sequenceUri, "DocumentReference"))
             {
                 var pages = new List<XElement>();
-                foreach (var pageUri in References(package, documentUri, "PageContent", conformance))
+                foreach (var pageUri in References(package, documentUri, "PageContent"))
                 {
                     var page = Load(package, pageUri);
                     foreach (var glyphs in page.Descendants().Where(e => e.Name.LocalName == "Glyphs"))
@@ -63,7 +60,7 @@ namespace PdfSharp.Xps.XpsModel
             return document;
         }
 
-        private static IEnumerable<Uri> References(Package package, Uri partUri, string element, XpsConformance conformance)
+        private static IEnumerable<Uri> References(Package package, Uri partUri, string element)
         {
             foreach (var reference in Load(package, partUri).Elements().Where(e => e.Name.LocalName == element))
             {
@@ -72,7 +69,7 @@ namespace PdfSharp.Xps.XpsModel
                 {
                     yield return uri;
                 }
-                else if (conformance == XpsConformance.Strict)
+                else
                 {
                     throw new InvalidDataException("The XPS part " + uri + " is missing.");
                 }

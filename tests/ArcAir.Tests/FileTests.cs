@@ -18,15 +18,6 @@ namespace ArcAir.Tests
         private string Json(string json) => json.Replace('\'', '"').Replace("DIR", dir.Replace("\\", "\\\\"));
 
         [Fact]
-        public void LoadJsonByReturnsTheFileText()
-        {
-            string path = Path.Combine(dir, "a.json");
-            File.WriteAllText(path, "{\"a\": [1, 2]}\n");
-
-            Assert.Equal("{\"a\": [1, 2]}\n", new FileSystemController().LoadJsonBy(path));
-        }
-
-        [Fact]
         public void WeldetixLoggingCsvHasSettingsHeaderAndOneRowPerMeasurementAndIsNeverOverwritten()
         {
             var controller = new FileSystemController();

@@ -69,7 +69,7 @@ namespace ArcAir.Tests
                 Reg(1032, 0, "554E493437313100"),        // sensor type text "UNI4711"
                 Reg(1280, 0, "54616E6B203700"),          // sensor text "Tank 7"
                 Reg(1280, 1, "5665722041"),              // handheld text "Ver A" at the same register
-                Reg(2090, 0, "0000000C40E80000"),        // unit id 12, value 7.25
+                Reg(2090, 0, "0000000C40E800000000000000"), // unit id 12, value 7.25, status word at 9
                 Reg(4102, 0, "00000004"),                // baud rate code
                 Reg(1286, 1, "00000001"));               // verification status
             reports.SaveReportUnitMaps("[{\"sensorId\":\"S-7\",\"unitMap\":\"{\\\"12\\\":\\\"mg/l\\\"}\"}]");
@@ -83,6 +83,18 @@ namespace ArcAir.Tests
             Assert.Equal("19200", validation.DigiCommData[1]);
             Assert.Equal("Passed", validation.VerificationData1[8]);
             Assert.Equal(ReportHelper.MissingRegisterDisplay, validation.SensorData[0]); // register 1288 was not stored
+        }
+
+        [Fact]
+        public void ListReportsAreFilledFromTheirStoredList()
+        {
+            var users = data.SaveListReport("{\"reportType\":8}", "{\"currentList\":\"[{\\\"name\\\":\\\"Ann\\\",\\\"processes\\\":[]}]\",\"hintText\":\"\"}");
+            var events = data.SaveListReport("{\"reportType\":9}", "{\"currentList\":\"[{\\\"timestamp\\\":\\\"2026-01-02T03:04:05\\\"},{\\\"userId\\\":\\\"Ann\\\"}]\",\"hintText\":\"h\"}");
+
+            Assert.Single(Fill(users).ReportList);
+            var auditTrail = Fill(events);
+            Assert.Equal("h", auditTrail.AuditTrailHint);
+            Assert.Equal(2, auditTrail.ReportList.Count);
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Namespaces that DatabaseService and MainWindow import and that hold no type of their own.
+// Namespaces that DatabaseService, MainWindow, Validation and FileSystemController import and that hold no type of their own.
 namespace ArcAir.Common.Util
 {
 }
@@ -20,5 +20,25 @@ namespace Arc.Communication.Common.StateMachines
 }
 
 namespace Arc.Communication.Common.EventArgs
+{
+}
+
+namespace Arc.ArcServerLink.Connection
+{
+}
+
+namespace Arc.Serialization
+{
+}
+
+namespace ArcAir.BusinessLogic.Reports.Models.Parameters
+{
+}
+
+namespace ArcAir.Extensions
+{
+}
+
+namespace Arc.Communication.Common.Util
 {
 }

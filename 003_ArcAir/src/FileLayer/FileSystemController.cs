@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ArcAir.Common;
 using ArcAir.Controls;
+using ArcAir.Extensions;
 using ArcAir.Handler;
 using ArcAir.Logging;
 using ArcAir.Models;
@@ -18,6 +19,7 @@ using ArcAir.Properties;
 using Arc.Common.Interfaces;
 using Arc.Common.Util;
 using Arc.Communication.Common;
+using Arc.Communication.Common.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -19,7 +19,7 @@ namespace ArcAir.BusinessLogic.Reports
         public static string GetSensorStatusBy(List<ValidationData> content, int register, int startIndex)
         {
             var data = content.Find(item => item.Register == register);
-            if (data.value == null || data.value.Length < startIndex + 4)
+            if (data.value == null)
             {
                 return ReportHelper.MissingRegisterDisplay;
             }

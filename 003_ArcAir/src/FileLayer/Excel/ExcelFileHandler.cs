@@ -188,9 +188,8 @@ namespace ArcAir.FileLayer.Excel
 
         /// <summary>
         /// Writes one cell with a style index and a type. The cell is positional, because no
-        /// reference is written. If formatting throws, the error is logged and nothing further is
-        /// written. The start tag may already be open at that point, and the later cells of the row
-        /// shift left by one column.
+        /// reference is written. If formatting throws, the error is logged and no cell is written, so
+        /// the later cells of the row shift left by one column.
         /// </summary>
         private void WriteCell(CellValues dataType, string value, OpenXmlWriter writer)
         {

@@ -1,3 +1,7 @@
+using Arc.ArcServerLink.Connection;
+using Arc.Serialization;
+using ArcAir.BusinessLogic.Reports.Models.Parameters;
+using Quasavel.GMP.ARCLink;
 using Quasavel.GMP.ARCLink.ArcFileHandler;
 using Serilog;
 using System;
