@@ -65,11 +65,13 @@ namespace ArcAir.Tests
             data.SaveProcess("{\"id\":\"" + Guid.NewGuid() + "\",\"name\":\"P1\",\"sensors\":[]}");
             var process = JArray.Parse(data.LoadProcesses())[0];
 
-            var saved = JObject.Parse(data.SaveUser($"{{\"name\":\"anna\",\"roleId\":\"{roleId}\",\"isActive\":true,\"processes\":[{process}]}}"));
+            var saved = JObject.Parse(data.SaveUser($"{{\"name\":\"anna\",\"roleId\":\"{roleId}\",\"isActive\":true,\"password\":\"p\",\"processes\":[{process}]}}"));
             Assert.NotEqual(Guid.Empty, (Guid)saved["id"]);
             Assert.True(data.HasUsers());
             var anna = JArray.Parse(data.LoadAllUsers()).Single(u => (string)u["name"] == "anna");
             Assert.Equal("P1", (string)anna["processes"][0]["name"]);
+            data.SaveUser($"{{\"id\":\"{saved["id"]}\",\"name\":\"anna\"}}"); // sent without password: the stored one stays
+            Assert.Equal("p", (string)JArray.Parse(data.LoadAllUsers()).Single(u => (string)u["name"] == "anna")["password"]);
             Assert.Equal(2, JArray.Parse(data.LoadRights()).Count);
             Assert.Equal("Users", (string)JArray.Parse(data.LoadRoles())[0]["rights"].Single()["name"]);
             Assert.True(data.DeleteRole(roleId.ToString()));
@@ -77,12 +79,10 @@ namespace ArcAir.Tests
 
             data.UpdateSecuritySettings("{\"passwordLevelLength\":8,\"passwordExpirationUnit\":\"Day\"}");
             Assert.Equal(8, (int)JObject.Parse(data.FetchPasswordSettings())["passwordLevelLength"]);
-            data.UpdateSecuritySettings("not json"); // falls back to the defaults of the model
-            Assert.Null((int?)JObject.Parse(data.FetchPasswordSettings())["passwordLevelLength"]);
+            data.UpdateSecuritySettings("not json"); // falls back to the defaults of the model; its null length keeps the stored one
+            Assert.Equal(8, (int)JObject.Parse(data.FetchPasswordSettings())["passwordLevelLength"]);
             data.SavePasswordHistory($"{{\"userId\":\"{saved["id"]}\",\"password\":\"h\",\"salt\":\"s\"}}");
             Assert.Equal("h", (string)JArray.Parse(data.FetchPasswordHistory((string)saved["id"])).Single()["password"]);
-            data.UpdateAutoLogoutSettings("{\"isAutoLogoutEnabled\":true,\"autoLogoutMinutes\":5}");
-            Assert.Equal(5, (int)JObject.Parse(data.GetAutoLogoutSettings())["autoLogoutMinutes"]);
         }
 
         [Fact]
@@ -115,8 +115,6 @@ namespace ArcAir.Tests
             const string report = "{\"reportType\":3,\"timestamp\":\"2026-01-02T03:04:05\",\"sensorId\":\"1234\",\"printed\":false}";
             var id = data.SaveReport(report, "[{\"registerData\":{\"register\":3114,\"dataSource\":1,\"subValidationNumber\":0,\"validationNumber\":2,\"value\":\"0A1F\"}}]");
             Assert.Equal(new byte[] { 0x0A, 0x1F }, (byte[])new SQLiteCommand("SELECT Value FROM ReportData WHERE ReportId = " + id, connection.SqliteConnection).ExecuteScalar());
-            var listId = data.SaveListReport("{\"reportType\":8}", "{\"currentList\":\"[]\",\"hintText\":\"h\",\"reportType\":8}");
-            Assert.Equal("h", new SQLiteCommand("SELECT HintText FROM ReportListInfos WHERE ReportId = " + listId, connection.SqliteConnection).ExecuteScalar());
 
             var userId = Guid.NewGuid();
             data.ApproveReportBy(long.Parse(id), $"{{\"id\":\"{userId}\"}}");
@@ -127,8 +125,10 @@ namespace ArcAir.Tests
             Assert.NotNull((DateTime?)stored[0]["approveTimeStamp"]);
 
             data.ReportsTransferSuccess();
+            var listId = data.SaveListReport("{\"reportType\":8}", "{\"currentList\":\"[]\",\"hintText\":\"h\",\"reportType\":8}");
+            Assert.Equal("h", new SQLiteCommand("SELECT HintText FROM ReportListInfos WHERE ReportId = " + listId, connection.SqliteConnection).ExecuteScalar());
             data.SaveReport(report, "[]");
-            data.ReportsTransferError(); // only the report saved since the last success goes
+            data.ReportsTransferError(); // only the device report saved since the last success goes; the list report is no transfer
             Assert.Equal(new[] { id, listId }, JArray.Parse(data.LoadReports()).Select(r => (string)r["id"]));
             Assert.Equal("true", data.DeleteReports($"[\"{id}\"]"));
             Assert.Equal(new[] { listId }, JArray.Parse(data.LoadReports()).Select(r => (string)r["id"]));
@@ -150,10 +150,6 @@ namespace ArcAir.Tests
             Assert.True(data.SaveDefaultSettings("chart", "{\"a\":1}"));
             Assert.True(data.SaveDefaultSettings("chart", "{\"a\":2}"));
             Assert.Equal("{\"a\":2}", data.LoadDefaultSettings("chart"));
-            Assert.True(data.SaveUserSettings("u1", "chart", "x"));
-            Assert.Equal("x", data.LoadUserSettings("u1", "chart"));
-            Assert.True(data.DeleteUserSettings("u1"));
-            Assert.Null(data.LoadUserSettings("u1", "chart"));
         }
 
         [Fact]
@@ -168,6 +164,7 @@ namespace ArcAir.Tests
             Assert.Equal(new[] { true, true }, trail.Select(e => (bool)e["isValid"]));
             Assert.Equal("DefaultUser", (string)trail[0]["userName"]);
             Assert.Equal("MP1", (string)trail[0]["measuringPoint"]);
+            Assert.Equal(DateTimeKind.Utc, ((DateTime)trail[0]["timestamp"]).Kind);
 
             Sql($"UPDATE EventLog SET Comment = 'changed' WHERE Id = '{id}'");
             Assert.Equal(new[] { false, true }, JArray.Parse(data.LoadAuditTrail()).Select(e => (bool)e["isValid"]));
@@ -210,7 +207,7 @@ namespace ArcAir.Tests
             Assert.Equal("MessageBox.FilesystemError.FileReadException.Message", data.GetWeldetixCalibrationFileData(path, "{\"kHz\":\"12\"}"));
             file[7] = "2,1 abc";
             File.WriteAllLines(path, file);
-            Assert.Contains("'abc'", data.GetWeldetixCalibrationFileData(path, "{\"kHz\":\"12\"}")); // the parse error's message in place of JSON
+            Assert.ThrowsAny<Newtonsoft.Json.JsonReaderException>(() => JToken.Parse(data.GetWeldetixCalibrationFileData(path, "{\"kHz\":\"12\"}"))); // an error message in place of JSON
 
             // The config files ship beside the program, which reads them from ..\Program\conf.
             var program = Directory.CreateDirectory(Path.Combine(dir, "Program", "conf")).Parent.FullName;

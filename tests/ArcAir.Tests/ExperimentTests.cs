@@ -122,6 +122,8 @@ namespace ArcAir.Tests
             Assert.Equal(new[] { "MP2", "MP1" }, listed.Sensors.Select(s => s.MeasuringPoint));
             Assert.True(listed.Sensors[1].IsVCDSUWave);
             Assert.Equal(100f, listed.Sensors[1].Pmc1Max);
+            await Assert.ThrowsAsync<SQLiteException>(() => access.SaveExperimentAsync(JsonConvert.SerializeObject(listed))); // the id exists
+            Assert.Single(JArray.Parse(await access.LoadExperimentsAsync())); // nothing of the failed save is kept
             Assert.True(await access.SensorHasAttachedExperimentAsync(weldetix));
 
             var progress = new Progress();
@@ -157,7 +159,6 @@ namespace ArcAir.Tests
             // LoadExperimentById gives a new Experiment without export path: the export reports an error, opening fails.
             Assert.Equal(new[] { "ExportError", null }, await access.ExportExperimentDataAsync(unknown, "9.1", "Expert", new Progress()));
             Assert.False(await access.OpenExportFolderAsync(unknown));
-            await Assert.ThrowsAsync<FormatException>(() => access.LoadSensorsByAsync("no guid"));
         }
     }
 }

@@ -73,7 +73,7 @@ namespace ArcAir.DatabaseLayer
         }
 
         /// <summary>
-        /// True only when at least one user exists whose UserId is not "DefaultUser". A list
+        /// True only when at least one user exists whose Name is not "DefaultUser". A list
         /// holding only the default user counts as having no users. The Count test is redundant,
         /// because a non-null Find result implies Count &gt; 0.
         /// </summary>

@@ -149,14 +149,14 @@ namespace ArcAir.DatabaseLayer
         public bool IsMeasuringPointExisting(string measuringPoint) => Convert.ToInt64(Scalar("SELECT COUNT(*) FROM Sensor WHERE MeasuringPoint = @m AND IsDeleted = 0", ("@m", measuringPoint))) > 0;
 
         // Reports. A saved report is pending (Transferred = 0) until ReportsTransferSuccess; ReportsTransferError
-        // removes the pending ones, so a failed transfer from a device leaves no half set.
+        // removes the pending ones, so a failed transfer from a device leaves no half set. List reports are made here: transferred.
         public List<Report> LoadReports() => Locked(() => Query<Report>("SELECT * FROM Reports ORDER BY Id"));
 
         public long SaveListReport(string reportJson, string additionalReportListInfos) => Locked(() =>
         {
             using (var transaction = SqliteConnection.BeginTransaction())
             {
-                long reportId = Insert("Reports", JsonConvert.DeserializeObject<Report>(reportJson), "Id");
+                long reportId = Insert("Reports", JsonConvert.DeserializeObject<Report>(reportJson), "Id", ("Transferred", 1));
                 Insert("ReportListInfos", JsonConvert.DeserializeObject<ReportListInfos>(additionalReportListInfos), null, ("ReportId", reportId));
                 transaction.Commit();
                 return reportId;
@@ -233,7 +233,8 @@ namespace ArcAir.DatabaseLayer
             "ORDER BY Timestamp", reader => new EventLog
             {
                 Id = Guid.Parse(reader.GetValue<string>("Id")),
-                Timestamp = DateTime.ParseExact(reader.GetValue<string>("Timestamp"), ChecksumCalculator.AuditTrailTimestampFormat, CultureInfo.InvariantCulture),
+                Timestamp = DateTime.ParseExact(reader.GetValue<string>("Timestamp"), ChecksumCalculator.AuditTrailTimestampFormat, CultureInfo.InvariantCulture,
+                    DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal),
                 EventName = reader.GetStringOrNull("EventName"),
                 UserId = reader.GetStringOrNull("UserId"),
                 UserName = reader.GetStringOrNull("UserName"),
@@ -393,10 +394,10 @@ namespace ArcAir.DatabaseLayer
             return SqliteConnection.LastInsertRowId;
         }
 
-        /// <summary>Updates the row with the model's keys, or inserts it; the columns the model does not hold keep their values.</summary>
+        /// <summary>Updates the row with the model's keys, or inserts it; the columns the model does not hold (or holds as null) keep their values.</summary>
         private int Upsert(string table, object model, string[] keys, params (string Name, object Value)[] extra)
         {
-            var columns = Columns(table, model, null, extra);
+            var columns = Columns(table, model, null, extra).Where(c => c.Value != null).ToList();
             var parameters = columns.Select((c, i) => ("@p" + i, c.Value)).ToArray();
             string Column(string name) => "@p" + columns.FindIndex(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
             var changed = Execute($"UPDATE {table} SET {string.Join(", ", columns.Select(c => c.Name + " = " + Column(c.Name)))} " +

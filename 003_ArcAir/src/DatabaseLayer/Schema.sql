@@ -1,10 +1,6 @@
 -- Schema of a new ArcAir template (one SQLite file per template), run once when the file is created.
 -- Tables and columns follow the SQL of the program and the JSON of its models.
 
-PRAGMA user_version = 66;
-
-CREATE TABLE DatabaseVersion (Version INTEGER PRIMARY KEY, Description TEXT);
-
 CREATE TABLE Configuration (
     Id INTEGER PRIMARY KEY,
     SensorPassword TEXT, PreviousSensorPassword1 TEXT, PreviousSensorPassword2 TEXT,
@@ -37,11 +33,10 @@ CREATE TABLE UserProcesses (UserId TEXT NOT NULL, ProcessId TEXT NOT NULL, PRIMA
 
 CREATE TABLE Sensor (
     Guid TEXT PRIMARY KEY, SensorId TEXT, MeasuringPoint TEXT, UniqueSensorId TEXT, RfAddress TEXT, BtAddress TEXT,
-    ModbusAddress TEXT, CommType TEXT, Pmc1Name TEXT, Pmc1Value TEXT, Pmc1Min TEXT, Pmc1Max TEXT, Pmc1Unit TEXT,
-    PmcStatus TEXT, Pmc6Value TEXT, Pmc6Min TEXT, Pmc6Max TEXT, Pmc6Unit TEXT, CondUnit TEXT, CondMin TEXT, CondMax TEXT,
-    FirmwareVersion TEXT, Pmc1ExperimentMin TEXT, Pmc1ExperimentMax TEXT, Pmc6ExperimentMin TEXT, Pmc6ExperimentMax TEXT,
+    ModbusAddress INTEGER, CommType INTEGER, Pmc1Name TEXT, Pmc1Value REAL, Pmc1Min REAL, Pmc1Max REAL, Pmc1Unit TEXT,
+    PmcStatus INTEGER, Pmc6Value REAL, Pmc6Min REAL, Pmc6Max REAL, Pmc6Unit TEXT, CondUnit TEXT, CondMin REAL, CondMax REAL,
+    FirmwareVersion TEXT, Pmc1ExperimentMin REAL, Pmc1ExperimentMax REAL, Pmc6ExperimentMin REAL, Pmc6ExperimentMax REAL,
     AxisOptions TEXT, RawSensorId TEXT, IsVCDSUWave INTEGER DEFAULT 0, IsDeleted INTEGER DEFAULT 0);
-CREATE TABLE sensors (measuringPoint TEXT PRIMARY KEY);
 CREATE TABLE UniqueSensorIdMap (
     Id INTEGER PRIMARY KEY, SensorRef TEXT, ExtensionNr TEXT, SerialNr TEXT, FullName TEXT, SensorType TEXT,
     Pmc1Name TEXT, Pmc2Name TEXT);
@@ -169,22 +164,8 @@ CREATE VIEW Events_ AS SELECT e.ExperimentId AS Guid, e.FieldName AS EventName, 
     FROM Event e JOIN ExperimentData d ON d.Id = e.ExperimentDataId;
 CREATE VIEW ExperimentData_ AS SELECT DISTINCT Timestamp AS TimestampsString FROM ExperimentData;
 CREATE TABLE YAxisConfiguration (Id INTEGER PRIMARY KEY, SensorNumberId TEXT);
-CREATE TABLE AxisScale (Scale TEXT, Sensor TEXT);
-
-CREATE TABLE weldetixData (
-    weldetixLoggingId INTEGER NOT NULL, timestamp TEXT NOT NULL, measuringPoint TEXT, pmc1Name TEXT, pmc1Value TEXT,
-    pmc1Min TEXT, pmc1Max TEXT, pmc1Unit TEXT, pmcStatus TEXT, pmc6Value TEXT, pmc6Min TEXT, pmc6Max TEXT, pmc6Unit TEXT,
-    comment TEXT, events TEXT, weldetixData TEXT, PRIMARY KEY (weldetixLoggingId, timestamp));
-CREATE TABLE weldetixLoggingConfiguration (
-    id INTEGER PRIMARY KEY AUTOINCREMENT, batchName TEXT, cellFactor TEXT, cellTypeMode TEXT, comment TEXT, exportPath TEXT,
-    fHighUnit TEXT, fHighValue TEXT, fcUnit TEXT, fcValue TEXT, loggingName TEXT, movingAverage TEXT, offset TEXT,
-    samplingTime TEXT, serialNumber TEXT, user TEXT, createTime TEXT, rawSensorId TEXT);
-CREATE TABLE weldetixChartConfiguration (
-    rawSensorId TEXT PRIMARY KEY, pmc1MinValueY REAL, pmc1MaxValueY REAL, pmc6MinValueY REAL, pmc6MaxValueY REAL,
-    condMinValueY REAL, condMaxValueY REAL, fScanMinValueY REAL, fScanMaxValueY REAL, isAutoScaleEnabled INTEGER);
 
 -- Seed rows the program assumes.
-INSERT INTO DatabaseVersion (Version, Description) VALUES (66, 'Created');
 INSERT INTO Configuration (Id, SensorPassword, PreviousSensorPassword1, PreviousSensorPassword2, DefaultSensorPassword,
     ServiceSensorPassword, Lang) VALUES (1, '', '', '', '', '', 'en-us');
 INSERT INTO Users (Id, Name, IsActive, IsFirstLogin) VALUES ('00000000-0000-0000-0000-000000000001', 'DefaultUser', 1, 0);

@@ -52,7 +52,9 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
             // A JSON "null" yields a null Experiment, which is passed to SaveExperiment unchecked;
             // malformed JSON throws JsonReaderException here and nothing is saved.
             var experiment = JsonConvert.DeserializeObject<Experiment>(experimentJson);
+            using var transaction = databaseConnection.SqliteConnection.BeginTransaction();
             var result = await GetApi().SaveExperiment(experiment);
+            transaction.Commit();
 
             return result;
         }

@@ -26,16 +26,13 @@ namespace ArcAir.DatabaseLayer.Queries
     }
 
     /// <summary>
-    /// The sensors of an experiment ("device"): its sensor positions joined with the sensor registry (which keeps its numbers as text).
+    /// The sensors of an experiment ("device"): its sensor positions joined with the sensor registry.
     /// </summary>
     public static class SensorQueryConsts
     {
-        public const string OnPredektionByDeviceId = "SELECT s.Guid, s.SensorId, s.MeasuringPoint, s.Pmc1Name, CAST(s.Pmc1Value AS REAL) AS Pmc1Value, " +
-            "CAST(s.Pmc1Min AS REAL) AS Pmc1Min, CAST(s.Pmc1Max AS REAL) AS Pmc1Max, s.Pmc1Unit, IFNULL(s.PmcStatus, 0) AS PmcStatus, " +
-            "CAST(s.Pmc6Value AS REAL) AS Pmc6Value, CAST(s.Pmc6Min AS REAL) AS Pmc6Min, CAST(s.Pmc6Max AS REAL) AS Pmc6Max, s.Pmc6Unit, " +
-            "CAST(s.CondMin AS REAL) AS CondMin, CAST(s.CondMax AS REAL) AS CondMax, s.CondUnit, " +
-            "CAST(s.Pmc1ExperimentMin AS REAL) AS Pmc1ExperimentMin, CAST(s.Pmc1ExperimentMax AS REAL) AS Pmc1ExperimentMax, " +
-            "CAST(s.Pmc6ExperimentMin AS REAL) AS Pmc6ExperimentMin, CAST(s.Pmc6ExperimentMax AS REAL) AS Pmc6ExperimentMax, p.IsVCDSUWave, " +
+        public const string OnPredektionByDeviceId = "SELECT s.Guid, s.SensorId, s.MeasuringPoint, s.Pmc1Name, s.Pmc1Value, " +
+            "s.Pmc1Min, s.Pmc1Max, s.Pmc1Unit, IFNULL(s.PmcStatus, 0) AS PmcStatus, s.Pmc6Value, s.Pmc6Min, s.Pmc6Max, s.Pmc6Unit, " +
+            "s.CondMin, s.CondMax, s.CondUnit, s.Pmc1ExperimentMin, s.Pmc1ExperimentMax, s.Pmc6ExperimentMin, s.Pmc6ExperimentMax, p.IsVCDSUWave, " +
             "NULL AS Pmc1MinValueY, NULL AS Pmc1MaxValueY, NULL AS Pmc6MinValueY, NULL AS Pmc6MaxValueY, NULL AS Pmc1ScaleStartY, " +
             "NULL AS Pmc1ScaleEndY, NULL AS Pmc6ScaleStartY, NULL AS Pmc6ScaleEndY, NULL AS CondMinValueY, NULL AS CondMaxValueY, " +
             "NULL AS CondScaleStartY, NULL AS CondScaleEndY " +
