@@ -79,8 +79,8 @@ namespace ArcAir.Tests
 
             data.UpdateSecuritySettings("{\"passwordLevelLength\":8,\"passwordExpirationUnit\":\"Day\"}");
             Assert.Equal(8, (int)JObject.Parse(data.FetchPasswordSettings())["passwordLevelLength"]);
-            data.UpdateSecuritySettings("not json"); // falls back to the defaults of the model; its null length keeps the stored one
-            Assert.Equal(8, (int)JObject.Parse(data.FetchPasswordSettings())["passwordLevelLength"]);
+            data.UpdateSecuritySettings("not json"); // falls back to the defaults of the model, stored whole
+            Assert.Equal(JTokenType.Null, JObject.Parse(data.FetchPasswordSettings())["passwordLevelLength"].Type);
             data.SavePasswordHistory($"{{\"userId\":\"{saved["id"]}\",\"password\":\"h\",\"salt\":\"s\"}}");
             Assert.Equal("h", (string)JArray.Parse(data.FetchPasswordHistory((string)saved["id"])).Single()["password"]);
         }

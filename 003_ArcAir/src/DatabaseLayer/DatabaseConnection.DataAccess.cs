@@ -394,10 +394,13 @@ namespace ArcAir.DatabaseLayer
             return SqliteConnection.LastInsertRowId;
         }
 
-        /// <summary>Updates the row with the model's keys, or inserts it; the columns the model does not hold (or holds as null) keep their values.</summary>
+        /// <summary>
+        /// Updates the row with the model's keys, or inserts it; the columns the model does not hold keep their values, and so do
+        /// a user's columns that it holds as null (the page edits a user without its password). Other settings are stored whole.
+        /// </summary>
         private int Upsert(string table, object model, string[] keys, params (string Name, object Value)[] extra)
         {
-            var columns = Columns(table, model, null, extra).Where(c => c.Value != null).ToList();
+            var columns = Columns(table, model, null, extra).Where(c => c.Value != null || table != "Users").ToList();
             var parameters = columns.Select((c, i) => ("@p" + i, c.Value)).ToArray();
             string Column(string name) => "@p" + columns.FindIndex(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
             var changed = Execute($"UPDATE {table} SET {string.Join(", ", columns.Select(c => c.Name + " = " + Column(c.Name)))} " +
