@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.Linq;
 using ArcAir.BusinessLogic.Reports.Models;
 using ArcAir.Common;
@@ -15,130 +14,82 @@ namespace ArcAir.DatabaseLayer
     /// </summary>
     public partial class DatabaseConnection
     {
-        public List<Validation> LoadValidationList(List<string> reportIds)
-        {
-            var validations = new List<Validation>();
-            using (Lock())
-            using (var command = InCommand("SELECT * FROM Reports WHERE Id IN ({0}) ORDER BY Id", reportIds))
-            using (var reader = command.ExecuteReader())
+        public List<Validation> LoadValidationList(List<string> reportIds) => Locked(() =>
+            Query(InList("SELECT * FROM Reports WHERE Id IN ({0}) ORDER BY Id", reportIds, out var parameters), reader =>
             {
-                while (reader.Read())
+                var id = reader.GetInt64(reader.GetOrdinal("Id"));
+                var timestamp = reader.GetDatetimeOrNull("Timestamp") ?? default;
+                var approved = reader.GetDatetimeOrNull("ApproveTimeStamp");
+                var unitMap = reader.GetStringOrNull("UnitMap");
+                return new Validation(reader.GetStringOrNull("SensorType"))
                 {
-                    var id = reader.GetInt64(reader.GetOrdinal("Id"));
-                    var timestamp = reader.GetDatetimeOrNull("Timestamp") ?? default;
-                    var approved = reader.GetDatetimeOrNull("ApproveTimeStamp");
-                    var unitMap = reader.GetStringOrNull("UnitMap");
-                    validations.Add(new Validation(reader.GetStringOrNull("SensorType"))
-                    {
-                        ID = id,
-                        ReportId = id,
-                        ReportType = (Validation.ValidationType)(reader.GetIntOrNull("ReportType") ?? 0),
-                        TimeStamp = timestamp,
-                        TimeStampStr = timestamp.ToUiCultureString(),
-                        ApproveTimeStamp = approved ?? default,
-                        ApproveTimeStampStr = approved?.ToUiCultureString(),
-                        ApprovedBy = reader.GetStringOrNull("ApprovedBy"),
-                        UserID = reader.GetStringOrNull("UserId"),
-                        UserName = reader.GetStringOrNull("UserName"),
-                        SensorID = reader.GetStringOrNull("SensorId"),
-                        MeasuringPoint = reader.GetStringOrNull("MeasuringPoint"),
-                        ArcViewSN = reader.GetStringOrNull("ArcViewSn"),
-                        Printed = reader.GetIntOrNull("Printed") == 1,
-                        Viewed = reader.GetIntOrNull("Viewed") == 1,
-                        IsSingleUse = reader.GetIntOrNull("IsSingleUse") == 1,
-                        IsInAirVerification = reader.GetIntOrNull("IsInAirVerification") == 1,
-                        CurrentDate = DateTime.Now,
-                        UnitMap = string.IsNullOrEmpty(unitMap) ? null : JsonConvert.DeserializeObject<Dictionary<string, string>>(unitMap),
-                    });
-                }
-            }
-
-            return validations;
-        }
+                    ID = id,
+                    ReportId = id,
+                    ReportType = (Validation.ValidationType)(reader.GetIntOrNull("ReportType") ?? 0),
+                    TimeStamp = timestamp,
+                    TimeStampStr = timestamp.ToUiCultureString(),
+                    ApproveTimeStamp = approved ?? default,
+                    ApproveTimeStampStr = approved?.ToUiCultureString(),
+                    ApprovedBy = reader.GetStringOrNull("ApprovedBy"),
+                    UserID = reader.GetStringOrNull("UserId"),
+                    UserName = reader.GetStringOrNull("UserName"),
+                    SensorID = reader.GetStringOrNull("SensorId"),
+                    MeasuringPoint = reader.GetStringOrNull("MeasuringPoint"),
+                    ArcViewSN = reader.GetStringOrNull("ArcViewSn"),
+                    Printed = reader.GetIntOrNull("Printed") == 1,
+                    Viewed = reader.GetIntOrNull("Viewed") == 1,
+                    IsSingleUse = reader.GetIntOrNull("IsSingleUse") == 1,
+                    IsInAirVerification = reader.GetIntOrNull("IsInAirVerification") == 1,
+                    CurrentDate = DateTime.Now,
+                    UnitMap = string.IsNullOrEmpty(unitMap) ? null : JsonConvert.DeserializeObject<Dictionary<string, string>>(unitMap),
+                };
+            }, parameters));
 
         /// <summary>
         /// The register data stored with a report (the ReportData rows SaveReport writes).
         /// </summary>
-        public List<ValidationData> LoadValidationData(long reportId)
-        {
-            var data = new List<ValidationData>();
-            using (Lock())
-            using (var command = new SQLiteCommand("SELECT Register, DataSource, SubValidationNumber, Value FROM ReportData WHERE ReportId = @ReportId ORDER BY Id", SqliteConnection))
-            {
-                command.Parameters.AddWithValue("@ReportId", reportId);
-                using (var reader = command.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        data.Add(new ValidationData(
-                            reader.GetInt32(0),
-                            (byte)reader.GetInt32(1),
-                            reader.GetInt32(2),
-                            reader.IsDBNull(3) ? null : (byte[])reader.GetValue(3)));
-                    }
-                }
-            }
-
-            return data;
-        }
+        public List<ValidationData> LoadValidationData(long reportId) => Locked(() =>
+            Query("SELECT Register, DataSource, SubValidationNumber, Value FROM ReportData WHERE ReportId = @ReportId ORDER BY Id",
+                reader => new ValidationData(
+                    reader.GetInt32(0),
+                    (byte)reader.GetInt32(1),
+                    reader.GetInt32(2),
+                    reader.IsDBNull(3) ? null : (byte[])reader.GetValue(3)),
+                ("@ReportId", reportId)));
 
         /// <summary>
         /// The unit maps of the sensors the given reports were made of.
         /// </summary>
-        public List<ReportUnitMap> LoadReportUnitMaps(List<string> reportIds)
-        {
-            var maps = new List<ReportUnitMap>();
-            using (Lock())
-            using (var command = InCommand("SELECT * FROM ReportUnitMap WHERE SensorId IN (SELECT SensorId FROM Reports WHERE Id IN ({0})) ORDER BY Id", reportIds))
-            using (var reader = command.ExecuteReader())
-            {
-                while (reader.Read())
+        public List<ReportUnitMap> LoadReportUnitMaps(List<string> reportIds) => Locked(() =>
+            Query(InList("SELECT * FROM ReportUnitMap WHERE SensorId IN (SELECT SensorId FROM Reports WHERE Id IN ({0})) ORDER BY Id", reportIds, out var parameters),
+                reader => new ReportUnitMap
                 {
-                    maps.Add(new ReportUnitMap
-                    {
-                        Id = reader.GetInt64(reader.GetOrdinal("Id")),
-                        SensorId = reader.GetStringOrNull("SensorId"),
-                        SensorType = reader.GetStringOrNull("SensorType"),
-                        MeasuringPoint = reader.GetStringOrNull("MeasuringPoint"),
-                        UnitMap = reader.GetStringOrNull("UnitMap"),
-                    });
-                }
-            }
-
-            return maps;
-        }
+                    Id = reader.GetInt64(reader.GetOrdinal("Id")),
+                    SensorId = reader.GetStringOrNull("SensorId"),
+                    SensorType = reader.GetStringOrNull("SensorType"),
+                    MeasuringPoint = reader.GetStringOrNull("MeasuringPoint"),
+                    UnitMap = reader.GetStringOrNull("UnitMap"),
+                }, parameters));
 
         /// <summary>
         /// Stores each map as the one map of its sensor.
         /// </summary>
-        public bool SaveReportUnitMaps(List<ReportUnitMap> reportUnitMaps)
+        public bool SaveReportUnitMaps(List<ReportUnitMap> reportUnitMaps) => Locked(() =>
         {
-            using (Lock())
             using (var transaction = SqliteConnection.BeginTransaction())
             {
                 foreach (var map in reportUnitMaps)
                 {
-                    using (var delete = new SQLiteCommand("DELETE FROM ReportUnitMap WHERE SensorId = @SensorId", SqliteConnection, transaction))
-                    {
-                        delete.Parameters.AddWithValue("@SensorId", map.SensorId);
-                        delete.ExecuteNonQuery();
-                    }
-
-                    using (var insert = new SQLiteCommand("INSERT INTO ReportUnitMap (SensorId, SensorType, MeasuringPoint, UnitMap) VALUES (@SensorId, @SensorType, @MeasuringPoint, @UnitMap)", SqliteConnection, transaction))
-                    {
-                        insert.Parameters.AddWithValue("@SensorId", map.SensorId);
-                        insert.Parameters.AddWithValue("@SensorType", map.SensorType);
-                        insert.Parameters.AddWithValue("@MeasuringPoint", map.MeasuringPoint);
-                        insert.Parameters.AddWithValue("@UnitMap", map.UnitMap);
-                        insert.ExecuteNonQuery();
-                    }
+                    Execute("DELETE FROM ReportUnitMap WHERE SensorId = @SensorId", ("@SensorId", map.SensorId));
+                    Execute("INSERT INTO ReportUnitMap (SensorId, SensorType, MeasuringPoint, UnitMap) VALUES (@SensorId, @SensorType, @MeasuringPoint, @UnitMap)",
+                        ("@SensorId", map.SensorId), ("@SensorType", map.SensorType), ("@MeasuringPoint", map.MeasuringPoint), ("@UnitMap", map.UnitMap));
                 }
 
                 transaction.Commit();
             }
 
             return true;
-        }
+        });
 
         /// <summary>
         /// The list a user-list or audit-trail report holds (its ReportListInfos.CurrentList, JSON). The
@@ -155,29 +106,16 @@ namespace ArcAir.DatabaseLayer
             return ReportListInfo(reportId, "HintText");
         }
 
-        private string ReportListInfo(long reportId, string column)
-        {
-            using (Lock())
-            using (var command = new SQLiteCommand("SELECT " + column + " FROM ReportListInfos WHERE ReportId = @ReportId", SqliteConnection))
-            {
-                command.Parameters.AddWithValue("@ReportId", reportId);
-                return command.ExecuteScalar() as string;
-            }
-        }
+        private string ReportListInfo(long reportId, string column) =>
+            Scalar("SELECT " + column + " FROM ReportListInfos WHERE ReportId = @ReportId", ("@ReportId", reportId)) as string;
 
         /// <summary>
-        /// A command whose "{0}" is an IN list of one parameter per report id.
+        /// The sql with its "{0}" replaced by an IN list of one parameter per report id.
         /// </summary>
-        private SQLiteCommand InCommand(string sql, List<string> reportIds)
+        private static string InList(string sql, List<string> reportIds, out (string Name, object Value)[] parameters)
         {
-            var names = reportIds.Select((id, i) => "@Id" + i).ToList();
-            var command = new SQLiteCommand(string.Format(sql, string.Join(", ", names)), SqliteConnection);
-            for (var i = 0; i < names.Count; i++)
-            {
-                command.Parameters.AddWithValue(names[i], long.Parse(reportIds[i]));
-            }
-
-            return command;
+            parameters = reportIds.Select((id, i) => ("@Id" + i, (object)long.Parse(id))).ToArray();
+            return string.Format(sql, string.Join(", ", parameters.Select(p => p.Name)));
         }
     }
 }
