@@ -36,7 +36,7 @@ namespace ArcAir.Tests
         /// </summary>
         private static readonly FieldInfo SharedFacade = typeof(CommunicationFactory).GetField("communicationFacade", BindingFlags.NonPublic | BindingFlags.Static);
         private readonly object previousFacade = SharedFacade.GetValue(null);
-        private readonly Events events = new Events();
+        private readonly SensorEvents events = new SensorEvents();
         private readonly ICommunicationFacade Facade;
 
         public BleSensorTests()
@@ -194,42 +194,6 @@ namespace ArcAir.Tests
             Facade.IsBluetoothConnectionActive(out var after);
             Assert.Equal((true, true, false), (before, cached, after));
             Assert.Equal("Measuring point 1", Scan(1).Single().MeasuringPoint);
-        }
-
-        private class Events : ISensorScanDelegate, ISensorConnectionDelegate
-        {
-            private readonly List<List<SensorScanData>> results = new List<List<SensorScanData>>();
-            public readonly List<ConnectionState> States = new List<ConnectionState>();
-
-            public void AdvertiserScanStarted()
-            {
-            }
-
-            public void AdvertiserScanStopped()
-            {
-            }
-
-            public void NewDeviceScanResultAvailable(List<SensorScanData> scannedSensors, DeviceScanResult deviceScanResult)
-            {
-                lock (results)
-                {
-                    results.Add(scannedSensors);
-                }
-            }
-
-            public List<SensorScanData> Last()
-            {
-                lock (results)
-                {
-                    return results.LastOrDefault();
-                }
-            }
-
-            public void AdvancedDongle()
-            {
-            }
-
-            public void SensorConnectionStateChanged(SensorScanData sensor, ConnectionState connectionState) => States.Add(connectionState);
         }
     }
 

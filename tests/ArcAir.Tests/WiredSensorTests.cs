@@ -24,7 +24,7 @@ namespace ArcAir.Tests
     [Collection("Global")]
     public class WiredSensorTests : IDisposable
     {
-        private readonly Events events = new Events();
+        private readonly SensorEvents events = new SensorEvents();
         private readonly string folder = Path.Combine(Path.GetTempPath(), "ArcAirWired" + Guid.NewGuid().ToString("N"));
 
         public WiredSensorTests()
@@ -263,44 +263,55 @@ namespace ArcAir.Tests
             }
             Assert.Equal(0, connected);
         }
+    }
 
-        private class Events : ISensorScanDelegate, ISensorConnectionDelegate
+    /// <summary>
+    /// What the facade tells the page of a scan and of connections, as the scanner and the bound objects hear it.
+    /// </summary>
+    internal class SensorEvents : ISensorScanDelegate, ISensorConnectionDelegate
+    {
+        public int Started, Stopped, Dongles;
+        public readonly List<List<SensorScanData>> Results = new List<List<SensorScanData>>();
+        public readonly List<ConnectionState> States = new List<ConnectionState>();
+
+        public void AdvertiserScanStarted() => Started++;
+
+        public void AdvertiserScanStopped() => Stopped++;
+
+        public void NewDeviceScanResultAvailable(List<SensorScanData> scannedSensors, DeviceScanResult deviceScanResult)
         {
-            public int Started, Stopped, Dongles;
-            public readonly List<List<SensorScanData>> Results = new List<List<SensorScanData>>();
-            public readonly List<ConnectionState> States = new List<ConnectionState>();
-
-            public void AdvertiserScanStarted() => Started++;
-
-            public void AdvertiserScanStopped() => Stopped++;
-
-            public void NewDeviceScanResultAvailable(List<SensorScanData> scannedSensors, DeviceScanResult deviceScanResult)
+            lock (Results)
             {
-                lock (Results)
-                {
-                    Results.Add(scannedSensors);
-                }
+                Results.Add(scannedSensors);
             }
-
-            public List<SensorScanData> First()
-            {
-                lock (Results)
-                {
-                    return Results.FirstOrDefault();
-                }
-            }
-
-            public List<SensorScanData> LastFound()
-            {
-                lock (Results)
-                {
-                    return Results.LastOrDefault(r => r.Count > 0);
-                }
-            }
-
-            public void AdvancedDongle() => Dongles++;
-
-            public void SensorConnectionStateChanged(SensorScanData sensor, ConnectionState connectionState) => States.Add(connectionState);
         }
+
+        public List<SensorScanData> First()
+        {
+            lock (Results)
+            {
+                return Results.FirstOrDefault();
+            }
+        }
+
+        public List<SensorScanData> Last()
+        {
+            lock (Results)
+            {
+                return Results.LastOrDefault();
+            }
+        }
+
+        public List<SensorScanData> LastFound()
+        {
+            lock (Results)
+            {
+                return Results.LastOrDefault(r => r.Count > 0);
+            }
+        }
+
+        public void AdvancedDongle() => Dongles++;
+
+        public void SensorConnectionStateChanged(SensorScanData sensor, ConnectionState connectionState) => States.Add(connectionState);
     }
 }
