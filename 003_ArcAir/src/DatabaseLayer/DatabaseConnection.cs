@@ -164,62 +164,36 @@ namespace ArcAir.DatabaseLayer
             return ReadUsers("SELECT * FROM Users WHERE IsServiceUser = 1 LIMIT 1").FirstOrDefault();
         }
 
-        public List<UniqueSensorIdMap> LoadUniqueSensorIdMap()
-        {
-            var maps = new List<UniqueSensorIdMap>();
-            using (Lock())
-            using (var command = new SQLiteCommand("SELECT * FROM UniqueSensorIdMap ORDER BY Id", SqliteConnection))
-            using (var reader = command.ExecuteReader())
+        public List<UniqueSensorIdMap> LoadUniqueSensorIdMap() => Locked(() =>
+            Query("SELECT * FROM UniqueSensorIdMap ORDER BY Id", reader => new UniqueSensorIdMap
             {
-                while (reader.Read())
-                {
-                    maps.Add(new UniqueSensorIdMap
-                    {
-                        Id = reader.GetInt32(reader.GetOrdinal("Id")),
-                        SensorRef = reader.GetStringOrNull("SensorRef"),
-                        ExtensionNr = reader.GetStringOrNull("ExtensionNr"),
-                        SerialNr = reader.GetStringOrNull("SerialNr"),
-                        FullName = reader.GetStringOrNull("FullName"),
-                        SensorType = reader.GetStringOrNull("SensorType"),
-                        Pmc1Name = reader.GetStringOrNull("Pmc1Name"),
-                        Pmc2Name = reader.GetStringOrNull("Pmc2Name"),
-                    });
-                }
-            }
+                Id = reader.GetInt32(reader.GetOrdinal("Id")),
+                SensorRef = reader.GetStringOrNull("SensorRef"),
+                ExtensionNr = reader.GetStringOrNull("ExtensionNr"),
+                SerialNr = reader.GetStringOrNull("SerialNr"),
+                FullName = reader.GetStringOrNull("FullName"),
+                SensorType = reader.GetStringOrNull("SensorType"),
+                Pmc1Name = reader.GetStringOrNull("Pmc1Name"),
+                Pmc2Name = reader.GetStringOrNull("Pmc2Name"),
+            }));
 
-            return maps;
-        }
-
-        private List<User> ReadUsers(string sql)
-        {
-            var users = new List<User>();
-            using (Lock())
-            using (var command = new SQLiteCommand(sql, SqliteConnection))
-            using (var reader = command.ExecuteReader())
+        private List<User> ReadUsers(string sql) => Locked(() =>
+            Query(sql, reader => new User
             {
-                while (reader.Read())
-                {
-                    users.Add(new User
-                    {
-                        Id = Guid.Parse(reader.GetString(reader.GetOrdinal("Id"))),
-                        Name = reader.GetStringOrNull("Name"),
-                        FirstName = reader.GetStringOrNull("FirstName"),
-                        LastName = reader.GetStringOrNull("LastName"),
-                        Organization = reader.GetStringOrNull("Organization"),
-                        Password = reader.GetStringOrNull("Password"),
-                        Salt = reader.GetStringOrNull("Salt"),
-                        RoleId = Guid.TryParse(reader.GetStringOrNull("RoleId"), out var roleId) ? roleId : Guid.Empty,
-                        IsActive = reader.GetIntOrNull("IsActive") == 1,
-                        IsFirstLogin = reader.GetIntOrNull("IsFirstLogin") == 1,
-                        PasswordExpirationTimestamp = reader.GetStringOrNull("PasswordExpirationTimestamp"),
-                        PasswordExpirationDuration = reader.GetIntOrNull("PasswordExpirationDuration") ?? 0,
-                        PasswordExpirationUnit = reader.GetStringOrNull("PasswordExpirationUnit"),
-                    });
-                }
-            }
-
-            return users;
-        }
+                Id = Guid.Parse(reader.GetString(reader.GetOrdinal("Id"))),
+                Name = reader.GetStringOrNull("Name"),
+                FirstName = reader.GetStringOrNull("FirstName"),
+                LastName = reader.GetStringOrNull("LastName"),
+                Organization = reader.GetStringOrNull("Organization"),
+                Password = reader.GetStringOrNull("Password"),
+                Salt = reader.GetStringOrNull("Salt"),
+                RoleId = Guid.TryParse(reader.GetStringOrNull("RoleId"), out var roleId) ? roleId : Guid.Empty,
+                IsActive = reader.GetIntOrNull("IsActive") == 1,
+                IsFirstLogin = reader.GetIntOrNull("IsFirstLogin") == 1,
+                PasswordExpirationTimestamp = reader.GetStringOrNull("PasswordExpirationTimestamp"),
+                PasswordExpirationDuration = reader.GetIntOrNull("PasswordExpirationDuration") ?? 0,
+                PasswordExpirationUnit = reader.GetStringOrNull("PasswordExpirationUnit"),
+            }));
 
         private static string ConnectionString(string path, bool failIfMissing, bool readOnly)
         {
