@@ -89,7 +89,7 @@ namespace ArcAir.Tests
             var record = new ExperimentData
             {
                 ExperimentId = Guid.Parse(id), Timestamp = "2026-01-02 10:00:05",
-                MeasuringPointSensor1 = "MP1", GuidSensor1 = weldetix, Pmc1NameSensor1 = "Weldetix", Pmc1ValueSensor1 = 1.5f, TemperatureSensor1 = 21.5f,
+                MeasuringPointSensor1 = "MP1", GuidSensor1 = weldetix, Pmc1NameSensor1 = "Weldetix", Pmc1ValueSensor1 = 1.5f, TemperatureSensor1 = 36.8f,
                 WeldetixDataSensor1 = new WeldetixData
                 {
                     FrequencyUnit = "MHz",
@@ -98,7 +98,7 @@ namespace ArcAir.Tests
                 },
                 DencyteeDataSensor1 = new DencyteeData { TransmissionValue = 0.8f, TransmissionUnit = "%" },
                 MeasuringPointSensor2 = "MP2", GuidSensor2 = glucose, Pmc1NameSensor2 = "Glucose", Pmc1ValueSensor2 = 4.5f,
-                GlucoseDataSensor2 = new GlucoseData { S1Value = 11.25f, ATRUnit = "mV" },
+                GlucoseDataSensor2 = new GlucoseData { S1Value = 2.91f, ATRUnit = "mV", REFUnit = "mV" },
                 Events = new List<Event>
                 {
                     new Event { Guid = weldetix, EventName = "Condition", EventTime = new DateTime(2026, 1, 2, 10, 0, 5), EventValue = 1 },
@@ -137,11 +137,13 @@ namespace ArcAir.Tests
                 Assert.Contains(weldetixRows, r => r.SequenceEqual(new[] { "Serial number", "SN-42" }));
                 var data = weldetixRows.Last(r => r.Contains("1.5"));
                 Assert.Contains("3.25", data);
-                Assert.Contains("21.5", data);
+                Assert.Contains("36.8", data); // the float as it reads, not the double it was widened to
                 Assert.Contains("7.5", data);
                 Assert.Equal(record.Timestamp, data.Last()); // the note SaveNote marked
                 Assert.Contains(weldetixRows, r => r.Contains("Condition"));
-                Assert.Contains(Rows(document, "MP2"), r => r.Contains("11.25"));
+                var glucoseRows = Rows(document, "MP2");
+                Assert.Contains(glucoseRows, r => r.Contains("2.91"));
+                Assert.Contains(glucoseRows, r => r.Contains("Event") && r.Contains("REF CC1 (mV)"));
             }
 
             await access.DeleteExperimentAsync(id);

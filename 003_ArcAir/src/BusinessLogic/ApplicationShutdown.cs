@@ -189,7 +189,7 @@ namespace ArcAir.BusinessLogic
             if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri)
                 && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
             {
-                System.Diagnostics.Process.Start(uri.AbsoluteUri);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
             }
             else
             {

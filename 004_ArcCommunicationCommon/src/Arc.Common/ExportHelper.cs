@@ -31,9 +31,13 @@ namespace Arc.Common.Util
             return FormatValueString(value, "0.00");
         }
 
+        /// <summary>
+        /// A measured value is a float, often widened to a double on its way here; it is written as the
+        /// float gives it ("14.4", not "14.399999618530273").
+        /// </summary>
         public static string ConvertFloatToString(this double? value)
         {
-            return value.HasValue ? value.Value.ToString(CultureInfo.InvariantCulture) : string.Empty;
+            return value.HasValue ? ((float)value.Value).ToString(CultureInfo.InvariantCulture) : string.Empty;
         }
 
         /// <summary>
