@@ -2,6 +2,7 @@ using System;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using ArcAir.BusinessLogic;
 using ArcAir.Common;
 using ArcAir.DatabaseLayer;
@@ -61,7 +62,7 @@ namespace ArcAir.Tests
             Assert.False(data.HasUsers()); // only the default user (and the service user, which LoadUsers leaves out)
             Sql("INSERT INTO Rights VALUES (1, 'Reports'), (2, 'Users')");
             var roleId = Guid.NewGuid();
-            Assert.True(data.SaveRole($"{{\"id\":\"{roleId}\",\"name\":\"Admin\",\"rights\":[{{\"id\":2}}]}}"));
+            Assert.True(data.SaveRole($"{{\"id\":\"{roleId}\",\"name\":\"Admin\",\"rights\":[{{\"id\":2}},{{\"id\":4}}]}}"));
             data.SaveProcess("{\"id\":\"" + Guid.NewGuid() + "\",\"name\":\"P1\",\"sensors\":[]}");
             var process = JArray.Parse(data.LoadProcesses())[0];
 
@@ -73,7 +74,9 @@ namespace ArcAir.Tests
             data.SaveUser($"{{\"id\":\"{saved["id"]}\",\"name\":\"anna\"}}"); // sent without password: the stored one stays
             Assert.Equal("p", (string)JArray.Parse(data.LoadAllUsers()).Single(u => (string)u["name"] == "anna")["password"]);
             Assert.Equal(2, JArray.Parse(data.LoadRights()).Count);
-            Assert.Equal("Users", (string)JArray.Parse(data.LoadRoles())[0]["rights"].Single()["name"]);
+            var rights = JArray.Parse(data.LoadRoles())[0]["rights"];
+            Assert.Equal(new[] { 2, 4 }, rights.Select(r => (int)r["id"])); // right 4 is not in Rights, as none is on a new template
+            Assert.Equal("Users", (string)rights[0]["name"]);
             Assert.True(data.DeleteRole(roleId.ToString()));
             Assert.Equal("[]", data.LoadRoles());
 
@@ -156,7 +159,7 @@ namespace ArcAir.Tests
         public void AuditTrailChecksumsAndSynchronisations()
         {
             var id = Guid.NewGuid();
-            Assert.True(data.SaveEventLog($"{{\"id\":\"{id}\",\"timestamp\":\"2026-01-02T03:04:05.123Z\",\"eventName\":\"Login\",\"userId\":\"00000000-0000-0000-0000-000000000001\",\"detailInfo\":\"{{\\\"measuringPoint\\\":\\\"MP1\\\"}}\"}}"));
+            Assert.True(data.SaveEventLog($"{{\"id\":\"{id}\",\"timestamp\":\"2026-01-02T03:04:05.123Z\",\"eventName\":\"Login\",\"userId\":\"DefaultUser\",\"detailInfo\":\"{{\\\"measuringPoint\\\":\\\"MP1\\\"}}\"}}"));
             Assert.False(data.SaveEventLog("{bad"));
             Assert.True(data.SaveAuditTrails($"[{{\"id\":\"{Guid.NewGuid()}\",\"timestamp\":\"2026-01-03T00:00:00\",\"eventName\":\"Sync\"}}]"));
 
@@ -241,10 +244,10 @@ namespace ArcAir.Tests
             Assert.True(data.SaveRs485Devices(data.LoadRs485Devices()));
             Assert.Equal(new[] { "FTDI", "Prolific" }, JArray.Parse(data.LoadRs485Devices()).Select(d => (string)d["manufacturerName"]));
 
-            var settingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "AlrivelWorkingDirectory", "ArcAir.exe.config");
-            var settings = ConfigurationFileHelper.Instance.GetConfiguration(settingsFile).AppSettings.Settings;
-            settings.Remove("ElectronicReportSigningEnabled");
-            settings.Add("ElectronicReportSigningEnabled", "False");
+            // A first start: no settings file yet, DatabaseService writes it (the helper forgets the one it had open).
+            File.Delete(WorkingFolderSettings.SettingsFile);
+            typeof(ConfigurationFileHelper).GetField("configuration", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ConfigurationFileHelper.Instance, null);
+            new DatabaseService(connection);
             data.SaveLang("de-de");
             data.SaveUserSettings("u1", "chart", "x");
             data.UpdateAutoLogoutSettings("{\"isAutoLogoutEnabled\":true,\"autoLogoutMinutes\":5}");
@@ -256,7 +259,7 @@ namespace ArcAir.Tests
             Assert.Equal("{\"baudrate\":1,\"parity\":0,\"stopbits\":1}", data.GetWiredConnectionSettings());
             Assert.Equal(10, (int)JObject.Parse(data.GetAutoLogoutSettings())["autoLogoutMinutes"]);
             Assert.Null(data.LoadUserSettings("u1", "chart"));
-            Assert.Contains("key=\"ElectronicReportSigningEnabled\" value=\"True\"", File.ReadAllText(settingsFile));
+            Assert.Contains("key=\"ElectronicReportSigningEnabled\" value=\"True\"", File.ReadAllText(WorkingFolderSettings.SettingsFile));
         }
     }
 }

@@ -89,12 +89,16 @@ namespace ArcAir.Tests
         public void ListReportsAreFilledFromTheirStoredList()
         {
             var users = data.SaveListReport("{\"reportType\":8}", "{\"currentList\":\"[{\\\"name\\\":\\\"Ann\\\",\\\"processes\\\":[]}]\",\"hintText\":\"\"}");
-            var events = data.SaveListReport("{\"reportType\":9}", "{\"currentList\":\"[{\\\"timestamp\\\":\\\"2026-01-02T03:04:05\\\"},{\\\"userId\\\":\\\"Ann\\\"}]\",\"hintText\":\"h\"}");
+            // The page sends the audit trail it loaded; a stored event names its user.
+            data.SaveEventLog($"{{\"id\":\"{Guid.NewGuid()}\",\"timestamp\":\"2026-01-02T03:04:05Z\",\"eventName\":\"Login\",\"userId\":\"DefaultUser\"}}");
+            var trail = data.LoadAuditTrail();
+            var events = data.SaveListReport("{\"reportType\":9}", new JObject { ["currentList"] = trail, ["hintText"] = "h" }.ToString());
 
             Assert.Single(Fill(users).ReportList);
             var auditTrail = Fill(events);
             Assert.Equal("h", auditTrail.AuditTrailHint);
-            Assert.Equal(2, auditTrail.ReportList.Count);
+            Assert.Equal("DefaultUser", (string)JArray.Parse(trail).Single()["userName"]);
+            Assert.Equal("DefaultUser", ((Models.AuditTrail.ReportEventLog)auditTrail.ReportList.Single()).UserName);
         }
 
         [Fact]

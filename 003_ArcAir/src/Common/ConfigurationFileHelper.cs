@@ -10,6 +10,11 @@ namespace ArcAir.Common
     /// </summary>
     public class ConfigurationFileHelper
     {
+        // A settings file opened for the first time starts as an installed one: with the factory value of
+        // the key that ResetFactorySettings sets.
+        private const string NewSettingsFile = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <appSettings>\n" +
+            "    <add key=\"ElectronicReportSigningEnabled\" value=\"True\" />\n  </appSettings>\n</configuration>\n";
+
         private static readonly Lazy<ConfigurationFileHelper> instance =
             new Lazy<ConfigurationFileHelper>(() => new ConfigurationFileHelper());
 
@@ -25,6 +30,11 @@ namespace ArcAir.Common
                 string fullPath = Path.GetFullPath(path);
                 if (configuration == null || !string.Equals(configuration.FilePath, fullPath, StringComparison.OrdinalIgnoreCase))
                 {
+                    if (!File.Exists(fullPath))
+                    {
+                        File.WriteAllText(fullPath, NewSettingsFile);
+                    }
+
                     var map = new ExeConfigurationFileMap { ExeConfigFilename = fullPath };
                     configuration = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
                 }

@@ -698,8 +698,8 @@ namespace ArcAir.DatabaseLayer
             string configFilename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "AlrivelWorkingDirectory", "ArcAir.exe.config");
 
             var config = ConfigurationFileHelper.Instance.GetConfiguration(configFilename);
-            // The indexer returns null when the key is absent, and then this line throws before
-            // the remaining resets run.
+            // The key is in the settings file from its first start (ConfigurationFileHelper writes it
+            // there); a file without it throws here before the remaining resets run.
             config.AppSettings.Settings["ElectronicReportSigningEnabled"].Value = "True";
 
             ConfigurationFileHelper.Instance.SaveConfiguration();

@@ -69,7 +69,9 @@ namespace ArcAir.DatabaseLayer
         public List<Role> LoadRoles() => Locked(() =>
         {
             var roles = Query<Role>("SELECT * FROM Roles");
-            roles.ForEach(role => role.Rights = Query<Right>("SELECT Rights.* FROM Rights JOIN RoleRights ON RightId = Rights.Id WHERE RoleId = @r ORDER BY Rights.Id", ("@r", role.Id.ToString())));
+            // A role keeps the right ids it was saved with; the name comes from Rights where it holds one.
+            roles.ForEach(role => role.Rights = Query<Right>("SELECT RightId AS Id, Rights.Name FROM RoleRights LEFT JOIN Rights ON Rights.Id = RightId " +
+                "WHERE RoleId = @r ORDER BY RightId", ("@r", role.Id.ToString())));
             return roles;
         });
 
@@ -229,7 +231,8 @@ namespace ArcAir.DatabaseLayer
             ("@e", eventLog.EventName), ("@u", eventLog.UserId), ("@m", eventLog.ChangedData), ("@s", eventLog.Source), ("@d", eventLog.DetailInfo),
             ("@c", eventLog.Comment), ("@n", eventLog.Information), ("@k", ChecksumCalculator.CalculateAuditTrailChecksum(eventLog))) == 1;
 
-        public List<EventLog> LoadAuditTrail() => Locked(() => Query("SELECT EventLog.*, Users.Name AS UserName FROM EventLog LEFT JOIN Users ON Users.Id = EventLog.UserId " +
+        // An event names its user (UserId holds the name), as the audit-trail report matches it.
+        public List<EventLog> LoadAuditTrail() => Locked(() => Query("SELECT EventLog.*, Users.Name AS UserName FROM EventLog LEFT JOIN Users ON Users.Name = EventLog.UserId " +
             "ORDER BY Timestamp", reader => new EventLog
             {
                 Id = Guid.Parse(reader.GetValue<string>("Id")),
