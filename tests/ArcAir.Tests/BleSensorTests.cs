@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Arc.Communication.Common;
 using Arc.Communication.Common.Data;
@@ -100,20 +98,10 @@ namespace ArcAir.Tests
             return Helper.ExchangeByteArrayOneByOne(bytes, 0, bytes.Length);
         }
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < 5000)
-            {
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
-        }
-
         private List<SensorScanData> Scan(int count)
         {
             Assert.Equal(0, Facade.StartAdvertiserScan(SensorScanMode.GetDefaultManualScanMode(), events));
-            WaitFor(() => events.Last()?.Count == count);
+            WiredSensorTests.WaitFor(() => events.Last()?.Count == count);
             return events.Last();
         }
 
@@ -142,7 +130,7 @@ namespace ArcAir.Tests
 
             // Out of reach, a sensor no longer advertises and drops out of the next results.
             Sensor(LegacyAddress).OutOfReach = true;
-            WaitFor(() => events.Last()?.Count == 2);
+            WiredSensorTests.WaitFor(() => events.Last()?.Count == 2);
             Facade.StopAdvertiserScan();
             Assert.Equal(0, Facade.GetSupportedBluetoothFeatures(out var features));
             Assert.Equal(new[] { BluetoothFeature.Unencrypted, BluetoothFeature.EncryptedArcWi, BluetoothFeature.EncryptedArcWi3G }, features);

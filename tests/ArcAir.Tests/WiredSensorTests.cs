@@ -52,7 +52,7 @@ namespace ArcAir.Tests
         private static List<SupportedComPort> Whitelist(string manufacturer) =>
             new List<SupportedComPort> { new SupportedComPort { ManufacturerName = manufacturer, ProductName = SimulatedDevice.DefaultProduct } };
 
-        private static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
             while (!condition() && watch.ElapsedMilliseconds < 5000)
