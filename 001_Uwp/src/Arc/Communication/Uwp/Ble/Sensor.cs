@@ -277,8 +277,8 @@ namespace Arc.Communication.Uwp.Ble
                 byte[] receivedData = null;
 
                 // The response starts with the request and confirm codes echoed back, then a
-                // status byte, then the data. Any other header leaves receivedData null while the
-                // result code stays BLE_SUCCESS.
+                // status byte, then the data. Any other header leaves receivedData null and is
+                // reported as BLE_ERROR_INVALID_RESPONSE.
                 if (sensorCommandCode1 == SENSOR_COMMAND_CODE_READ_CONFIG_REQUEST &&
                     sensorCommandCode2 == SENSOR_COMMAND_CODE_READ_CONFIG_CONFIRM)
                 {
@@ -322,6 +322,10 @@ namespace Arc.Communication.Uwp.Ble
                     readConfigResult = receivedData == null
                         ? BLE_ERROR_CONFIG_READ_FAILED
                         : BLE_SUCCESS;
+                }
+                else
+                {
+                    readConfigResult = BLE_ERROR_INVALID_RESPONSE;
                 }
 
                 return new Tuple<int, byte[]>(readConfigResult, receivedData);
@@ -893,7 +897,7 @@ namespace Arc.Communication.Uwp.Ble
                 // arrives before WriteValueWithResultAsync completes still finds its entry.
                 lock (_lockObject)
                 {
-                    if (!ignoreResponse)
+                    if (!ignoreResponse && _supportNotifications)
                     {
                         // Prepares a response
                         receivedData = new ReceivedData
@@ -914,10 +918,10 @@ namespace Arc.Communication.Uwp.Ble
                         ? GattWriteOption.WriteWithoutResponse
                         : GattWriteOption.WriteWithResponse);
 
-                // If the write fails, any slot enqueued above stays in the queue and is not
-                // removed here.
+                // If the write fails, any slot enqueued above is removed from the queue here.
                 if (result.Status != GattCommunicationStatus.Success)
                 {
+                    RemovePendingReceivedData(receivedData);
                     return new Tuple<int, byte[]>(failureErrorCode, null);
                 }
 
@@ -957,13 +961,10 @@ namespace Arc.Communication.Uwp.Ble
                         return receivedData.Data;
                     }
 
-                    // On timeout this removes the entry at the head of the queue, which is only
-                    // this request's entry when no other send is pending. A notification that
-                    // arrives later then has no entry to complete and is dropped.
-                    lock (_lockObject)
-                    {
-                        _receivedData.Dequeue();
-                    }
+                    // On timeout this removes this request's own entry from the queue, if it is
+                    // still there. A notification that arrives later then has no entry to
+                    // complete and is dropped.
+                    RemovePendingReceivedData(receivedData);
 
                     return new Tuple<int, byte[]>(failureErrorCode, null);
                 }
@@ -976,6 +977,27 @@ namespace Arc.Communication.Uwp.Ble
             {
                 this.Logger.Error(e, "Writing command to Ble sensor was failed. ");
                 return new Tuple<int, byte[]>(failureErrorCode, null);
+            }
+        }
+
+        /// <summary>
+        /// Removes the given response slot from the queue, keeping the order of the others.
+        /// </summary>
+        private void RemovePendingReceivedData(ReceivedData receivedData)
+        {
+            if (receivedData == null)
+            {
+                return;
+            }
+
+            lock (_lockObject)
+            {
+                var remaining = _receivedData.Where(d => d != receivedData).ToList();
+                _receivedData.Clear();
+                foreach (var item in remaining)
+                {
+                    _receivedData.Enqueue(item);
+                }
             }
         }
 
