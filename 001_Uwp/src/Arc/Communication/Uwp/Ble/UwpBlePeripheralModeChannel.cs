@@ -29,6 +29,8 @@ namespace Arc.Communication.Uwp.Ble
         #region private members
         private EventHandler<NotificationEventArgs> notify;
         private readonly object thisLock = new object();
+        private readonly object startLock = new object();
+        private int startGeneration;
         private readonly ILoggingAdapter logger;
         private readonly ILoggingFactory loggingFactory;
         private ManualResetEvent waitForDataAskedToBeDisposed = new ManualResetEvent(false);
@@ -158,6 +160,11 @@ namespace Arc.Communication.Uwp.Ble
                 }
                 else
                 {
+                    lock (startLock)
+                    {
+                        startGeneration++;
+                    }
+
                     StopMobileScan();
                 }
 
@@ -267,6 +274,8 @@ namespace Arc.Communication.Uwp.Ble
         /// </summary>
         private async Task<int> StartMobileScanAsync()
         {
+            var generation = startGeneration;
+
             // Create the GATT service provider.
             var serviceResult = await GattServiceProvider.CreateAsync(SERVICE_UUID);
             if (serviceResult.Error != BluetoothError.Success)
@@ -276,7 +285,15 @@ namespace Arc.Communication.Uwp.Ble
                 return 118;
             }
 
-            gattServiceProvider = serviceResult.ServiceProvider;
+            lock (startLock)
+            {
+                if (generation != startGeneration)
+                {
+                    return 118;
+                }
+
+                gattServiceProvider = serviceResult.ServiceProvider;
+            }
 
             logger.Debug($"Service GattServiceProvider {SERVICE_UUID} created");
 
@@ -337,7 +354,15 @@ namespace Arc.Communication.Uwp.Ble
             // Subscribed before StartAdvertising so the first status change is delivered.
             serviceResult.ServiceProvider.AdvertisementStatusChanged += GattServiceProviderAdvertisementStatusChanged;
 
-            serviceResult.ServiceProvider.StartAdvertising(parameters);
+            lock (startLock)
+            {
+                if (generation != startGeneration)
+                {
+                    return 118;
+                }
+
+                serviceResult.ServiceProvider.StartAdvertising(parameters);
+            }
             logger.Debug("GattServiceProvider started.");
             logger.Information("Mobile scan started");
             return 0;
