@@ -217,6 +217,15 @@ namespace ArcAir.Tests
             Assert.False(scanData.ScanDataComplete());
             scanData.SetAdvScanData(Package(0x03, Encoding.Latin1.GetBytes("Tank 3".PadRight(16))));
             Assert.True(scanData.ScanDataComplete());
+
+            // BLE 4.0: one register a frame; another measuring point needs all four registers again.
+            scanData = new UwpSensorScanData(0xC0FFEE000004);
+            byte[] Register(int register, string text) => new byte[] { 0, (byte)(register >> 8), (byte)register }.Concat(Encoding.Latin1.GetBytes(text.PadRight(17))).ToArray();
+            scanData.SetAdvScanData(Register(2079, "Pressure"));
+            scanData.SetAdvScanData(Register(1599, "Tank 1"));
+            scanData.SetAdvScanData(Register(1599, "Tank 2"));
+            scanData.SetAdvScanData(Register(2079, "Pressure"));
+            Assert.False(scanData.ScanDataComplete());
         }
     }
 }

@@ -465,6 +465,7 @@ namespace Arc.Communication.Uwp.Ble
             else
             {
                 ResetScanDataReception();
+                _resetScanDataReception = true;
             }
 
             MeasuringPoint = measuringPoint;
@@ -485,6 +486,7 @@ namespace Arc.Communication.Uwp.Ble
             else
             {
                 ResetScanDataReception();
+                _resetScanDataReception = true;
             }
             SensorType = pmcDescription;
             _bHasExtLegacyPMCDESCRIPTIONRegister = isExtended && found;
