@@ -117,7 +117,7 @@ namespace Arc.Communication.Uwp.Fw
                         ByteListLogger.LogByteList(_logger, "Response data: ", sendFwResult.Item2.ToList());
                     }
 
-                    // A reply for another package number keeps result 0, so it counts as success.
+                    // A reply for another package number gives 70, which TrySendPackage retries.
                     if (response[1] == (byte) packageNumber)
                     {
                         // Reply byte 2: 6 is success, 24 gives the code that stops retries, and 21
@@ -137,6 +137,10 @@ namespace Arc.Communication.Uwp.Fw
                                 result = 69;
                                 break;
                         }
+                    }
+                    else
+                    {
+                        result = 70;
                     }
                 }
                 else
