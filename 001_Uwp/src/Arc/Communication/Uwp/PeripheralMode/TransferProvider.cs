@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Arc.Common.Interfaces;
 using Arc.Communication.Common.Interfaces;
@@ -41,6 +42,7 @@ public class TransferProvider
     /// true. Any other first byte starts a new command and discards buffered packets. command must
     /// be non-empty.
     /// </summary>
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public bool NewCommandReceived(byte[] command, bool callBackExpected)
     {
         var currentCommand = (TransferCommands)command[0];
@@ -57,6 +59,7 @@ public class TransferProvider
         return callBackExpected;
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public void AddNewData(List<byte> data)
     {
         // A packet needs at least 2 bytes, because byte 1 is read as its sequence number.
@@ -108,7 +111,7 @@ public class TransferProvider
         // at most count × sleep, and a timeout is not reported.
         while(counter < _mobileCommunicationTimeOuts.WaitCounterMobileConnectionReadFromMobileOperation)
         {
-            if(!_transferCommandDataEntries.ContainsKey(_currentCommandCounter))
+            if(!HasEntry(_currentCommandCounter))
             {
                 Thread.Sleep(_mobileCommunicationTimeOuts.SleepTimeMobileConnectionReadFromMobileOperation);
                 counter++;
@@ -121,6 +124,13 @@ public class TransferProvider
         }
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    private bool HasEntry(uint key)
+    {
+        return _transferCommandDataEntries.ContainsKey(key);
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public byte[] GetNextData()
     {
         if(_transferCommandDataEntries.Count == 0)
