@@ -78,6 +78,11 @@ namespace ArcAir.Tests
             (_, service) = Open(string.Join(",", Db("n(2).sqlite"), Db("a.sqlite"), Db("b.sqlite"), Db("c.sqlite"), Db("d.sqlite")));
             Assert.Equal(string.Join(",", Db("n(4).sqlite"), Db("n(2).sqlite"), Db("a.sqlite"), Db("b.sqlite"), Db("c.sqlite")), service.GetAllDatabasePathRecords());
             Assert.True(service.ValidateSchema(Db("n(4).sqlite")));
+
+            var folder = Directory.CreateDirectory(Db("data(1)")).FullName;
+            ForeignDb(Path.Combine(folder, "old.sqlite"));
+            (_, service) = Open(Path.Combine(folder, "old.sqlite"));
+            Assert.True(service.ValidateSchema(Path.Combine(folder, "old(0).sqlite")));
         }
 
         [Fact]
@@ -94,6 +99,8 @@ namespace ArcAir.Tests
             File.WriteAllLines(Db("d.lock"), new[] { "OtherMachine" });
             var e = Assert.Throws<DatabaseLockException>(() => service.SaveDatabasePaths(Db("d.sqlite")));
             Assert.Equal("OtherMachine", e.Message);
+            service.SaveDatabasePaths(Db("c.sqlite"));
+            Assert.True(File.Exists(Db("d.lock")));
 
             Assert.Equal(Db("a(1).sqlite"), service.CopyDatabase(Db("a.sqlite"), dir + Path.DirectorySeparatorChar, "a.sqlite"));
             Assert.True(service.ValidateSchema(Db("a(1).sqlite")));

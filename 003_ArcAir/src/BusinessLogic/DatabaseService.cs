@@ -177,7 +177,14 @@ namespace ArcAir.BusinessLogic
                         StringComparison.InvariantCultureIgnoreCase);
                 }
 
-                // The new value is stored in memory before the lock check; it reaches disk only
+                // The first line of the lock file holds the machine name that wrote it, and that
+                // text becomes the exception message.
+                if (isDifferentLockFile && File.Exists(lockFilePath))
+                {
+                    throw new DatabaseLockException(File.ReadAllLines(lockFilePath)[0]);
+                }
+
+                // The new value is stored in memory after the lock check; it reaches disk only
                 // through the SaveConfiguration call below.
                 var appDatabaseStan = this.configuration.AppSettings.Settings[ArcAirConfiguration.KeyDatabasePaths];
                 if (appDatabaseStan == null)
@@ -187,13 +194,6 @@ namespace ArcAir.BusinessLogic
                 else
                 {
                     appDatabaseStan.Value = paths;
-                }
-
-                // The first line of the lock file holds the machine name that wrote it, and that
-                // text becomes the exception message.
-                if (isDifferentLockFile && File.Exists(lockFilePath))
-                {
-                    throw new DatabaseLockException(File.ReadAllLines(lockFilePath)[0]);
                 }
 
                 try
@@ -483,9 +483,9 @@ namespace ArcAir.BusinessLogic
 
             int pathCount = 0;
             string useDataName = dataName;
-            // Searches right to left, so the last bracketed number in the path is the one used as
+            // Searches right to left, so the last bracketed number in the file name is the one used as
             // the start counter.
-            var match = Regex.Match(dataName, Constants.NumberOnlyRegex, RegexOptions.RightToLeft);
+            var match = Regex.Match(Path.GetFileName(dataName), Constants.NumberOnlyRegex, RegexOptions.RightToLeft);
             if (match.Success)
             {
                 try
@@ -502,20 +502,18 @@ namespace ArcAir.BusinessLogic
             {
                 // Without a number, "(0)" goes before the extension. For example, x.sqlite becomes
                 // x(0).sqlite, and the counter then rises until no file exists.
-                useDataName = dataName.Replace(Strings.SqliteFileExtension,
-                    Strings.LeftBracket + pathCount.ToString() + Strings.RightBracketSqliteExtension);
+                useDataName = Path.ChangeExtension(dataName, null) +
+                    Strings.LeftBracket + pathCount.ToString() + Strings.RightBracketSqliteExtension;
             }
 
-            while (File.Exists(Regex.Replace(useDataName, Constants.NumberInBracketsRegex,
-                Strings.LeftBracket + pathCount.ToString() + Strings.RightBracket)))
+            while (File.Exists(ReplaceNumberInFileName(useDataName, pathCount)))
             {
                 pathCount++;
             }
 
             // Set before the recursive OpenDb call so that call cannot start another rename.
             this.dbLockRetry = true;
-            string newPath = Regex.Replace(useDataName, Constants.NumberInBracketsRegex,
-                Strings.LeftBracket + pathCount.ToString() + Strings.RightBracket);
+            string newPath = ReplaceNumberInFileName(useDataName, pathCount);
 
             string dataPaths = this.GetNewDbPaths(dbPaths, newPath);
             // Assumes the path key exists; the constructor makes sure it does.
@@ -523,6 +521,13 @@ namespace ArcAir.BusinessLogic
             ConfigurationFileHelper.Instance.SaveConfiguration();
 
             this.OpenDb(newPath, true);
+        }
+
+        private static string ReplaceNumberInFileName(string path, int number)
+        {
+            return Path.Combine(Path.GetDirectoryName(path) ?? string.Empty,
+                Regex.Replace(Path.GetFileName(path), Constants.NumberInBracketsRegex,
+                    Strings.LeftBracket + number.ToString() + Strings.RightBracket));
         }
 
         /// <summary>
@@ -650,7 +655,9 @@ namespace ArcAir.BusinessLogic
         {
             // Only the first, most recent path matters; its extension is swapped for the lock
             // extension.
-            return Path.ChangeExtension(paths.Split(',')[0], Strings.LockFileDatabaseExtension);
+            return Path.ChangeExtension(
+                paths.Split(',').FirstOrDefault(path => !string.IsNullOrWhiteSpace(path)) ?? string.Empty,
+                Strings.LockFileDatabaseExtension);
         }
     }
 }
