@@ -71,18 +71,19 @@ namespace ArcAir.BusinessLogic.Reports
                 CreateXpsReport(Reports.ReportPrint.CreateXpsDocument(reportIds), xpsFile);
 
                 PdfSharp.Xps.XpsModel.XpsDocument xpsDocument;
+                PdfDocument document;
 
-                // The package is closed before conversion; the parsed XpsDocument must not need
-                // the package after this using block.
+                // The package stays open during conversion, since the parsed XpsDocument reads
+                // its parts from the package.
                 using (var package = System.IO.Packaging.Package.Open(xpsFile, FileMode.Open, FileAccess.Read))
                 {
                     xpsDocument =
                         PdfSharp.Xps.XpsModel.XpsDocument.Open(package,
                             PdfSharp.Xps.XpsModel.XpsConformance
                                 .Strict); // Use "PdfSharp.Xps.XpsModel.XpsConformance.Loose" to avoid conformance checking.
-                }
 
-                var document = XpsConverter.Convert(xpsDocument, "", 0);
+                    document = XpsConverter.Convert(xpsDocument, "", 0);
+                }
 
                 document.Info.CreationDate = DateTime.Now;
                 document.Info.Creator = "";
