@@ -251,6 +251,10 @@ namespace ArcAir.BusinessLogic.Reports
                 {
                     linesCount += Math.Max(1, (item.ProcessNames.Length + 14) / 15);
                 }
+                else
+                {
+                    linesCount += 1;
+                }
 
                 firstIndex++;
 
@@ -771,10 +775,7 @@ namespace ArcAir.BusinessLogic.Reports
                 if (multiLine)
                 {
                     var oldData = data;
-                    foreach (KeyValuePair<string, string> childItem in XpsExceptionKeys)
-                    {
-                        data = data.Replace(childItem.Key, childItem.Value);
-                    }
+                    data = Regex.Replace(data, @"\b(?:" + string.Join("|", XpsExceptionKeys.Keys.OrderByDescending(k => k.Length).Select(k => Regex.Escape(k))) + ")", m => XpsExceptionKeys[m.Value]);
 
                     var textboxWithSpans = "<Span xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">" + data + "</Span>";
 
@@ -954,7 +955,7 @@ namespace ArcAir.BusinessLogic.Reports
             var valueSplit = FindMarkSpacePosition(s);
             //Finds the value of the link in the value string
             var property = AdaptPropertyList(e, s);
-            return (string)property.GetType().GetProperty(valueSplit)?.GetValue(property, null);
+            return (string)property?.GetType().GetProperty(valueSplit)?.GetValue(property, null);
         }
 
         /// <summary>
