@@ -60,9 +60,10 @@ namespace ArcAir.CefJsObjects {
         /// </summary>
         /// <param name="suspendCallback"></param>
         public void StartSuspendListener(IJavascriptCallback suspendCallback) {
-            // The handler is added again on every call and never removed, so repeated calls
-            // deliver each power event more than once. The field below keeps only the last
-            // callback passed in.
+            // The handler is removed before it is added, so repeated calls keep a single
+            // subscription and each power event is delivered once. The field below keeps only
+            // the last callback passed in.
+            SystemEvents.PowerModeChanged -= OnPowerModeChanged;
             SystemEvents.PowerModeChanged += OnPowerModeChanged;
             _suspendCallback = suspendCallback;
             _logger.Information("CefScanner: StartSuspendListener");
