@@ -47,6 +47,7 @@ namespace ArcAir.DatabaseConversion.Converters
                     _logger.Warning(AcConstants.RollingBack, Array.Empty<object>());
                     _logger.Error(ex, ex.Message, Array.Empty<object>());
                     transaction.Rollback();
+                    throw;
                 }
             }
         }

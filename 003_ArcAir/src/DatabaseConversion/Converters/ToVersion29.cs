@@ -27,8 +27,8 @@ namespace ArcAir.DatabaseConversion.Converters
             {
                 try
                 {
-                    // As in the version 2 converter, a failure is logged and rolled back without
-                    // being rethrown.
+                    // As in the version 2 converter, a failure is logged, rolled back and
+                    // rethrown.
                     CopyExperimentCommentsEvents(_connection);
                     transaction.Commit();
                 }
@@ -37,6 +37,7 @@ namespace ArcAir.DatabaseConversion.Converters
                     _logger.Warning(AcConstants.RollingBack);
                     _logger.Error(ex, ex.Message);
                     transaction.Rollback();
+                    throw;
                 }
             }
         }
