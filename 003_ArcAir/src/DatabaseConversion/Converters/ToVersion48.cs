@@ -90,6 +90,7 @@ namespace ArcAir.DatabaseConversion.Converters
             {
                 Logger.Warning("ToVersion{Version} failed to transform to new encryption", new object[] { TargetVersion });
                 Logger.Error(ex, ex.Message);
+                throw;
             }
         }
     }
