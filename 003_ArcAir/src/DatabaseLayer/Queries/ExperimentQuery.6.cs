@@ -34,6 +34,7 @@ namespace ArcAir.DatabaseLayer.Queries
 
                         foreach (var meas in weldetixData.MeasurementChannels)
                         {
+                            command.Parameters.Clear();
                             command.Parameters.Add(new SQLiteParameter("@CHANNEL_NO", meas.ChannelNumber));
                             command.Parameters.Add(new SQLiteParameter("@EXPERIMENT_ID", experimentId));
                             // SENSOR_NO receives the time argument, which SaveExperimentSensor
@@ -67,6 +68,7 @@ namespace ArcAir.DatabaseLayer.Queries
 
                         foreach (var fValue in weldetixData.FScanValues)
                         {
+                            command.Parameters.Clear();
                             // As in the channel insert, SENSOR_NO holds the parent sensor row id
                             // passed in as time.
                             command.Parameters.Add(new SQLiteParameter("@SENSOR_NO", time));
