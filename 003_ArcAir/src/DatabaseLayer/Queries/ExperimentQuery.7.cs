@@ -100,6 +100,7 @@ namespace ArcAir.DatabaseLayer.Queries
                 // ones.
                 foreach (var scale in scales)
                 {
+                    command.Parameters.Clear();
                     // The time axis is stored on the Experiment row. Every other axis is stored on
                     // a Sensor row matched by both sensor id and experiment id.
                     if (scale.IsTimeAxis)
