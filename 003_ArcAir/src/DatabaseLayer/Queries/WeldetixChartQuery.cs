@@ -62,7 +62,7 @@ namespace ArcAir.DatabaseLayer.Queries
                 // The whole WeldetixData object is kept as one JSON text column and is deserialized
                 // as WeldetixData on read.
                 sqliteCmd.Parameters.Add(new SQLiteParameter("@weldetixData", JsonConvert.SerializeObject(weldetixSensorScanData.WeldetixData)));
-                sqliteCmd.ExecuteNonQueryAsync();
+                sqliteCmd.ExecuteNonQuery();
                 sqliteCmd.Dispose();
             });
         }
