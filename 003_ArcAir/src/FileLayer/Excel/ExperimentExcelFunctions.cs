@@ -323,6 +323,7 @@ namespace ArcAir.FileLayer.Excel
 {AppConstants.DatabaseLayer.Constants.Tables.Sensor_Guid} = @guid AND 
 {AppConstants.DatabaseLayer.Constants.Tables.ExperimentWeldetixFScanValue_ExperimentSensorDataId} >= @minId AND 
 {AppConstants.DatabaseLayer.Constants.Tables.ExperimentWeldetixFScanValue_ExperimentSensorDataId} <= @maxId";
+            conn.Parameters.Clear();
             conn.Parameters.Add(new SQLiteParameter("@expId", experimentId));
             conn.Parameters.Add(new SQLiteParameter("@guid", guid));
             conn.Parameters.Add(new SQLiteParameter("@minId", minId));
