@@ -37,7 +37,7 @@ namespace ArcAir.Tests
             Assert.Equal(new[]
             {
                 "Logged data",
-                ",,,Conductivity [mS/cm],Permittivity [pF/cm],Density [%],Temperature [C],Current frequency [Hz],F-scan permittivity [pF/cm],fc,Eps. Difference,Alpha,Step 1000Hz],Status",
+                ",,,Conductivity [mS/cm],Permittivity [pF/cm],Density [%],Temperature [C],fc,Eps. Difference,Alpha,R2,RMSE,Step 1000Hz],Status",
                 first + ",00:00:00,00:00:00,1.50,2.25,0.80,37.00,OK",
                 second + ",00:30:00,00:30:00,1.60,2.50,0.90,36.50,0.5,,,,,7.25,Unknown",
             }, lines[^4..]);

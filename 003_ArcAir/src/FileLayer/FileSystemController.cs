@@ -115,10 +115,11 @@ namespace ArcAir.FileLayer
                     if (!string.IsNullOrWhiteSpace(filePath))
                     {
                         string extension = Path.GetExtension(filePath);
-                        // When the extension is rejected, filePath is still returned and the file
-                        // is still read.
+                        // When the extension is rejected, filePath is cleared so the file is not
+                        // read or returned.
                         if (!SaveFileType.ExtConfig.Contains(extension))
                         {
+                            filePath = string.Empty;
                             MessageDialog dialog = new MessageDialog(
                                 ArcAir.Properties.Resources.String_Wrong_File_Type,
                                 MessageDialog.MessageCode.WrongFileType,
@@ -432,11 +433,11 @@ namespace ArcAir.FileLayer
             {
                 csvRow.AddRange(new List<string>()
                 {
-                    "Current frequency [" + (isSensorLogging ? "Hz": loggingConfiguration.FrequencyUnit) + "]",
-                    "F-scan permittivity [" + loggingConfiguration.PermittivityUnit + "]",
                     "fc",
                     "Eps. Difference",
-                    "Alpha"
+                    "Alpha",
+                    "R2",
+                    "RMSE"
                 });
                 // Scan step headers are labelled with the frequency unit of the first block,
                 // falling back to "Hz". With no data at all, no step headers are written.
