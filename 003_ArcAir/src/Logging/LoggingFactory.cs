@@ -28,6 +28,7 @@ namespace ArcAir.Logging
             var logFileDirectory = ConfigurationManager.AppSettings["LOG_DIRECTORY"];
 
             Log.Logger = new LoggerConfiguration()
+                .MinimumLevel.Verbose()
                  .Enrich.FromLogContext()
                 .WriteTo.Logger(configure => configure.WriteTo.File(
                         logFileDirectory + "ArcAir.txt",
@@ -37,7 +38,7 @@ namespace ArcAir.Logging
                         rollOnFileSizeLimit: true,
                         outputTemplate: OutputTemplate
                     ))
-                .WriteTo.Logger(configure => configure.WriteTo.File(
+                .WriteTo.Logger(configure => configure.MinimumLevel.Verbose().WriteTo.File(
                          logFileDirectory + "debug\\ArcAir - debug_.txt",
                         rollingInterval: RollingInterval.Hour,
                         fileSizeLimitBytes: 20971520, // 20 MB
