@@ -79,7 +79,7 @@ namespace ArcAir
 
             LoggingHelper.Instance.LogSystemInformation();
             
-            // Read before OnSourceInitialized runs its check; if the flag is false the window is
+            // Also read in OnSourceInitialized, which runs earlier; if the flag is false the window is
             // forced to software rendering.
             _useHardwareAcceleration = HardwareConfigurationHelper.GetHwAccelerationFlag();
 
@@ -514,6 +514,8 @@ namespace ArcAir
         {
             //resets dimensions in case of wrong size without OnSizeChanged
             WindowSizing.WindowInitialized(this);
+
+            _useHardwareAcceleration = HardwareConfigurationHelper.GetHwAccelerationFlag();
 
             // With hardware acceleration on, WPF keeps its default render mode.
             if (_useHardwareAcceleration)
