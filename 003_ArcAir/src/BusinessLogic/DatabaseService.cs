@@ -186,14 +186,14 @@ namespace ArcAir.BusinessLogic
 
                 // The new value is stored in memory after the lock check; it reaches disk only
                 // through the SaveConfiguration call below.
-                var appDatabaseStan = this.configuration.AppSettings.Settings[ArcAirConfiguration.KeyDatabasePaths];
-                if (appDatabaseStan == null)
+                var databasePathsSetting = this.configuration.AppSettings.Settings[ArcAirConfiguration.KeyDatabasePaths];
+                if (databasePathsSetting == null)
                 {
                     this.configuration.AppSettings.Settings.Add(ArcAirConfiguration.KeyDatabasePaths, paths);
                 }
                 else
                 {
-                    appDatabaseStan.Value = paths;
+                    databasePathsSetting.Value = paths;
                 }
 
                 try
@@ -263,7 +263,7 @@ namespace ArcAir.BusinessLogic
                     cofdSelectFile.Filters.Add(new CommonFileDialogFilter(Strings.SqliteSupportedFiles, Strings.SqliteFilterPattern));
 
                     // Read before the dialog opens; the new path is prepended to this list.
-                    string dbpAll = this.GetAllDatabasePathRecords();
+                    string allDatabasePaths = this.GetAllDatabasePathRecords();
                     Application.Current.Dispatcher?.Invoke(() =>
                     {
                         if (cofdSelectFile.ShowDialog() == CommonFileDialogResult.Ok)
@@ -281,8 +281,8 @@ namespace ArcAir.BusinessLogic
 
                     // Returns the updated list without saving it; the caller must pass it to
                     // SaveDatabasePaths.
-                    dbpAll = this.GetNewDbPaths(dbpAll, dbPath);
-                    newPath = dbpAll;
+                    allDatabasePaths = this.GetNewDbPaths(allDatabasePaths, dbPath);
+                    newPath = allDatabasePaths;
                     return newPath;
                 }
                 catch (DatabaseLockException)

@@ -124,9 +124,9 @@ namespace ArcAir.CefJsObjects {
                                         IJavascriptCallback advancedDongle) {
             _logger.Debug("StartAdvertiserScan called");
             SensorScanMode scanMode = SensorScanMode.GetDefaultManualScanMode();
-            int errSh = this.StartAdvertiserScanMode(scanMode, scanStarted, scanStopped, scanResultCallback, advancedDongle);
-            _logger.Debug("Error: " + errSh);
-            return errSh;
+            int result = this.StartAdvertiserScanMode(scanMode, scanStarted, scanStopped, scanResultCallback, advancedDongle);
+            _logger.Debug("Error: " + result);
+            return result;
         }
 
         public int StartAdvertiserScanMode(
@@ -294,11 +294,11 @@ namespace ArcAir.CefJsObjects {
                 // This branch runs only when DebugSaveSensorScanningResults is set, which here is
                 // always false. Samples accumulate in memory and the whole list is rewritten to
                 // the same file on each hit, replacing earlier content.
-                var authlogHl2Problem = sensors.Where(IsWhitelisted).ToList();
-                if (authlogHl2Problem.Count > 0) {
+                var whitelistedSensors = sensors.Where(IsWhitelisted).ToList();
+                if (whitelistedSensors.Count > 0) {
                     authlogHl2ProblemStringsSample.Add(JsonConvert.SerializeObject(new {
                         DateTime = DateTime.Now,
-                        Array = authlogHl2Problem
+                        Array = whitelistedSensors
                     }));
                     SalvageAuthLogHl2ProblemSample();
                 }

@@ -18,7 +18,7 @@ namespace Arc.Communication.Common.Data
         /// <summary>
         /// Backs FrequencyUnit; one unit for all scan frequencies in FScanValues.
         /// </summary>
-        private string _frequnencyUnit;
+        private string _frequencyUnit;
         private string _permittivityUnit;
         private string _conductivityUnit;
         private List<FScanValue> _fScanValues;
@@ -34,8 +34,8 @@ namespace Arc.Communication.Common.Data
         [JsonProperty("frequencyUnit")]
         public string FrequencyUnit
         {
-            get { return _frequnencyUnit; }
-            set { _frequnencyUnit = value; }
+            get { return _frequencyUnit; }
+            set { _frequencyUnit = value; }
         }
 
         [JsonProperty("permittivityUnit")]

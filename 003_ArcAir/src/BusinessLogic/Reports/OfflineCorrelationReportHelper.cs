@@ -56,34 +56,34 @@ namespace ArcAir.BusinessLogic.Reports
 
         public static string GetStatus(uint bitValue)
         {
-            var occSatus = GetExceptionMessages(bitValue);
+            var statusMessages = GetExceptionMessages(bitValue);
 
             // Inactive is added whenever the active bit (28) is clear, so any word without bit 28
             // reports as inactive before the other checks run.
-            if (occSatus.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_INACTIVE))
+            if (statusMessages.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_INACTIVE))
             {
                 return Mapping[OfflineCorrelationStatus.OFFLINE_CORRELATION_STATUS_INACTIVE];
             }
 
             // Exact counts matter: any extra warning bit such as 19 alongside 28, 29 and 30 makes
             // the count 4 and falls through to failed.
-            if (occSatus.Count == 3 &&
-                occSatus.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_ACTIVE) &&
-                occSatus.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_INITIALIZED) &&
-                occSatus.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_ASSIGNED))
+            if (statusMessages.Count == 3 &&
+                statusMessages.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_ACTIVE) &&
+                statusMessages.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_INITIALIZED) &&
+                statusMessages.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_ASSIGNED))
             {
                 return Mapping[OfflineCorrelationStatus.OFFLINE_CORRELATION_STATUS_ASSIGNED];
             }
 
-            if (occSatus.Count == 2 &&
-                occSatus.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_ACTIVE) &&
-                occSatus.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_INITIALIZED))
+            if (statusMessages.Count == 2 &&
+                statusMessages.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_ACTIVE) &&
+                statusMessages.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_INITIALIZED))
             {
                 return Mapping[OfflineCorrelationStatus.OFFLINE_CORRELATION_STATUS_INITIALIZED];
             }
 
-            if (occSatus.Count == 1 &&
-                occSatus.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_ACTIVE))
+            if (statusMessages.Count == 1 &&
+                statusMessages.Contains(OfflineCorrelationStatus.OFFLINE_CORRELATION_ACTIVE))
             {
                 return Mapping[OfflineCorrelationStatus.OFFLINE_CORRELATION_STATUS_ACTIVE];
             }

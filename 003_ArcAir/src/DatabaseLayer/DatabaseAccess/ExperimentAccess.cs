@@ -80,7 +80,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
             using var gate = databaseConnection.Lock();
             // The id must be a valid Guid string; new Guid throws FormatException on a malformed
             // value and ArgumentNullException on null, before any query runs.
-            var sensorList = await GetApi().GetOnPredektionByDevice(new Guid(experimentId));
+            var sensorList = await GetApi().GetSensorsByDevice(new Guid(experimentId));
             var result = JsonConvert.SerializeObject(sensorList);
 
             return result;

@@ -16,12 +16,12 @@ namespace ArcAir.DatabaseLayer.Queries
         /// Builds one Sensor per row, including its limits and chart axis settings; a device with
         /// no matching rows gives an empty list, not null.
         /// </summary>
-        public async Task<List<Sensor>> GetOnPredektionByDevice(Guid deviceId)
+        public async Task<List<Sensor>> GetSensorsByDevice(Guid deviceId)
         {
             var result = new List<Sensor>();
             using var command = Connection.SqliteConnection.CreateCommand();
 
-            command.CommandText = SensorQueryConsts.OnPredektionByDeviceId;
+            command.CommandText = SensorQueryConsts.SensorsByDeviceId;
             command.Parameters.Add(new SQLiteParameter("@deviceId", deviceId.ToString()));
 
             using var reader = command.ExecuteReader();

@@ -105,7 +105,7 @@ WHERE {Experiments.GUID} = @{ExperimentsParams.GUID}";
                         // Sensor order and sensors are loaded while this reader is still open on
                         // the same connection.
                         experiment.SensorOrder = await this.GetSensorOrder(experiment.Id);
-                        experiment.Sensors = await this.GetOnPredektionByDevice(experiment.Id);
+                        experiment.Sensors = await this.GetSensorsByDevice(experiment.Id);
                         experiment.SortOrder = selectReader.GetValue<int>(Experiments.SORT_ORDER);
                     }
                 }
@@ -235,7 +235,7 @@ WHERE {Experiments.GUID} = @{ExperimentsParams.GUID}";
         /// </summary>
         /// <param name="guid"></param>
         /// <returns></returns>
-        private async Task SaveLoastCondition(string guid)
+        private async Task SaveLostCondition(string guid)
         {
             using (var updateCommand = this.Connection.SqliteConnection.CreateCommand())
             {

@@ -175,7 +175,7 @@ namespace ArcAir.DatabaseLayer.Queries
             // The experiment is loaded first, then the sensors. Both awaits complete before the
             // export object is built.
             var experiment = await LoadExperimentById(guid);
-            var sensors = await GetOnPredektionByDevice(Guid.Parse(guid));
+            var sensors = await GetSensorsByDevice(Guid.Parse(guid));
             
             var exportDataTask = new ExperimentDataForExport
             {

@@ -77,7 +77,7 @@ namespace ArcAir.DatabaseLayer.Queries
                         // connection, so every experiment costs two extra queries before the next
                         // row is read.
                         exp.SensorOrder = await GetSensorOrder(exp.Id);
-                        exp.Sensors = await GetOnPredektionByDevice(exp.Id);
+                        exp.Sensors = await GetSensorsByDevice(exp.Id);
                         // SortOrder is read only after the sensor lookups, from the row the reader
                         // is still positioned on.
                         exp.SortOrder = reader.GetValue<int>("SortOrder");

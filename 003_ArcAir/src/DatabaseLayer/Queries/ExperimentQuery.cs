@@ -847,7 +847,7 @@ namespace ArcAir.DatabaseLayer.Queries
             check.Parameters.Add("@EventDatetime", System.Data.DbType.String).Value = dateTime;
             check.Parameters.Add("@FieldName", System.Data.DbType.String).Value = fieldName;
 
-            var findemEvent = new { Id = 0 };
+            var foundEvent = new { Id = 0 };
             // Looks up any event at this experiment and time regardless of field. If several
             // match, the Id of the last row read is kept.
             var queryExtra = @"SELECT * from Event where ExperimentId = @experimentId1 And EventDatetime = @EventDatetime1";
@@ -863,7 +863,7 @@ namespace ArcAir.DatabaseLayer.Queries
             var reader2 = await checkExtra.ExecuteReaderAsync();
             while (await reader2.ReadAsync())
             {
-                findemEvent = new
+                foundEvent = new
                 {
                     Id = int.Parse(reader2["Id"].ToString()),
                 };
@@ -872,7 +872,7 @@ namespace ArcAir.DatabaseLayer.Queries
 
             // A temperature note that already has an event updates that note's value and data id
             // in place.
-            if (fieldName == "Note_Temperature" && findemEvent.Id > 0)
+            if (fieldName == "Note_Temperature" && foundEvent.Id > 0)
             {
                 var update = "Update Event set ExperimentDataId = @ExperimentDataId, NewValue = @NewValue where ExperimentId = @ExperimentId And EventDatetime = @EventDatetime AND FieldName = 'Note_Temperature'";
 
@@ -886,7 +886,7 @@ namespace ArcAir.DatabaseLayer.Queries
                 // Runs synchronously and returns the number of affected rows.
                 return cmd.ExecuteNonQuery();
             }
-            else if (findemEvent.Id == 0)
+            else if (foundEvent.Id == 0)
             {
                 var insert = @"Insert Into Event (ExperimentId, ExperimentDataId, EventDatetime, FieldName, NewValue) VALUES (@ExperimentId, @ExperimentDataId, @EventDatetime, @FieldName, @NewValue)";
 
@@ -900,7 +900,7 @@ namespace ArcAir.DatabaseLayer.Queries
 
                 return cmd.ExecuteNonQuery();
             }
-            else if (findemEvent.Id > 0)
+            else if (foundEvent.Id > 0)
             {
                 var update = "Update Event set ExperimentDataId=@ExperimentDataId where ExperimentId = @ExperimentId And EventDatetime = @EventDatetime And FieldName = @FieldName";
 

@@ -30,7 +30,7 @@ namespace ArcAir.DatabaseLayer.Queries
     /// </summary>
     public static class SensorQueryConsts
     {
-        public const string OnPredektionByDeviceId = "SELECT s.Guid, s.SensorId, s.MeasuringPoint, s.Pmc1Name, s.Pmc1Value, " +
+        public const string SensorsByDeviceId = "SELECT s.Guid, s.SensorId, s.MeasuringPoint, s.Pmc1Name, s.Pmc1Value, " +
             "s.Pmc1Min, s.Pmc1Max, s.Pmc1Unit, IFNULL(s.PmcStatus, 0) AS PmcStatus, s.Pmc6Value, s.Pmc6Min, s.Pmc6Max, s.Pmc6Unit, " +
             "s.CondMin, s.CondMax, s.CondUnit, s.Pmc1ExperimentMin, s.Pmc1ExperimentMax, s.Pmc6ExperimentMin, s.Pmc6ExperimentMax, p.IsVCDSUWave, " +
             "NULL AS Pmc1MinValueY, NULL AS Pmc1MaxValueY, NULL AS Pmc6MinValueY, NULL AS Pmc6MaxValueY, NULL AS Pmc1ScaleStartY, " +

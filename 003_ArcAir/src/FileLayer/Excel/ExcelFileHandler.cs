@@ -905,9 +905,9 @@ namespace ArcAir.FileLayer.Excel
                 WriteCell(CellValues.Number, pmc1Value.ConvertFloatToString(), writer);
                 if (_isDencyteIndicator)
                 {
-                    var transmisson = dencyteeData == null ? string.Empty : ExportHelper.ConvertFloatToString(dencyteeData.TransmissionValue);
+                    var transmission = dencyteeData == null ? string.Empty : ExportHelper.ConvertFloatToString(dencyteeData.TransmissionValue);
                     var reflection = dencyteeData == null ? string.Empty : ExportHelper.ConvertFloatToString(dencyteeData.ReflectionValue);
-                    WriteCell(CellValues.Number, transmisson, writer);
+                    WriteCell(CellValues.Number, transmission, writer);
                     WriteCell(CellValues.Number, reflection, writer);
                 }
             }
