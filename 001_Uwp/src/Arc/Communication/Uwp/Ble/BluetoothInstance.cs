@@ -36,7 +36,7 @@ namespace Arc.Communication.Uwp.Ble
         {
             ReleaseAdapter();
             await Task.Delay(1000);
-            var btadapt = GetAdapter(loggingFactory);
+            GetAdapter(loggingFactory);
         }
 
         /// <summary>
