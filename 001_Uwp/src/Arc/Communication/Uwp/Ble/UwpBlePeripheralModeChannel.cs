@@ -365,7 +365,7 @@ namespace Arc.Communication.Uwp.Ble
             }
             logger.Debug("GattServiceProvider started.");
             logger.Information("Mobile scan started");
-            return 0;
+            return NO_ERROR;
         }
 
         /// <summary>
