@@ -32,7 +32,7 @@ namespace Arc.Communication.Common
         private ISensorScanDelegate sensorScanDelegate;
         private ISupportedChannelsProvider supportedChannelsProvider;
 
-        private bool? mFirstDalignonDongle;
+        private bool? mLastScanSucceeded;
         private bool suspendScanning;
 
         public DevicesScanner(ILoggingFactory loggingFactory)
@@ -78,7 +78,7 @@ namespace Arc.Communication.Common
 
                 foreach (var channel in value.Channels)
                 {
-                    ((ICommunicationChannelNotifications)channel).Notify += ScanTimerCallback;
+                    ((ICommunicationChannelNotifications)channel).Notify += OnChannelNotification;
                 }
             }
         }
@@ -93,8 +93,8 @@ namespace Arc.Communication.Common
         {
             lock (ExternalsSyncObject)
             {
-                var canDelegate = sensorScanDelegate;
-                canDelegate?.AdvertiserScanStarted();
+                var scanDelegate = sensorScanDelegate;
+                scanDelegate?.AdvertiserScanStarted();
             }
         }
 
@@ -102,8 +102,8 @@ namespace Arc.Communication.Common
         {
             lock (ExternalsSyncObject)
             {
-                var canDelegate = sensorScanDelegate;
-                canDelegate?.AdvertiserScanStopped();
+                var scanDelegate = sensorScanDelegate;
+                scanDelegate?.AdvertiserScanStopped();
             }
         }
 
@@ -117,8 +117,8 @@ namespace Arc.Communication.Common
 
             lock (ExternalsSyncObject)
             {
-                var canDelegate = sensorScanDelegate;
-                canDelegate?.NewDeviceScanResultAvailable(scannedSensors, deviceScanResult);
+                var scanDelegate = sensorScanDelegate;
+                scanDelegate?.NewDeviceScanResultAvailable(scannedSensors, deviceScanResult);
             }
 
             if (loggingAdapter.IsDevicesScanPerformanceLoggingEnabled())
@@ -304,7 +304,7 @@ namespace Arc.Communication.Common
 
 
                         // Notify internals-delegate
-                        if (!mFirstDalignonDongle.HasValue)
+                        if (!mLastScanSucceeded.HasValue)
                         {
                             if (errorCounter == 0)
                             {
@@ -317,11 +317,11 @@ namespace Arc.Communication.Common
                         }
                         else
                         {
-                            if (errorCounter == 0 && !mFirstDalignonDongle.Value)
+                            if (errorCounter == 0 && !mLastScanSucceeded.Value)
                             {
                                 AdvertiserScanStarted();
                             }
-                            else if (errorCounter != 0 && mFirstDalignonDongle.Value)
+                            else if (errorCounter != 0 && mLastScanSucceeded.Value)
                             {
                                 AdvertiserScanStopped();
                             }
@@ -334,7 +334,7 @@ namespace Arc.Communication.Common
                         }
 
                         // Remembers this outcome so the next scan reports only a change.
-                        mFirstDalignonDongle = (errorCounter == 0);
+                        mLastScanSucceeded = (errorCounter == 0);
                     }
                     finally
                     {
@@ -375,7 +375,7 @@ namespace Arc.Communication.Common
                 if (!isScanning)
                 {
                     // trigger a first read of connected sensors
-                    mFirstDalignonDongle = null;
+                    mLastScanSucceeded = null;
 
                     // Due time 0 runs the first scan at once on a pool thread.
                     scanTimer.Change(0, Timeout.Infinite);
@@ -401,15 +401,15 @@ namespace Arc.Communication.Common
         /// Channel notification handler. Only AdvancedDongle notifications are forwarded; all
         /// others are ignored.
         /// </summary>
-        private void ScanTimerCallback(object sender, NotificationEventArgs args)
+        private void OnChannelNotification(object sender, NotificationEventArgs args)
         {
             if (args != null && args.NotificationType == NotificationType.AdvancedDongleAvailable)
             {
                 // Just forward to external Delegate
                 lock (ExternalsSyncObject)
                 {
-                    var canDelegate = sensorScanDelegate;
-                    canDelegate?.AdvancedDongle();
+                    var scanDelegate = sensorScanDelegate;
+                    scanDelegate?.AdvancedDongle();
                 }
             }
         }
