@@ -78,7 +78,7 @@ namespace Arc.Communication.Common
 
                 foreach (var channel in value.Channels)
                 {
-                    ((ICommunicationChannelNotifications)channel).Notify += OnChannelNotification;
+                    channel.Notify += OnChannelNotification;
                 }
             }
         }
