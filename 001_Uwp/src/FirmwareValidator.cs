@@ -11,17 +11,17 @@ internal sealed class FirmwareValidator
 {
     private readonly Dictionary<string, IValidationRule> _rules = new Dictionary<string, IValidationRule>();
     private readonly IFileHandler _fileHandler;
-    private readonly string _fwVersion;
-    private readonly string _filePath;
+    private readonly string _fwFileName;
+    private readonly string _sensorBootLoaderVersion;
     private readonly ILoggingFactory _loggingFactory;
-    private readonly string _fwMetaData;
+    private readonly string _sensorFwVersion;
 
-    public FirmwareValidator(string fwVersion, IFileHandler fileHandler, string filePath, string fwMetaData, ILoggingFactory loggingFactory)
+    public FirmwareValidator(string fwFileName, IFileHandler fileHandler, string sensorBootLoaderVersion, string sensorFwVersion, ILoggingFactory loggingFactory)
     {
-        _fwVersion = fwVersion;
+        _fwFileName = fwFileName;
         _fileHandler = fileHandler;
-        _filePath = filePath;
-        _fwMetaData = fwMetaData;
+        _sensorBootLoaderVersion = sensorBootLoaderVersion;
+        _sensorFwVersion = sensorFwVersion;
         _loggingFactory = loggingFactory;
     }
     /// <summary>
@@ -30,13 +30,13 @@ internal sealed class FirmwareValidator
     /// </summary>
     public void RegisterRules()
     {
-        IValidationRule rule = new BootLoaderVersionRule(_fileHandler, _filePath, _loggingFactory);
+        IValidationRule rule = new BootLoaderVersionRule(_fileHandler, _sensorBootLoaderVersion, _loggingFactory);
         RegisterRule(rule);
-        rule = new FwVersionBasicChecksRule(_fileHandler, _fwVersion, _fwMetaData, _loggingFactory);
+        rule = new FwVersionBasicChecksRule(_fileHandler, _fwFileName, _sensorFwVersion, _loggingFactory);
         RegisterRule(rule);
-        rule = new FwUpgradeAllowedRule(_fileHandler, _fwMetaData, _loggingFactory);
+        rule = new FwUpgradeAllowedRule(_fileHandler, _sensorFwVersion, _loggingFactory);
         RegisterRule(rule);
-        rule = new FwDowngradeAllowedRule(_fileHandler, _fwMetaData, _loggingFactory);
+        rule = new FwDowngradeAllowedRule(_fileHandler, _sensorFwVersion, _loggingFactory);
         RegisterRule(rule);
     }
     /// <summary>
