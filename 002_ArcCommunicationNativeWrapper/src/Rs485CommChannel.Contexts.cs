@@ -30,7 +30,7 @@ namespace Arc.Communication.NativeWrapper
             {
                 result = null;
                 leaveComPortOpen = false;
-                owner.CleanUnusedIDs();
+                owner.FillUnusedIDs();
                 foreach (var deviceID in owner.m_unusedIDs.ToList())
                 {
                     var error = owner.GetSensorAt(deviceID, out var sensor);
@@ -77,7 +77,7 @@ namespace Arc.Communication.NativeWrapper
                 if (owner.m_deviceIDToScanIndex.Count == 0 && owner.m_unusedIDs.Count < 32)
                 {
                     owner.m_unusedIDs.Clear();
-                    owner.CleanUnusedIDs();
+                    owner.FillUnusedIDs();
                 }
                 foreach (var deviceID in owner.m_deviceIDToScanIndex.Keys.ToList())
                 {

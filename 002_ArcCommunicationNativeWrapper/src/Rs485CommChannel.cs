@@ -96,11 +96,11 @@ namespace Arc.Communication.NativeWrapper
                 // are known or queued. Otherwise the scan stays on the current mode.
                 if (scanMode.Automatic && m_deviceIDToScanIndex.Count == 0 && m_unusedIDs.Count == 0)
                 {
-                    result = ScanSensorsIntenalAutomaticScanMode(scanMode, out sensors);
+                    result = ScanSensorsInternalAutomaticScanMode(scanMode, out sensors);
                 }
                 else
                 {
-                    result = ScanSensorsIntenal(out sensors);
+                    result = ScanSensorsInternal(out sensors);
                 }
 
                 return new Tuple<int, List<SensorScanData>>(result, sensors);
@@ -118,7 +118,7 @@ namespace Arc.Communication.NativeWrapper
         /// <summary>
         /// Scans and tries to find sensors using the given protocol.
         /// </summary>
-        private int ScanSensorsIntenalAutomaticScanMode(SensorScanMode scanMode, out List<SensorScanData> sensorsData)
+        private int ScanSensorsInternalAutomaticScanMode(SensorScanMode scanMode, out List<SensorScanData> sensorsData)
         {
             var context = new SensorScanAllContext
             {
@@ -155,18 +155,18 @@ namespace Arc.Communication.NativeWrapper
             var allScanModes = SensorScanMode.GetAllValidScanModes(true);
             int indexOfCurrentScanMode = allScanModes.IndexOf(scanMode);
 
-            int indexOfNextBaudRate = indexOfCurrentScanMode + 1;
-            if (indexOfNextBaudRate >= allScanModes.Count)
+            int indexOfNextScanMode = indexOfCurrentScanMode + 1;
+            if (indexOfNextScanMode >= allScanModes.Count)
             {
-                indexOfNextBaudRate = 0;
+                indexOfNextScanMode = 0;
             }
-            return allScanModes[indexOfNextBaudRate];
+            return allScanModes[indexOfNextScanMode];
         }
 
         /// <summary>
         /// Adds every device id from 1 to 32 to the list of unused ids.
         /// </summary>
-        private void CleanUnusedIDs()
+        private void FillUnusedIDs()
         {
             // Adds ids 1 to 32 in order and skips ids already present, so the list never holds
             // duplicates.
@@ -182,7 +182,7 @@ namespace Arc.Communication.NativeWrapper
         /// <summary>
         /// Scans sensors using the current scan mode.
         /// </summary>
-        private int ScanSensorsIntenal(out List<SensorScanData> sensorsData)
+        private int ScanSensorsInternal(out List<SensorScanData> sensorsData)
         {
             var context = new SensorScanContext
             {
