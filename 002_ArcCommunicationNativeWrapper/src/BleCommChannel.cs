@@ -108,9 +108,9 @@ namespace Arc.Communication.NativeWrapper
 
             object additionalDataOutValue;
             var result = ArcComLibCall(callConfig,
-                (out bool wasConnected, out object additionalDataOut) =>
+                (out bool leaveComPortOpen, out object additionalDataOut) =>
                 {
-                    wasConnected = false;
+                    leaveComPortOpen = false;
                     additionalDataOut = null;
                     return bleCommunication.IsSensorPresent(sensorProperties, out myConnectionStatus);
                 },
@@ -147,9 +147,9 @@ namespace Arc.Communication.NativeWrapper
 
             object additionalDataOutValue;
             if (ArcComLibCall(callConfig,
-                (out bool wasConnected, out object additionalDataOut) =>
+                (out bool leaveComPortOpen, out object additionalDataOut) =>
                 {
-                    wasConnected = false;
+                    leaveComPortOpen = false;
                     additionalDataOut = null;
 
                     bool sensorPresent = bleCommunication.IsMasterChipPresent();
@@ -196,9 +196,9 @@ namespace Arc.Communication.NativeWrapper
             ArcComLibCallConfig callConfig = ArcComLibCallConfig.NoConnection(GetScanMode(), 121);
 
             object additionalDataOutValue;
-            var result = ArcComLibCall(callConfig, (out bool wasConnected, out object additionalDataOut) =>
+            var result = ArcComLibCall(callConfig, (out bool leaveComPortOpen, out object additionalDataOut) =>
             {
-                wasConnected = false;
+                leaveComPortOpen = false;
                 additionalDataOut = null;
 
                 // A read from the master runs under a 50000 timeout. The success flag follows the
@@ -258,9 +258,9 @@ namespace Arc.Communication.NativeWrapper
 
             // The lambda reads newData when it runs. It is invoked only when resultVal is 0, so
             // newData has been filled by then.
-            ArcComLibFunc function = (out bool wasConnected, out object additionalDataOut) =>
+            ArcComLibFunc function = (out bool leaveComPortOpen, out object additionalDataOut) =>
             {
-                wasConnected = true;
+                leaveComPortOpen = true;
                 additionalDataOut = null;
                 return bleCommunication.WriteToMaster(newData);
             };
@@ -282,9 +282,9 @@ namespace Arc.Communication.NativeWrapper
 
             object additionalDataOutValue;
             return ArcComLibCall(callConfig,
-                (out bool wasConnected, out object additionalDataOut) =>
+                (out bool leaveComPortOpen, out object additionalDataOut) =>
                 {
-                    wasConnected = true;
+                    leaveComPortOpen = true;
                     additionalDataOut = null;
 
                     int resultVal = bleCommunication.SwitchDongleMode(BluetoothCommunication.DongleMode.Idle);
@@ -296,9 +296,9 @@ namespace Arc.Communication.NativeWrapper
                     else
                     {
                         // Only a successful switch to Idle stops the scheduler, clears
-                        // wasConnected and sends a Disconnected notification. The notification is
+                        // leaveComPortOpen and sends a Disconnected notification. The notification is
                         // sent only if the state was Connected.
-                        wasConnected = false;
+                        leaveComPortOpen = false;
                         schedulerManager.Stop(SchedulerType.LMScheduler);
                         if (connectionState == Enums.ConnectionState.Connected)
                         {
@@ -320,9 +320,9 @@ namespace Arc.Communication.NativeWrapper
 
             object additionalDataOutValue;
             int resultVal = ArcComLibCall(callConfig,
-                (out bool wasConnected, out object additionalDataOut) =>
+                (out bool leaveComPortOpen, out object additionalDataOut) =>
                 {
-                    wasConnected = false;
+                    leaveComPortOpen = false;
                     additionalDataOut = null;
 
                     Enums.BluetoothFeature[] localFeaturesArr =
@@ -419,9 +419,9 @@ namespace Arc.Communication.NativeWrapper
 
             object additionalDataOutValue;
             return ArcComLibCall(callConfig,
-                (out bool wasConnected, out object additionalDataOut) =>
+                (out bool leaveComPortOpen, out object additionalDataOut) =>
                 {
-                    wasConnected = false;
+                    leaveComPortOpen = false;
                     additionalDataOut = null;
                     return ((WirelessCommunication)bleCommunication).ValidateWirelessConverterFwFile(path);
                 },
@@ -430,9 +430,9 @@ namespace Arc.Communication.NativeWrapper
 
         public int UpdateDeviceFwFromFile(string path, ProgressCallback progressCallback)
         {
-            ArcComLibFunc function = (out bool wasConnected, out object additionalDataOut) =>
+            ArcComLibFunc function = (out bool leaveComPortOpen, out object additionalDataOut) =>
             {
-                wasConnected = false;
+                leaveComPortOpen = false;
                 additionalDataOut = null;
                 // The firmware is verified after it is written. progressCallback must not be null,
                 // because its Invoke is bound when the lambda runs.
@@ -455,9 +455,9 @@ namespace Arc.Communication.NativeWrapper
                 return resultVal;
             }
 
-            ArcComLibFunc function = (out bool wasConnected, out object additionalDataOut) =>
+            ArcComLibFunc function = (out bool leaveComPortOpen, out object additionalDataOut) =>
             {
-                wasConnected = false;
+                leaveComPortOpen = false;
                 additionalDataOut = null;
                 return ((WirelessCommunication)bleCommunication).ValidateArcWiAdapterFwFile(ConvertSensorScanDataToProperties(sensor), path, opLevelArcStr, opLevelPwd);
             };
@@ -478,9 +478,9 @@ namespace Arc.Communication.NativeWrapper
                 return new SensorFirmwareUpdateResult(resultVal);
             }
 
-            ArcComLibFunc function = (out bool wasConnected, out object additionalDataOut) =>
+            ArcComLibFunc function = (out bool leaveComPortOpen, out object additionalDataOut) =>
             {
-                wasConnected = false;
+                leaveComPortOpen = false;
                 additionalDataOut = null;
                 return ((WirelessCommunication)bleCommunication).UpdateArcWiAdapterFirmwareFromFile(ConvertSensorScanDataToProperties(sensor), path, opLevelArcStr, opLevelPwd, Arc.Communication.Common.Enums.UpdateType.VerifyAfterUpdate, progressCallback.Invoke);
             };

@@ -720,7 +720,7 @@ namespace Arc.Communication.NativeWrapper
                 {
                     error = config.ErrCommChannelNotAvailable;
                 }
-                var scanModeSet = false;
+                var leaveComPortOpen = false;
                 if (error == 0)
                 {
                     // The callback fires only when this call is the one that opened the port.
@@ -730,7 +730,7 @@ namespace Arc.Communication.NativeWrapper
                     }
                     // The function's first out value decides whether the port may stay open; its
                     // second is handed back as result.
-                    error = arcComLibFunc(out scanModeSet, out result);
+                    error = arcComLibFunc(out leaveComPortOpen, out result);
                 }
                 // The port stays open if it is already closed, if it was open before with an
                 // unchanged mode (unless the config ignores earlier availability), if the function
@@ -739,7 +739,7 @@ namespace Arc.Communication.NativeWrapper
                 if (!CommunicationAvailable ||
                     (!modeChanged && communicationAvailable != false &&
                      !config.IgnorePreviousComAvailability) ||
-                    (scanModeSet && _scanMode.Equals(scanMode)) || IsConnected())
+                    (leaveComPortOpen && _scanMode.Equals(scanMode)) || IsConnected())
                 {
 
                 }

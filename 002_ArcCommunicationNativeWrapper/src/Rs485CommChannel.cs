@@ -348,9 +348,9 @@ namespace Arc.Communication.NativeWrapper
             }
             if (result == 0)
             {
-                ArcComLibFunc functor = (out bool isFatal, out object resultObj) =>
+                ArcComLibFunc functor = (out bool leaveComPortOpen, out object resultObj) =>
                 {
-                    isFatal = false;
+                    leaveComPortOpen = false;
                     resultObj = null;
 
                     return m_rs485Communication.ValidateSensorFwFile(sensorProperties, path, convertedOpLevel, opLevelPwd);
@@ -386,9 +386,9 @@ namespace Arc.Communication.NativeWrapper
             }
             if (result == 0)
             {
-                ArcComLibFunc functor = (out bool isFatal, out object resultObj) =>
+                ArcComLibFunc functor = (out bool leaveComPortOpen, out object resultObj) =>
                 {
-                    isFatal = false;
+                    leaveComPortOpen = false;
                     string oldVersion = string.Empty;
                     string newVersion = string.Empty;
                     int updateResult = m_rs485Communication.UpdateSensor(sensorProperties, path, convertedOpLevel, opLevelPwd, ref oldVersion, ref newVersion, GetInternalCallback(progressCallback));
@@ -422,10 +422,10 @@ namespace Arc.Communication.NativeWrapper
             
             var sensorProperties = ConvertSensorScanDataToProperties(sensor);
             bool sensorFound = false;
-            ArcComLibFunc functor = (out bool isFatal, out object resultObj) =>
+            ArcComLibFunc functor = (out bool leaveComPortOpen, out object resultObj) =>
             {
                 resultObj = null;
-                isFatal = false;
+                leaveComPortOpen = false;
                 int getSensorResult = m_rs485Communication.GetSensor(ref sensorProperties);
                 sensorFound = getSensorResult == 0;
                 // The functor reports success whatever the outcome, so a missing sensor does not
@@ -468,10 +468,10 @@ namespace Arc.Communication.NativeWrapper
             }
             if (result == 0)
             {
-                ArcComLibFunc functor = (out bool isFatal, out object resultObj) =>
+                ArcComLibFunc functor = (out bool leaveComPortOpen, out object resultObj) =>
                 {
                     resultObj = null;
-                    isFatal = false;
+                    leaveComPortOpen = false;
                     return m_rs485Communication.ValidateWirelessAdapterFwFile(AbstractCommunication.EArcWiType.SDS_011, path);
                 };
                 ArcComLibCallConfig arcComLibCallConfig = ArcComLibCallConfig.NoConnection(scanModeToUpdate, 145);
@@ -505,10 +505,10 @@ namespace Arc.Communication.NativeWrapper
             }
             if (result == 0)
             {
-                ArcComLibFunc functor = (out bool isFatal, out object resultObj) =>
+                ArcComLibFunc functor = (out bool leaveComPortOpen, out object resultObj) =>
                 {
                     resultObj = null;
-                    isFatal = false;
+                    leaveComPortOpen = false;
                     return m_rs485Communication.UpdateWirelessAdapter(AbstractCommunication.EArcWiType.SDS_011, path, GetInternalCallback(progressCallback));
                 };
                 ArcComLibCallConfig arcComLibCallConfig = ArcComLibCallConfig.NoConnection(scanModeToUpdate, 145);
@@ -526,13 +526,13 @@ namespace Arc.Communication.NativeWrapper
 
             var sensorProperties = ConvertSensorScanDataToProperties(sensor);
 
-            ArcComLibFunc functor = (out bool isFatal, out object rtn) =>
+            ArcComLibFunc functor = (out bool leaveComPortOpen, out object rtn) =>
             {
 
                 rtn = null;
-                // Failures here are flagged fatal; only a successful connect, read and disconnect
-                // makes this return true.
-                isFatal = true;
+                // The function asks to keep the port open; only a successful connect, read and
+                // disconnect makes this return true.
+                leaveComPortOpen = true;
 
                 int result = m_rs485Communication.ConnectToSensor(sensorProperties);
 
