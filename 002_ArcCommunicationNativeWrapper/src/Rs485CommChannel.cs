@@ -24,7 +24,6 @@ namespace Arc.Communication.NativeWrapper
         private readonly Dictionary<uint /*gID*/, int /*scanIndex*/> m_deviceIDToScanIndex = new Dictionary<uint, int >(32);
         private IList<uint /*gID*/> m_unusedIDs = new List<uint>(32);
         private readonly int m_numberOfAddressToScan = 2;
-        private uint m_detectedSensorModbus = 0;
         private DateTime m_lastSuccessfulDetectionTime = DateTime.MinValue;
         private readonly CommunicationType m_commType;
 
@@ -63,8 +62,6 @@ namespace Arc.Communication.NativeWrapper
             base.CloseCommunication();
 
             m_deviceIDToScanIndex.Clear();
-
-            m_detectedSensorModbus = 0;
         }
 
         /// <summary>
