@@ -127,13 +127,13 @@ namespace Arc.Communication.NativeWrapper
             // 2147483000 and current = 500, the result is (500 - 2147483000) & Int32.MaxValue =
             // 1148 ms. Subtraction binds tighter than &, so the mask applies to the difference.
             int currentTimestampMs = Environment.TickCount & Int32.MaxValue;
-            var checkList = (int)currentTimestampMs - lastActivityTimestamp & Int32.MaxValue;
+            var elapsedSinceActivityMs = (int)currentTimestampMs - lastActivityTimestamp & Int32.MaxValue;
             var scheduler = schedulerManager.GetScheduler(SchedulerType.LMScheduler);
 
             // When the scheduler's condition holds, the presence check is skipped for this tick
             // and the timer is only rescheduled. In that case connectionState is left unchanged.
             if (scheduler.CheckCondition(
-                () => checkList >= connectionCheckDelayMs))
+                () => elapsedSinceActivityMs >= connectionCheckDelayMs))
             {
                 scheduler.Reschedule(this.ConnectTimerInterval);
                 return;
@@ -152,9 +152,9 @@ namespace Arc.Communication.NativeWrapper
                     leaveComPortOpen = false;
                     additionalDataOut = null;
 
-                    bool sensorPresent = bleCommunication.IsMasterChipPresent();
+                    bool masterChipPresent = bleCommunication.IsMasterChipPresent();
 
-                    currentConnectionState = sensorPresent ? Enums.ConnectionState.Connected : Enums.ConnectionState.Disconnected;
+                    currentConnectionState = masterChipPresent ? Enums.ConnectionState.Connected : Enums.ConnectionState.Disconnected;
 
                     return 0;
                 },
