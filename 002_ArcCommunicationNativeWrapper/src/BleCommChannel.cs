@@ -127,7 +127,7 @@ namespace Arc.Communication.NativeWrapper
             // 2147483000 and current = 500, the result is (500 - 2147483000) & Int32.MaxValue =
             // 1148 ms. Subtraction binds tighter than &, so the mask applies to the difference.
             int currentTimestampMs = Environment.TickCount & Int32.MaxValue;
-            var elapsedSinceActivityMs = (int)currentTimestampMs - lastActivityTimestamp & Int32.MaxValue;
+            var elapsedSinceActivityMs = currentTimestampMs - lastActivityTimestamp & Int32.MaxValue;
             var scheduler = schedulerManager.GetScheduler(SchedulerType.LMScheduler);
 
             // When the scheduler's condition holds, the presence check is skipped for this tick
@@ -205,7 +205,7 @@ namespace Arc.Communication.NativeWrapper
                 // native result, where 0 means success.
                 return RunWithTimeout(successful =>
                 {
-                    var resultVal = bleCommunication.ReadFromMaster(out MessagePriorityLevel priority, out int count, out data);
+                    var resultVal = bleCommunication.ReadFromMaster(out MessagePriorityLevel _, out int _, out data);
                     successful = resultVal == 0;
                     return resultVal;
                 },
