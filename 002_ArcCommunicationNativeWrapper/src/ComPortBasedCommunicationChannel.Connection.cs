@@ -67,7 +67,7 @@ namespace Arc.Communication.NativeWrapper
                 }
                 if (ResetOperatorLevelOnDisconnected() && CommunicationAvailable)
                 {
-                    WriteRegister(ConvertSensorScanDataToProperties(sensor));
+                    ResetOperatorLevel(ConvertSensorScanDataToProperties(sensor));
                 }
                 ConnectedSensor = null;
             }

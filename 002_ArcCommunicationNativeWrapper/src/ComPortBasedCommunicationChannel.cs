@@ -387,7 +387,7 @@ namespace Arc.Communication.NativeWrapper
             return (sensor != null) ? await DisconnectFromSensor(sensor) : 0;
         }
 
-        private int WriteRegister(ArcComLibDotNet.SensorProperties sensorProps)
+        private int ResetOperatorLevel(ArcComLibDotNet.SensorProperties sensorProps)
         {
             byte[] newRegContent = { 0, 3, 0, 0, 0, 0, 0, 0 };
             return GetCommunication().WriteToSensor(sensorProps, 4288, newRegContent);
