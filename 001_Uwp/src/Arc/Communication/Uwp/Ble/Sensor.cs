@@ -35,7 +35,7 @@ namespace Arc.Communication.Uwp.Ble
         private static readonly Guid ARCWI_SEND_CHARACTERISTIC_UUID_V20 = Guid.Parse(Constants.BleSensorNotifySendCharacteristicOld);
         private static readonly Guid ARCWI_RECEIVE_CHARACTERISTIC_UUID_V20 = Guid.Parse(Constants.BleSensorNotifyReceiveCharacteristicOld);
 
-        private static readonly byte SENSOR_COMMAND_CODE_READ_REGISTER_WRITE = 0x00;
+        private static readonly byte SENSOR_COMMAND_CODE_READ_REGISTER_REQUEST = 0x00;
         private static readonly byte SENSOR_COMMAND_CODE_READ_REGISTER_RESPONSE = 0x10;
         private static readonly byte SENSOR_COMMAND_CODE_WRITE_REGISTER_REQUEST = 0x20;
         private static readonly byte SENSOR_COMMAND_CODE_WRITE_REGISTER_RESPONSE = 0x30;
@@ -146,9 +146,9 @@ namespace Arc.Communication.Uwp.Ble
                 {
                     // Production data registers are read through the read-config request rather
                     // than by address. The field number depends on whether the sensor is 3G.
-                    var temporaryRegAddress =
+                    var fieldNumber =
                         ArcWiAdapterUtils.GetArcWiProductionDataFieldNumber(regAddress, isArcWi3G);
-                    var readRegisterResult = await ReadArcWiProductionDataRegister(temporaryRegAddress);
+                    var readRegisterResult = await ReadArcWiProductionDataRegister(fieldNumber);
                     return readRegisterResult;
                 }
 
@@ -193,7 +193,7 @@ namespace Arc.Communication.Uwp.Ble
                     return new Tuple<int, byte[]>(BLE_ERROR_REGISTER_READ_FAILED, commandOrResponse);
                 }
 
-                var correctFormatForZeroToNegative = false;
+                var isWriteNotAllowed = false;
 
                 if (commandOrResponse.Length >= 5)
                 {
@@ -203,13 +203,13 @@ namespace Arc.Communication.Uwp.Ble
                         // The device reports a rejected write with command code 0x20 or 0x30 and
                         // an error byte at index 4. This needs at least 5 bytes, and it is why the
                         // read path checks for write codes as well.
-                        correctFormatForZeroToNegative = commandOrResponse[4] == SENSOR_COMMAND_ERROR_CODE_BLE_WRITE_NOT_ALLOWED;
+                        isWriteNotAllowed = commandOrResponse[4] == SENSOR_COMMAND_ERROR_CODE_BLE_WRITE_NOT_ALLOWED;
                     }
                 }
 
                 byte[] receivedData = null;
 
-                if (sensorCommandCode == SENSOR_COMMAND_CODE_READ_REGISTER_WRITE)
+                if (sensorCommandCode == SENSOR_COMMAND_CODE_READ_REGISTER_REQUEST)
                 {
                     // The response is command code (1), address minus one (2), then data. The data
                     // starts at index 3, and a 3-byte response yields an empty array.
@@ -222,7 +222,7 @@ namespace Arc.Communication.Uwp.Ble
                         : ConvertV200CommandsToV210Commands(regAddress, receivedData);
                     errorCode = BLE_SUCCESS;
                 }
-                else if (sensorCommandCode == SENSOR_COMMAND_CODE_WRITE_REGISTER_REQUEST && correctFormatForZeroToNegative)
+                else if (sensorCommandCode == SENSOR_COMMAND_CODE_WRITE_REGISTER_REQUEST && isWriteNotAllowed)
                 {
                     errorCode = BLE_ERROR_WRITE_PROTECTED;
                 }
@@ -387,14 +387,14 @@ namespace Arc.Communication.Uwp.Ble
                     return BLE_ERROR_REGISTER_WRITE_FAILED;
                 }
 
-                bool correctFormatForZeroToNegative = false;
+                bool isWriteNotAllowed = false;
 
                 if (readData.Length >= 5)
                 {
                     if (sensorCommandCode == SENSOR_COMMAND_CODE_WRITE_REGISTER_REQUEST ||
                         sensorCommandCode == SENSOR_COMMAND_CODE_WRITE_REGISTER_RESPONSE)
                     {
-                        correctFormatForZeroToNegative = readData[4] == SENSOR_COMMAND_ERROR_CODE_BLE_WRITE_NOT_ALLOWED;
+                        isWriteNotAllowed = readData[4] == SENSOR_COMMAND_ERROR_CODE_BLE_WRITE_NOT_ALLOWED;
                     }
                 }
 
@@ -403,7 +403,7 @@ namespace Arc.Communication.Uwp.Ble
                 var readResult = sensorCommandCode == SENSOR_COMMAND_CODE_READ_REGISTER_RESPONSE
                     ? BLE_SUCCESS
                     : (
-                        sensorCommandCode == SENSOR_COMMAND_CODE_WRITE_REGISTER_RESPONSE && correctFormatForZeroToNegative
+                        sensorCommandCode == SENSOR_COMMAND_CODE_WRITE_REGISTER_RESPONSE && isWriteNotAllowed
                         ? BLE_ERROR_WRITE_PROTECTED
                         : BLE_ERROR_INVALID_RESPONSE
                         );
@@ -625,20 +625,20 @@ namespace Arc.Communication.Uwp.Ble
         /// </summary>
         private static byte[] GetReadRegisterCommand(uint regAddress, uint length)
         {
-            var requestCommand = SENSOR_COMMAND_CODE_READ_REGISTER_WRITE;
+            var requestCommand = SENSOR_COMMAND_CODE_READ_REGISTER_REQUEST;
             // The wire address is the register address minus one. For example, register 2090 is
             // sent as 2089. A regAddress of 0 wraps to 0xFFFF through the ushort cast, and values
             // above 65536 keep only their low 16 bits.
-            var write = Helper.UShortToByteArray((ushort)(regAddress - 1));
-            var read = Helper.UShortToByteArray((ushort)length);
+            var addressBytes = Helper.UShortToByteArray((ushort)(regAddress - 1));
+            var lengthBytes = Helper.UShortToByteArray((ushort)length);
             
             var command = new byte[
                 1 +
-                write.Length +
-                read.Length];
+                addressBytes.Length +
+                lengthBytes.Length];
             command[0] = requestCommand;
-            Buffer.BlockCopy(write, 0, command, 1, write.Length);
-            Buffer.BlockCopy(read, 0, command, 1 + write.Length, read.Length);
+            Buffer.BlockCopy(addressBytes, 0, command, 1, addressBytes.Length);
+            Buffer.BlockCopy(lengthBytes, 0, command, 1 + addressBytes.Length, lengthBytes.Length);
             
             return command;
         }
@@ -670,14 +670,14 @@ namespace Arc.Communication.Uwp.Ble
             // The write request uses the 0x10 command code. WriteRegister accepts a reply carrying
             // the same code as success.
             var requestCommand = SENSOR_COMMAND_CODE_READ_REGISTER_RESPONSE;
-            var write = Helper.UShortToByteArray((ushort)(regAddress - 1));
+            var addressBytes = Helper.UShortToByteArray((ushort)(regAddress - 1));
             var command = new byte[
                 1 +
-                write.Length +
+                addressBytes.Length +
                 data.Length];
             command[0] = requestCommand;
-            Buffer.BlockCopy(write, 0, command, 1, write.Length);
-            Buffer.BlockCopy(data, 0, command, 1 + write.Length, data.Length);
+            Buffer.BlockCopy(addressBytes, 0, command, 1, addressBytes.Length);
+            Buffer.BlockCopy(data, 0, command, 1 + addressBytes.Length, data.Length);
             
             return command;
         }
