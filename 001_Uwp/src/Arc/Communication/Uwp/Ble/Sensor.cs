@@ -148,8 +148,7 @@ namespace Arc.Communication.Uwp.Ble
                     // than by address. The field number depends on whether the sensor is 3G.
                     var fieldNumber =
                         ArcWiAdapterUtils.GetArcWiProductionDataFieldNumber(regAddress, isArcWi3G);
-                    var readRegisterResult = await ReadArcWiProductionDataRegister(fieldNumber);
-                    return readRegisterResult;
+                    return await ReadArcWiProductionDataRegister(fieldNumber);
                 }
 
                 var command = GetReadRegisterCommand(regAddress, length);
@@ -400,15 +399,13 @@ namespace Arc.Communication.Uwp.Ble
 
                 // Success requires the reply code 0x10. A 0x30 reply with error byte 0x06 means
                 // the register is write-protected, and anything else is an invalid response.
-                var readResult = sensorCommandCode == SENSOR_COMMAND_CODE_READ_REGISTER_RESPONSE
+                return sensorCommandCode == SENSOR_COMMAND_CODE_READ_REGISTER_RESPONSE
                     ? BLE_SUCCESS
                     : (
                         sensorCommandCode == SENSOR_COMMAND_CODE_WRITE_REGISTER_RESPONSE && isWriteNotAllowed
                         ? BLE_ERROR_WRITE_PROTECTED
                         : BLE_ERROR_INVALID_RESPONSE
                         );
-
-                return readResult;
             }
             catch (Exception e)
             {
@@ -1123,8 +1120,7 @@ namespace Arc.Communication.Uwp.Ble
         {
             try
             {
-                var deviceInformation = await DeviceInformation.CreateFromIdAsync(BluetoothLeDevice.DeviceId);
-                return deviceInformation;
+                return await DeviceInformation.CreateFromIdAsync(BluetoothLeDevice.DeviceId);
             }
             catch(Exception ex)
             {
@@ -1187,9 +1183,7 @@ namespace Arc.Communication.Uwp.Ble
                 }
                 Logger.Information("Found device, but it was not paired.");
 
-                var result = await PairAndHandlePairingRequested(deviceInformation);
-
-                return result;
+                return await PairAndHandlePairingRequested(deviceInformation);
             }
             catch (Exception e)
             {
