@@ -19,7 +19,7 @@ namespace Arc.Communication.Uwp.Ble;
 public abstract partial class QuasavelDevice : IQuasavelDevice
 {
     public ulong RfAddress { get; set; }
-    private bool _isShortScanTimeout = true;
+    private bool _isAdvDataFresh = true;
     public EventHandler<NotificationEventArgs>? Notify { get; set; }
     protected readonly ILoggingAdapter Logger;
 
@@ -61,7 +61,7 @@ public abstract partial class QuasavelDevice : IQuasavelDevice
         // Open a GATT session only when connecting without notification.
         if (!withNotification)
         {
-            await UpdateDeviceAddress(true);
+            await OpenGattSession(true);
         }
 
         // Runs only after a successful connect; its return value becomes the result of the whole
@@ -77,7 +77,7 @@ public abstract partial class QuasavelDevice : IQuasavelDevice
         UpdateAdvDataFreshnessState();
         // The 12000 value applies only when fast timeout is enabled and the last advertisement is
         // not fresh; every other case gets 18000.
-        return _isEnableFastConnectTimeout && !_isShortScanTimeout ? 12000 : 18000;
+        return _isEnableFastConnectTimeout && !_isAdvDataFresh ? 12000 : 18000;
     }
 
     private void CleanupConnectCancellationToken()
@@ -149,7 +149,7 @@ public abstract partial class QuasavelDevice : IQuasavelDevice
         return await Task.Run(() => 0);
     }
 
-    private async Task UpdateDeviceAddress(bool maintainConnection)
+    private async Task OpenGattSession(bool maintainConnection)
     {
         // Returns without a session when no device or device id is available, leaving
         // CurrentGattSession unchanged.
@@ -189,6 +189,6 @@ public abstract partial class QuasavelDevice : IQuasavelDevice
         // Fresh means an advertisement arrived less than 5000 ticks ago. Environment.TickCount
         // wraps after about 24.8 days, and the subtraction still gives the elapsed time across one
         // wrap.
-        _isShortScanTimeout = Environment.TickCount - GetScanData().LastAdvertisingDataReceivedTimestamp < 5000;
+        _isAdvDataFresh = Environment.TickCount - GetScanData().LastAdvertisingDataReceivedTimestamp < 5000;
     }
 }
