@@ -66,8 +66,7 @@ public abstract partial class QuasavelDevice : IQuasavelDevice
 
         // Runs only after a successful connect; its return value becomes the result of the whole
         // connect.
-        var serviceIdTaskResult = await GetServicesCharacteristics();
-        return serviceIdTaskResult;
+        return await GetServicesCharacteristics();
     }
 
     private long GetTimeoutSdk()
