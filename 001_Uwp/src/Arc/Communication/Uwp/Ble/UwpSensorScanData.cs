@@ -550,20 +550,20 @@ namespace Arc.Communication.Uwp.Ble
             const int extensionLength = 4;
 
             // 1-5
-            var bytesMyId = new byte[8];
+            var referenceNumberBytes = new byte[8];
             // The 5-byte ID from bytes 1 to 5 goes into the low end of an 8-byte buffer on
             // little-endian hosts, leaving 3 zero high bytes before conversion.
-            Buffer.BlockCopy(data, 1, bytesMyId, BitConverter.IsLittleEndian ? 3 : 0, deviceIdLength);
-            ulong myId = Helper.ByteArrayToULong(bytesMyId, 0);
-            RawReferenceNumber = myId.ToString();
+            Buffer.BlockCopy(data, 1, referenceNumberBytes, BitConverter.IsLittleEndian ? 3 : 0, deviceIdLength);
+            ulong referenceNumber = Helper.ByteArrayToULong(referenceNumberBytes, 0);
+            RawReferenceNumber = referenceNumber.ToString();
 
             // 6-8
-            var bytesInstrId = new byte[extensionLength];
+            var extensionNumberBytes = new byte[extensionLength];
             // The 3-byte extension from bytes 6 to 8 is padded with one zero byte to 4 bytes, the
             // same way as the ID above.
-            Buffer.BlockCopy(data, 6, bytesInstrId, BitConverter.IsLittleEndian ? 1 : 0, extensionLength - 1);
-            var instrId = Helper.ByteArrayToUInt(bytesInstrId, 0);
-            RawExtensionNumber = instrId.ToString();
+            Buffer.BlockCopy(data, 6, extensionNumberBytes, BitConverter.IsLittleEndian ? 1 : 0, extensionLength - 1);
+            var extensionNumber = Helper.ByteArrayToUInt(extensionNumberBytes, 0);
+            RawExtensionNumber = extensionNumber.ToString();
 
             // 9-12
             var bytesSerialNumber = new byte[4];
