@@ -221,9 +221,9 @@ namespace Arc.Communication.Common
         public int SetSupportedComPorts(List<SupportedComPort> comPorts)
         {
             // The same list instance is handed to every COM-port scanning handler.
-            foreach (var comPortBasedComChannel in SupportedChannelsProvider.ScanningHandlers.OfType<IComPortBasedScanningHandler>().ToList())
+            foreach (var comPortScanningHandler in SupportedChannelsProvider.ScanningHandlers.OfType<IComPortBasedScanningHandler>().ToList())
             {
-                comPortBasedComChannel.SupportedComPorts = comPorts;
+                comPortScanningHandler.SupportedComPorts = comPorts;
             }
 
             return (int)CommunicationExitStatus.eDPAPIComLayer_OK;
@@ -553,19 +553,17 @@ namespace Arc.Communication.Common
             
             // Runs a full scan of the Bluetooth and Zigbee channels. A failure there returns early
             // with an empty adapter list.
-            var (r, bcaList) = GetBluetoothAndZigbeeChannels();
+            var (r, wirelessAdapters) = GetBluetoothAndZigbeeChannels();
             result = r;
             if (result != 0)
             {
                 return result;
             }
 
-            var totalAdaptersList = bcaList;
-
             var legacyAdaptersList = new List<SensorScanData>();
             var sz2GWirelessAdaptersList = new List<SensorScanData>();
 
-            foreach (var wirelessAdapter in totalAdaptersList)
+            foreach (var wirelessAdapter in wirelessAdapters)
             {
                 switch (wirelessAdapter.CommunicationType)
                 {
@@ -873,11 +871,11 @@ namespace Arc.Communication.Common
             return GetChannels(wiredChannels);
         }
 
-        private Tuple<int, List<SensorScanData>> GetChannels(IList<ICommunicationChannel> requestedChannel)
+        private Tuple<int, List<SensorScanData>> GetChannels(IList<ICommunicationChannel> requestedChannels)
         {
-            var listWiredSensors = new List<SensorScanData>();
+            var devices = new List<SensorScanData>();
 
-            var res = DevicesScanner.FullScanDevices(requestedChannel);
+            var res = DevicesScanner.FullScanDevices(requestedChannels);
 
             int result = res.Item1;
 
@@ -885,10 +883,10 @@ namespace Arc.Communication.Common
             // it without a null check.
             if (res.Item2 != null)
             {
-                listWiredSensors.AddRange(res.Item2);
+                devices.AddRange(res.Item2);
             }
 
-            return new Tuple<int, List<SensorScanData>>(result, listWiredSensors);
+            return new Tuple<int, List<SensorScanData>>(result, devices);
         }
 
         private int GetArcWiGeneration(SensorScanData adapter, out EArcWiType arcWiType)
