@@ -102,7 +102,7 @@ namespace Arc.Communication.Common
 
             // The wired bucket is the reference set; wireless sensors are only dropped when they
             // match one of these.
-            var filteredDevices = new List<SensorScanData>(scannedSensors.Count);
+            var wiredDevices = new List<SensorScanData>(scannedSensors.Count);
             var bleFilteredDevices = new List<SensorScanData>(scannedSensors.Count);
             var zigBeeFilteredDevices = new List<SensorScanData>(scannedSensors.Count);
 
@@ -118,7 +118,7 @@ namespace Arc.Communication.Common
                     case CommunicationType.Wired4:
                     case CommunicationType.Wired5:
                     case CommunicationType.Wired6:
-                        filteredDevices.Add(device);
+                        wiredDevices.Add(device);
                         break;
                     case CommunicationType.Bluetooth:
                         bleFilteredDevices.Add(device);
@@ -130,7 +130,7 @@ namespace Arc.Communication.Common
             }
 
             // BLE sensors with same Reference Number, Extension Number and Serial Number as a wired sensor are duplicates.
-            foreach (var bleSensor in bleFilteredDevices.SelectMany(bleDevice => filteredDevices,
+            foreach (var bleSensor in bleFilteredDevices.SelectMany(bleDevice => wiredDevices,
                              (bleDevice, wiredDevice) => new { BleDevice = bleDevice, WiredDevice = wiredDevice })
                          .Where(pair =>
                              string.Equals(pair.BleDevice.RawExtensionNumber, pair.WiredDevice.RawExtensionNumber) &&
@@ -145,7 +145,7 @@ namespace Arc.Communication.Common
             }
 
             // ZigBee sensors with same Reference Number, Extension Number and Serial Number as a wired sensor are duplicates.
-            foreach (var zigbeeSensor in zigBeeFilteredDevices.SelectMany(zigbeeDevice => filteredDevices,
+            foreach (var zigbeeSensor in zigBeeFilteredDevices.SelectMany(zigbeeDevice => wiredDevices,
                              (zigbeeDevice, wiredDevice) => new { ZigbeeDevice = zigbeeDevice, WiredDevice = wiredDevice })
                          .Where(pair =>
                              string.Equals(pair.ZigbeeDevice.RawExtensionNumber, pair.WiredDevice.RawExtensionNumber) &&
