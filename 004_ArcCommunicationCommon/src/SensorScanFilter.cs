@@ -169,7 +169,7 @@ namespace Arc.Communication.Common
             }
 
             _logger.Debug(
-                $@"App scan filter finished in {(double?)performanceStopWatch?.Elapsed.TotalMilliseconds} milliseconds"); //NON-NLS
+                $@"App scan filter finished in {performanceStopWatch?.Elapsed.TotalMilliseconds} milliseconds"); //NON-NLS
             return scannedSensors;
         }
     }
