@@ -74,12 +74,12 @@ namespace Arc.Communication.Uwp.Ble
             {
                 EventHandler<NotificationEventArgs> eventHandler;
                 EventHandler<NotificationEventArgs> comparand = (notify as Delegate) as EventHandler<NotificationEventArgs>;
-                EventHandler<NotificationEventArgs> value2;
+                EventHandler<NotificationEventArgs> updated;
                 do
                 {
                     eventHandler = comparand;
-                    value2 = (EventHandler<NotificationEventArgs>)Delegate.Combine(eventHandler, value);
-                    comparand = Interlocked.CompareExchange(ref notify, value2, eventHandler);
+                    updated = (EventHandler<NotificationEventArgs>)Delegate.Combine(eventHandler, value);
+                    comparand = Interlocked.CompareExchange(ref notify, updated, eventHandler);
                 }
                 while (comparand != eventHandler);
             }
@@ -89,12 +89,12 @@ namespace Arc.Communication.Uwp.Ble
             {
                 EventHandler<NotificationEventArgs> eventHandler;
                 EventHandler<NotificationEventArgs> comparand = (notify as Delegate) as EventHandler<NotificationEventArgs>;
-                EventHandler<NotificationEventArgs> value2;
+                EventHandler<NotificationEventArgs> updated;
                 do
                 {
                     eventHandler = comparand;
-                    value2 = (EventHandler<NotificationEventArgs>)Delegate.Remove(eventHandler, value);
-                    comparand = Interlocked.CompareExchange(ref notify, value2, eventHandler);
+                    updated = (EventHandler<NotificationEventArgs>)Delegate.Remove(eventHandler, value);
+                    comparand = Interlocked.CompareExchange(ref notify, updated, eventHandler);
                 }
                 while (comparand != eventHandler);
             }
