@@ -73,7 +73,7 @@ namespace Arc.Communication.Uwp.Ble
             add
             {
                 EventHandler<NotificationEventArgs> eventHandler;
-                EventHandler<NotificationEventArgs> comparand = (notify as Delegate) as EventHandler<NotificationEventArgs>;
+                EventHandler<NotificationEventArgs> comparand = notify;
                 EventHandler<NotificationEventArgs> updated;
                 do
                 {
@@ -88,7 +88,7 @@ namespace Arc.Communication.Uwp.Ble
             remove
             {
                 EventHandler<NotificationEventArgs> eventHandler;
-                EventHandler<NotificationEventArgs> comparand = (notify as Delegate) as EventHandler<NotificationEventArgs>;
+                EventHandler<NotificationEventArgs> comparand = notify;
                 EventHandler<NotificationEventArgs> updated;
                 do
                 {
