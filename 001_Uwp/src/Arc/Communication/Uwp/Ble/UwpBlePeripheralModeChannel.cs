@@ -243,7 +243,7 @@ namespace Arc.Communication.Uwp.Ble
 
                 // One result per subscribed client. A failure for any client makes the whole send
                 // report 20.
-                status = result.Any(r => r.Status != GattCommunicationStatus.Success) ? 20 : 0;
+                status = result.Any(r => r.Status != GattCommunicationStatus.Success) ? 20 : NO_ERROR;
             }
             catch (Exception ex)
             {
@@ -251,7 +251,7 @@ namespace Arc.Communication.Uwp.Ble
                 return 115;
             }
 
-            if (status != 0)
+            if (status != NO_ERROR)
             {
                 return status;
             }
@@ -574,7 +574,7 @@ namespace Arc.Communication.Uwp.Ble
                         ByteListLogger.LogByteList(logger, "ReadFromMobile", new List<byte>(data));
                     }
 
-                    return new Tuple<int, byte[]>(0, data);
+                    return new Tuple<int, byte[]>(NO_ERROR, data);
                 }
             }
             catch (Exception ex)
