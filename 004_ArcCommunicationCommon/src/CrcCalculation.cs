@@ -35,7 +35,7 @@ namespace Arc.Communication.Common
                 // The top byte of the register, XORed with the next data byte, picks the table
                 // entry.
                 byte b = (byte)(dataArray[i] ^ (crc >> 24));
-                crc = (Crc32Table[b] ^ (crc << 8)) & (uint)0xFFFFFFFF;
+                crc = (Crc32Table[b] ^ (crc << 8)) & 0xFFFFFFFF;
             }
 
             return crc;
