@@ -142,8 +142,7 @@ namespace Arc.Communication.Common.Data
 		protected static Int32 ComputeHash(string ids)
 		{
 			var hash = 0;
-		    var str = ids;
-            foreach (var c in str)
+            foreach (var c in ids)
             {
 		        hash = (hash << 5) - hash + c;
             }
