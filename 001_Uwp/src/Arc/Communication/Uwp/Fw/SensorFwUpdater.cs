@@ -65,7 +65,7 @@ namespace Arc.Communication.Uwp.Fw
                 _logger.Information("[FwUpdate] Reading firmware version");
                 // Register 1032 is read as 8 registers and decoded as 16 bytes. The same read is
                 // repeated after flashing to get the new version.
-                Tuple<int, byte[]> sensorFirmwareVersionResult = await _sensor.ReadRegister(1032U, 8U);
+                Tuple<int, byte[]> sensorFirmwareVersionResult = await _sensor.ReadRegister(QuasavelSensorsModbusFwVersion, 8U);
                 if (sensorFirmwareVersionResult.Item1 != 0)
                 {
                     _logger.Error("[FwUpdate] Error while reading firmware version: " + sensorFirmwareVersionResult.Item1);
@@ -80,7 +80,7 @@ namespace Arc.Communication.Uwp.Fw
                     return new SensorFirmwareUpdateResult(72);
                 }
                 _logger.Information(LoggerStrings.StepFwUpdateSodUpdateInProgress);
-                Tuple<int, byte[]> sensorBootLoaderVersionResult = await _sensor.ReadRegister(1048U, 8U);
+                Tuple<int, byte[]> sensorBootLoaderVersionResult = await _sensor.ReadRegister(QuasavelSensorsModbusFwBootloaderVersion, 8U);
                 if (sensorBootLoaderVersionResult.Item1 != 0)
                 {
                     _logger.Error("[FwUpdate] Error while reading bootloader version");
@@ -170,7 +170,7 @@ namespace Arc.Communication.Uwp.Fw
                     sensorFirmwareUpdateResult.Result = res;
                     return sensorFirmwareUpdateResult;
                 }
-                Tuple<int, byte[]> sensorFirmwareReadTuple = await _sensor.ReadRegister(1032U, 8U);
+                Tuple<int, byte[]> sensorFirmwareReadTuple = await _sensor.ReadRegister(QuasavelSensorsModbusFwVersion, 8U);
                 if (sensorFirmwareReadTuple.Item1 != 0)
                 {
                     _logger.Error("[FwUpdate] Reading updated firmware version failed: " + sensorFirmwareReadTuple.Item1);
@@ -282,7 +282,7 @@ namespace Arc.Communication.Uwp.Fw
                 if (operatorLevelRestored)
                 {
                     _logger.Debug("[FwUpdate] Finalizing special function transfer");
-                    int finalizeResult = await TransmitData(4U, false);
+                    int finalizeResult = await TransmitData((uint)SpecialFunction.FwUpdateFinish, false);
                     if (res == 0)
                         res = finalizeResult;
                 }
@@ -330,7 +330,7 @@ namespace Arc.Communication.Uwp.Fw
             byte[] data = new byte[codeBytes.Length + passwordBytes.Length];
             Buffer.BlockCopy(codeBytes, 0, data, 0, codeBytes.Length);
             Buffer.BlockCopy(passwordBytes, 0, data, codeBytes.Length, passwordBytes.Length);
-            int result = await _sensor.WriteRegister(4288U, data, false);
+            int result = await _sensor.WriteRegister(QuasavelSensorsModbusSetOperatorCode, data, false);
             // Any write failure is reported as 64, and the sensor's own error code is dropped.
             if (result != 0)
                 res = 64;
