@@ -311,8 +311,7 @@ namespace Arc.Communication.Uwp.Fw
         {
             // Writing function 0 without verification is used as the operator level check before a
             // single-block transfer.
-            int res = await TransmitData(0U, false);
-            return res;
+            return await TransmitData(0U, false);
         }
 
         private async Task<int> SetOperatorLevel(string operatorLevel, uint operatorPassword)
