@@ -173,8 +173,7 @@ namespace Arc.Communication.Uwp.Fw
             list.Add((byte) (fwDataPackageCrc32 >> 8));
             list.Add((byte) fwDataPackageCrc32);
 
-            int fwUpdateSendFwPackageResult = await TrySendPackage(list.ToArray(), packageNumber);
-            return fwUpdateSendFwPackageResult;
+            return await TrySendPackage(list.ToArray(), packageNumber);
         }
     }
 }
