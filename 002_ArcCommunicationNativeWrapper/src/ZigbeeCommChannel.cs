@@ -189,14 +189,13 @@ namespace Arc.Communication.NativeWrapper
             var sensorProperties = ConvertSensorScanDataToProperties(sensor);
 
             object output;
-            var result = ArcComLibCall
+            return ArcComLibCall
             (
                 ArcComLibCallConfig.NoConnection(GetScanMode(), RequiredSensorDeviceConfigFlags.NAMUR),
                 () => m_communication.ValidateWirelessAdapterFwFile(sensorProperties, path),
                 out output,
                 null
             );
-            return result;
         }
 
         public int UpdateWirelessAdapterFw(SensorScanMode scanMode, SensorScanData sensor, string path, ProgressCallback progressCallback)
@@ -212,8 +211,7 @@ namespace Arc.Communication.NativeWrapper
             );
 
             object output;
-            var result = ArcComLibCall(config, () => m_communication.UpdateWirelessAdapterFwFromFile(sensorProperties, path, progressCallback), out output, null);
-            return result;
+            return ArcComLibCall(config, () => m_communication.UpdateWirelessAdapterFwFromFile(sensorProperties, path, progressCallback), out output, null);
         }
 
         public int ValidateDeviceFwFile(string path)
@@ -221,8 +219,7 @@ namespace Arc.Communication.NativeWrapper
             var config = ArcComLibCallConfig.NoConnection(GetScanMode(), RequiredSensorDeviceConfigFlags.NAMUR);
 
             object output;
-            var result = ArcComLibCall(config, () => m_communication.ValidateDeviceFwFile(path), out output, null);
-            return result;
+            return ArcComLibCall(config, () => m_communication.ValidateDeviceFwFile(path), out output, null);
         }
 
         public int UpdateDeviceFwFromFile(string path, ProgressCallback progressCallback)
@@ -230,8 +227,7 @@ namespace Arc.Communication.NativeWrapper
             var config = ArcComLibCallConfig.NoConnection(GetScanMode(), RequiredSensorDeviceConfigFlags.NAMUR);
 
             object output;
-            var result = ArcComLibCall(config, () => m_communication.UpdateDeviceFwFromFile(path, progressCallback), out output, null);
-            return result;
+            return ArcComLibCall(config, () => m_communication.UpdateDeviceFwFromFile(path, progressCallback), out output, null);
         }
     }
 }
