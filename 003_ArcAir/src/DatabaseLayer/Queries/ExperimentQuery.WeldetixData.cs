@@ -15,9 +15,9 @@ namespace ArcAir.DatabaseLayer.Queries
         /// Saves the weldetix data.
         /// </summary>
         /// <param name="weldetixData">The weldetix data.</param>
-        /// <param name="time">The time.</param>
+        /// <param name="experimentDataId">The inserted sensor row id.</param>
         /// <param name="experimentId">The experiment identifier.</param>
-        private async Task SaveWeldetixData(WeldetixData weldetixData, int time, string experimentId)
+        private async Task SaveWeldetixData(WeldetixData weldetixData, int experimentDataId, string experimentId)
         {
             // A null data set writes nothing.
             if (weldetixData != null)
@@ -37,9 +37,9 @@ namespace ArcAir.DatabaseLayer.Queries
                             command.Parameters.Clear();
                             command.Parameters.Add(new SQLiteParameter("@CHANNEL_NO", meas.ChannelNumber));
                             command.Parameters.Add(new SQLiteParameter("@EXPERIMENT_ID", experimentId));
-                            // SENSOR_NO receives the time argument, which SaveExperimentSensor
+                            // SENSOR_NO receives experimentDataId, which SaveExperimentSensor
                             // fills with the inserted sensor row id, not a sensor index.
-                            command.Parameters.Add(new SQLiteParameter("@SENSOR_NO", time));
+                            command.Parameters.Add(new SQLiteParameter("@SENSOR_NO", experimentDataId));
                             command.Parameters.Add(new SQLiteParameter("@IS_PRIMARY", meas.IsPrimary));
                             command.Parameters.Add(new SQLiteParameter("@NAME", meas.Name));
                             command.Parameters.Add(new SQLiteParameter("@VALUE", meas.Value));
@@ -70,8 +70,8 @@ namespace ArcAir.DatabaseLayer.Queries
                         {
                             command.Parameters.Clear();
                             // As in the channel insert, SENSOR_NO holds the parent sensor row id
-                            // passed in as time.
-                            command.Parameters.Add(new SQLiteParameter("@SENSOR_NO", time));
+                            // passed in as experimentDataId.
+                            command.Parameters.Add(new SQLiteParameter("@SENSOR_NO", experimentDataId));
                             command.Parameters.Add(new SQLiteParameter("@EXPERIMENT_ID", experimentId));
                             command.Parameters.Add(new SQLiteParameter("@FREQUENCY", fValue.Frequency));
                             // Units come from the data set, so every scan value in one set shares
@@ -149,16 +149,16 @@ namespace ArcAir.DatabaseLayer.Queries
             // The row id is read straight after the sensor insert and before any SaveWeldetixData
             // call, because those calls insert more rows and would move LastInsertRowId. The cast
             // to int assumes the id fits in 32 bits.
-            var mId = (int)Connection.SqliteConnection.LastInsertRowId;
-            var sensorGuid = experimentData.ExperimentId.ToString();
+            var experimentDataId = (int)Connection.SqliteConnection.LastInsertRowId;
+            var experimentId = experimentData.ExperimentId.ToString();
 
             // All three data sets below are linked to the same sensor row id and experiment id; a
             // null set writes nothing.
-            await SaveWeldetixData(experimentData.WeldetixDataSensor1, mId, sensorGuid);
+            await SaveWeldetixData(experimentData.WeldetixDataSensor1, experimentDataId, experimentId);
 
-            await SaveWeldetixData(experimentData.DencyteeDataSensor1, mId, sensorGuid);
+            await SaveWeldetixData(experimentData.DencyteeDataSensor1, experimentDataId, experimentId);
 
-            await SaveWeldetixData(experimentData.GlucoseDataSensor1, mId, sensorGuid);
+            await SaveWeldetixData(experimentData.GlucoseDataSensor1, experimentDataId, experimentId);
 
             if (experimentData.Events != null)
             {
@@ -170,7 +170,7 @@ namespace ArcAir.DatabaseLayer.Queries
                     {
                         // Event time is written as the culture-formatted string, not as a date
                         // value.
-                        await SaveEvents(mId, experimentData.ExperimentId.ToString(), evt.EventTime.ToCultureString(), evt.EventName, evt.EventValue);
+                        await SaveEvents(experimentDataId, experimentData.ExperimentId.ToString(), evt.EventTime.ToCultureString(), evt.EventName, evt.EventValue);
                     }
                 }
             }
