@@ -30,13 +30,13 @@ namespace ArcAir.DatabaseLayer.Queries
             // LastInsertRowId is read from the shared connection, so it is only this record's id
             // if no other insert runs on that connection before this line. The cast to int throws
             // or wraps once row ids pass int.MaxValue.
-            int currRecordId = (int)Connection.SqliteConnection.LastInsertRowId;
-            string experimentDataId = experimentData.ExperimentId.ToString();
+            int experimentDataId = (int)Connection.SqliteConnection.LastInsertRowId;
+            string experimentId = experimentData.ExperimentId.ToString();
             // The optional values are saved only after the main row exists, because they are keyed
             // by its row id.
-            await SaveWeldetixData(experimentData.WeldetixDataSensor3, currRecordId, experimentDataId);
-            await SaveWeldetixData(experimentData.DencyteeDataSensor3, currRecordId, experimentDataId);
-            await SaveWeldetixData(experimentData.GlucoseDataSensor3, currRecordId, experimentDataId);
+            await SaveWeldetixData(experimentData.WeldetixDataSensor3, experimentDataId, experimentId);
+            await SaveWeldetixData(experimentData.DencyteeDataSensor3, experimentDataId, experimentId);
+            await SaveWeldetixData(experimentData.GlucoseDataSensor3, experimentDataId, experimentId);
 
             // A null Events list is allowed and simply saves no events.
             if (experimentData.Events != null)
@@ -47,7 +47,7 @@ namespace ArcAir.DatabaseLayer.Queries
                     // other sensors in the same list are skipped here.
                     if(@event.Guid == experimentData.GuidSensor3)
                     {
-                        await SaveEvents(currRecordId, experimentData.ExperimentId.ToString(),
+                        await SaveEvents(experimentDataId, experimentData.ExperimentId.ToString(),
                             DataTimeExtension.ToCultureString(@event.EventTime), @event.EventName, @event.EventValue);
                     }                        
                 }
