@@ -144,15 +144,15 @@ namespace ArcAir.DatabaseLayer.Queries
             // LastInsertRowId is read from the shared connection, so it names the row inserted by
             // the command just executed only if nothing else inserts on that connection in
             // between; the wave and event rows below are keyed to this id.
-            var experimentId = (int)Connection.SqliteConnection.LastInsertRowId;
+            var experimentDataId = (int)Connection.SqliteConnection.LastInsertRowId;
 
             // The experiment's own id is passed as text alongside the new row id; the two are
             // different keys.
-            var experimentIdVal = data.ExperimentId.ToString();
+            var experimentId = data.ExperimentId.ToString();
 
-            await SaveWeldetixData(data.WeldetixDataSensor5, experimentId, experimentIdVal);
-            await SaveWeldetixData(data.DencyteeDataSensor5, experimentId, experimentIdVal);
-            await SaveWeldetixData(data.GlucoseDataSensor5, experimentId, experimentIdVal);
+            await SaveWeldetixData(data.WeldetixDataSensor5, experimentDataId, experimentId);
+            await SaveWeldetixData(data.DencyteeDataSensor5, experimentDataId, experimentId);
+            await SaveWeldetixData(data.GlucoseDataSensor5, experimentDataId, experimentId);
 
             // A null event list means there are no events to save, not an error.
             if (data.Events != null)
@@ -162,7 +162,7 @@ namespace ArcAir.DatabaseLayer.Queries
                     // Only events tagged with this sensor's guid belong to this stage; events for
                     // other sensors in the same list are skipped rather than saved twice.
                     if (singleEvent.Guid != data.GuidSensor5) continue;
-                    await SaveEvents(experimentId, data.ExperimentId.ToString(), singleEvent.EventTime.ToCultureString(), singleEvent.EventName, singleEvent.EventValue);
+                    await SaveEvents(experimentDataId, data.ExperimentId.ToString(), singleEvent.EventTime.ToCultureString(), singleEvent.EventName, singleEvent.EventValue);
                 }
             }
         }
