@@ -184,14 +184,14 @@ WHERE {Experiments.GUID} = @{ExperimentsParams.GUID}";
             // Read the row id straight after the insert. The glucose and event saves below insert
             // more rows, and after that LastInsertRowId would point at their rows instead. The
             // child records use this id as their link to the sensor row.
-            var vector = (int)this.Connection.SqliteConnection.LastInsertRowId;
+            var experimentDataId = (int)this.Connection.SqliteConnection.LastInsertRowId;
 
             // Weldetix Glucose Data
-            await this.SaveWeldetixData(data.WeldetixDataSensor2, vector, data.ExperimentId.ToString());
+            await this.SaveWeldetixData(data.WeldetixDataSensor2, experimentDataId, data.ExperimentId.ToString());
             // Dencyte Glucose data
-            await this.SaveWeldetixData(data.DencyteeDataSensor2, vector, data.ExperimentId.ToString());
+            await this.SaveWeldetixData(data.DencyteeDataSensor2, experimentDataId, data.ExperimentId.ToString());
             // Glucose Data
-            await this.SaveWeldetixData(data.GlucoseDataSensor2, vector, data.ExperimentId.ToString());
+            await this.SaveWeldetixData(data.GlucoseDataSensor2, experimentDataId, data.ExperimentId.ToString());
 
             // Save events
             if (data.Events != null)
@@ -204,7 +204,7 @@ WHERE {Experiments.GUID} = @{ExperimentsParams.GUID}";
                     {
                         // Event time is stored as a culture-formatted string, so reading it back
                         // must use the same format.
-                        await this.SaveEvents(vector, data.ExperimentId.ToString(), DataTimeExtension.ToCultureString(item.EventTime), item.EventName, item.EventValue);
+                        await this.SaveEvents(experimentDataId, data.ExperimentId.ToString(), DataTimeExtension.ToCultureString(item.EventTime), item.EventName, item.EventValue);
                     }
                 }
             }
