@@ -119,15 +119,15 @@ namespace ArcAir.DatabaseLayer.Queries
             if (Connection.connection == null || string.IsNullOrEmpty(experimentId))
                 return;
 
-            const string deleteExperimentSensorsQuery = "UPDATE Experiment SET IsActive = @IsActive WHERE Id = @Id";
+            const string updateStatusQuery = "UPDATE Experiment SET IsActive = @IsActive WHERE Id = @Id";
 
-            var deleteSensorsOfExperimentCommand = new SQLiteCommand(deleteExperimentSensorsQuery, Connection.connection);
+            var updateStatusCommand = new SQLiteCommand(updateStatusQuery, Connection.connection);
             // The id is bound as text. The @Id parameter is matched by name, so the order in which
             // parameters are added does not matter.
-            deleteSensorsOfExperimentCommand.Parameters.Add("@Id", System.Data.DbType.String).Value = experimentId;
-            deleteSensorsOfExperimentCommand.Parameters.Add("@IsActive", System.Data.DbType.Boolean).Value = isActive;
+            updateStatusCommand.Parameters.Add("@Id", System.Data.DbType.String).Value = experimentId;
+            updateStatusCommand.Parameters.Add("@IsActive", System.Data.DbType.Boolean).Value = isActive;
 
-            await deleteSensorsOfExperimentCommand.ExecuteNonQueryAsync();
+            await updateStatusCommand.ExecuteNonQueryAsync();
         }
 
         /// <summary>
@@ -456,7 +456,7 @@ namespace ArcAir.DatabaseLayer.Queries
 
         public async Task UpdateIsVCDSUWaveFlag(WeldetixSuWaveModel data)
         {
-            const string deleteQuery = @"UPDATE ExperimentData SET
+            const string updateQuery = @"UPDATE ExperimentData SET
                         [Timestamp] = @Timestamp
                         ,Timestamp_Original = @TimestampOriginal
                         ,ExperimentId = @ExperimentId
@@ -535,7 +535,7 @@ namespace ArcAir.DatabaseLayer.Queries
                         ,NoteTemperature = @NoteTemperature
 	                WHERE Id = @Id";
 
-            var updateVCDSUWaveDataCommand = new SQLiteCommand(deleteQuery, Connection.connection);
+            var updateVCDSUWaveDataCommand = new SQLiteCommand(updateQuery, Connection.connection);
 #if OLD_MODEL // WeldetixSuWaveModel.DateTime is not on the current model
             updateVCDSUWaveDataCommand.Parameters.Add("@Timestamp", System.Data.DbType.DateTime).Value = data.DateTime;
             updateVCDSUWaveDataCommand.Parameters.Add("@TimestampOriginal", System.Data.DbType.DateTime).Value = data.DateTime;
