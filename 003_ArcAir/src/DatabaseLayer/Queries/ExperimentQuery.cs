@@ -356,7 +356,7 @@ namespace ArcAir.DatabaseLayer.Queries
         private async Task<Experiment> LoadSavedExperiment(string experimentId)
         {
             // LoadExperimentDatas returns the SQL text used for the command below.
-            var cmd = GeneratedDatabaseQuestionsMarks();
+            var cmd = GenerateExperimentDataQuery();
             var experiment = new Experiment
             {
                 Id = Guid.Parse(experimentId),
@@ -701,7 +701,7 @@ namespace ArcAir.DatabaseLayer.Queries
         public async Task<System.Collections.Generic.List<ExperimentData>> LoadExperimentData(LoadExperimentDataParameter loadExperimentParameter)
         {
             // Builds the base SELECT over ExperimentData together with the six sensor subqueries.
-            string query = GeneratedDatabaseQuestionsMarks();
+            string query = GenerateExperimentDataQuery();
 
             // The base query and the interval step are combined into the final command text by the
             // overload taking a string.
@@ -749,9 +749,9 @@ namespace ArcAir.DatabaseLayer.Queries
             return new System.Collections.Generic.List<ExperimentData>();
         }
         /// <summary>
-        /// Generated Database Questions Marks.
+        /// Generate experiment data query.
         /// </summary>
-        private string GeneratedDatabaseQuestionsMarks()
+        private string GenerateExperimentDataQuery()
         {
             // Column order is the base columns, then sensors 1 to 6, with rows sorted by Timestamp
             // ascending. @ExperimentId is used both here and inside every sensor subquery, so one
