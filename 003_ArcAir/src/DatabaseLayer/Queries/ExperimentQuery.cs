@@ -420,8 +420,6 @@ namespace ArcAir.DatabaseLayer.Queries
         }
         public async Task<List<ExperimentStartExtraData>> GetExperimentStartExtra(string experimentId, string guid)
         {
-            var retVal = new List<ExperimentStartExtraData>();
-
             // The LEFT JOINs keep an extra that has no matching interaction area or action name.
             // Name and ActionName then come back as NULL.
             var getExperimentStartExtra = @"SELECT 
@@ -449,9 +447,7 @@ namespace ArcAir.DatabaseLayer.Queries
             var reader = (SQLiteDataReader)await cmdExperimentStartExtra.ExecuteReaderAsync();
             // Row reading is delegated to ReadExperimentStartExtraData. The reader is passed
             // through as a SQLiteDataReader.
-            var data = await ReadExtraData(reader);
-
-            return data;
+            return await ReadExtraData(reader);
         }
 
         public async Task UpdateIsVCDSUWaveFlag(WeldetixSuWaveModel data)
