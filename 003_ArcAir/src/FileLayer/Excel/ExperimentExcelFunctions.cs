@@ -69,10 +69,10 @@ namespace ArcAir.FileLayer.Excel
                 // One command object is reused for most queries in this export. Each query sets
                 // its own CommandText and parameters on it, and each reader is disposed before the
                 // next query runs on the same command.
-                using (var internalconnection = Connection.SqliteConnection.CreateCommand())
+                using (var command = Connection.SqliteConnection.CreateCommand())
                 {
                     // get the approximate computational weight
-                    int total = this.GetTotalExperimentSensorData(expId, internalconnection);
+                    int total = this.GetTotalExperimentSensorData(expId, command);
                     // Rows written so far, summed across all sensors.
                     int countAsProgress = 0;
 
@@ -112,7 +112,7 @@ namespace ArcAir.FileLayer.Excel
                         helper.AddDataToSheet1(allData);
 
                         // get all ExperimentSensorData
-                        var totalExperimentSensorDataCount = this.GetTotalExperimentSensorData(expId, allData.Sensors[index].Guid, internalconnection);
+                        var totalExperimentSensorDataCount = this.GetTotalExperimentSensorData(expId, allData.Sensors[index].Guid, command);
                         if (totalExperimentSensorDataCount > 0)
                         {
                             // calc how many chunks of chunksize datasets can be created
@@ -122,7 +122,7 @@ namespace ArcAir.FileLayer.Excel
                                 // Chunk n starts at row n * chunksize. With 20000 per chunk, the
                                 // third chunk starts at offset 40000.
                                 int offsetNumber = offset * chunksize;
-                                var exportList = this.GetExportListByLimit(expId, allData.Sensors[index].Guid, chunksize, offsetNumber, internalconnection);
+                                var exportList = this.GetExportListByLimit(expId, allData.Sensors[index].Guid, chunksize, offsetNumber, command);
                                 if (exportList != null && exportList.Count != 0)
                                 {
                                     // The query orders by Id ascending, so the first and last rows
@@ -133,11 +133,11 @@ namespace ArcAir.FileLayer.Excel
                                     var endIndex = exportList.Last().Id;
 
                                     // get all WeldetixData
-                                    var weldetixData = this.GetWeldetixDataList(expId, allData.Sensors[index].Guid, startIndex, endIndex, internalconnection);
+                                    var weldetixData = this.GetWeldetixDataList(expId, allData.Sensors[index].Guid, startIndex, endIndex, command);
                                     // get all DencyteeData
-                                    var dencyteeData = this.GetDencyteeList(expId, startIndex, endIndex, internalconnection, pmc1Name);
+                                    var dencyteeData = this.GetDencyteeList(expId, startIndex, endIndex, command, pmc1Name);
                                     // get all GlucoseData
-                                    var glucoseData = this.GetGlucoseList(expId, startIndex, endIndex, internalconnection, pmc1Name);
+                                    var glucoseData = this.GetGlucoseList(expId, startIndex, endIndex, command, pmc1Name);
 
                                     // on the segment start, populate the header
                                     if (offset == 0)
