@@ -67,7 +67,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 						// This runs a second query while the outer reader is still open on the
 						// same connection. The result is added to each row under the key
 						// "instrument".
-						List<Dictionary<string, object>> instruments = await LoadSensorsAsync(linkSensor);
+						List<Dictionary<string, object>> instruments = await LoadInstrumentsAsync(linkSensor);
 						row.Add("instrument", instruments);
 						data.Add(row);
 					}
@@ -79,7 +79,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
 			}
 		}
 
-		private async Task<List<Dictionary<string, object>>> LoadSensorsAsync(string linkSensor)
+		private async Task<List<Dictionary<string, object>>> LoadInstrumentsAsync(string linkSensor)
 		{
 			// The join repeats the link sensor columns in every instrument row.
 			string sql = "SELECT * FROM instrument INNER JOIN link_sensor ON link_sensor.link_sensor_serial_number=instrument.link_sensor_serial_number WHERE link_sensor.link_sensor_serial_number=@link_sensor";
