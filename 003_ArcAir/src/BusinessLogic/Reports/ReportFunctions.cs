@@ -199,10 +199,10 @@ namespace ArcAir.BusinessLogic.Reports
         {
             var validation = reportDataParams.Validation;
             var validationDataList = reportDataParams.ValidationDataList;
-            uint sdus = ReportHelper.GetIntValue(validationDataList, Register.DencyteeCalibrationActiveSet, ReportHelper.Source.Sensor, 4);
+            uint activeSet = ReportHelper.GetIntValue(validationDataList, Register.DencyteeCalibrationActiveSet, ReportHelper.Source.Sensor, 4);
             // Each stored correlation set is 54 addresses long. Active set 2 starts at
             // DefaultOfflineCorrelationNameBase + 108.
-            int address = Register.DefaultOfflineCorrelationNameBase + (int)sdus * 54;
+            int address = Register.DefaultOfflineCorrelationNameBase + (int)activeSet * 54;
             validation.CorrelationName = ReportHelper.GetValidationText(validationDataList, address, ReportHelper.Source.Sensor);
             validation.CorrelationUnit = validation.GetUnit(validationDataList, address + 8).Trim();
             // status must hold at least six entries, because six points are read by index below.
@@ -327,11 +327,11 @@ namespace ArcAir.BusinessLogic.Reports
             string unit = " mA";
 
             validation.ArcWiCalibrationData = new string[10];
-            // Two sdus slots are examined. A zero output number marks an unused slot, and its
+            // Two slots are examined. A zero output number marks an unused slot, and its
             // block keeps null entries.
-            for (int sdus = 0; sdus < 2; sdus++)
+            for (int slot = 0; slot < 2; slot++)
             {
-                uint outputNumber = ReportHelper.GetUInt16Value(validationDataList, Register.FakeRegisterArcWiAnalogOutputNr, 0, sdus);
+                uint outputNumber = ReportHelper.GetUInt16Value(validationDataList, Register.FakeRegisterArcWiAnalogOutputNr, 0, slot);
                 if (outputNumber == 0)
                 {
                     continue;
@@ -343,18 +343,18 @@ namespace ArcAir.BusinessLogic.Reports
                 if ((outputNumber & 0x1) == 0)
                 {
                     validation.ArcWiCalibrationData[5] = string.Format("Analog {0}", outputNumber / 2);
-                    validation.ArcWiCalibrationData[6] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterArcWiSelectedFixedValue, 0, 2, sdus) + unit;
-                    validation.ArcWiCalibrationData[7] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterArcWiPcsValue, 0, 2, sdus) + unit;
-                    validation.ArcWiCalibrationData[8] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterArcWiAcceptableTolerance, 0, 2, sdus) + unit;
-                    validation.ArcWiCalibrationData[9] = GetArcWiCalibrationResult(validationDataList, Register.FakeRegisterArcWiSelectedFixedValue, sdus);
+                    validation.ArcWiCalibrationData[6] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterArcWiSelectedFixedValue, 0, 2, slot) + unit;
+                    validation.ArcWiCalibrationData[7] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterArcWiPcsValue, 0, 2, slot) + unit;
+                    validation.ArcWiCalibrationData[8] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterArcWiAcceptableTolerance, 0, 2, slot) + unit;
+                    validation.ArcWiCalibrationData[9] = GetArcWiCalibrationResult(validationDataList, Register.FakeRegisterArcWiSelectedFixedValue, slot);
                 }
                 else
                 {
                     validation.ArcWiCalibrationData[0] = string.Format("Analog {0}", (outputNumber + 1) / 2);
-                    validation.ArcWiCalibrationData[1] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterArcWiSelectedFixedValue, 0, 2, sdus) + unit;
-                    validation.ArcWiCalibrationData[2] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterArcWiPcsValue, 0, 2, sdus) + unit;
-                    validation.ArcWiCalibrationData[3] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterArcWiAcceptableTolerance, 0, 2, sdus) + unit;
-                    validation.ArcWiCalibrationData[4] = GetArcWiCalibrationResult(validationDataList, Register.FakeRegisterArcWiSelectedFixedValue, sdus);
+                    validation.ArcWiCalibrationData[1] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterArcWiSelectedFixedValue, 0, 2, slot) + unit;
+                    validation.ArcWiCalibrationData[2] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterArcWiPcsValue, 0, 2, slot) + unit;
+                    validation.ArcWiCalibrationData[3] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterArcWiAcceptableTolerance, 0, 2, slot) + unit;
+                    validation.ArcWiCalibrationData[4] = GetArcWiCalibrationResult(validationDataList, Register.FakeRegisterArcWiSelectedFixedValue, slot);
                 }
             }
 
