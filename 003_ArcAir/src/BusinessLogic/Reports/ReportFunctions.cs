@@ -1384,11 +1384,11 @@ namespace ArcAir.BusinessLogic.Reports
             string unit;
 
             string mode = GetStatusValue(validationDataList, Register.ElectricityModi, 0, Validation.StatusType.AnalogMode);
-            bool isDone = mode == "Current value";
-            bool hold = mode == "Hold last value";
+            bool isCurrentValueMode = mode == "Current value";
+            bool isHoldMode = mode == "Hold last value";
             bool isOff = mode == "Off";
-            bool on = mode == "On";
-            bool offOrOn = isOff || on;
+            bool isOn = mode == "On";
+            bool offOrOn = isOff || isOn;
 
             // In the ECS Off/On modes the limits are not currents, so no mA suffix is shown.
             unit = offOrOn ? " " : " mA";
@@ -1405,7 +1405,7 @@ namespace ArcAir.BusinessLogic.Reports
             string currentPMUnit = validation.GetUnit(validationDataList, validation.AnaOut1Data[4] == "NONE" ? 2410 : Register.Hmg1MeasurementValueAndLimits);
 
             string pmUnit = " °C";
-            int pmOffsetAddress = on ? Register.ElectricityEcsValuesAndParams : Register.ElectricityMeasurementValue;
+            int pmOffsetAddress = isOn ? Register.ElectricityEcsValuesAndParams : Register.ElectricityMeasurementValue;
             string pmUnitShown = offOrOn ? " " : currentPMUnit;
 
             // Slots 15–17 are column labels. In ECS modes they name start, end and duration;
@@ -1413,27 +1413,27 @@ namespace ArcAir.BusinessLogic.Reports
             validation.AnaOut1Data[15] = offOrOn ? "ECS Start Value" : pmUnit.Replace("°C", "hPa");
             // The current-value and off modes have no measurement mapping, so these show "---".
             // Hold mode also has no third value.
-            validation.AnaOut1Data[5] = isDone || isOff ? "---" : ReportHelper.GetFloatValue(validationDataList, pmOffsetAddress, 0, 2) + pmUnitShown;
+            validation.AnaOut1Data[5] = isCurrentValueMode || isOff ? "---" : ReportHelper.GetFloatValue(validationDataList, pmOffsetAddress, 0, 2) + pmUnitShown;
             validation.AnaOut1Data[17] = offOrOn ? "ECS End Value" : pmUnit.Replace("°C", "mbar");
-            validation.AnaOut1Data[6] = isDone || isOff ? "---" : ReportHelper.GetFloatValue(validationDataList, pmOffsetAddress, offOrOn ? 8 : 4, 2) + (offOrOn ? string.Empty : currentPMUnit);
+            validation.AnaOut1Data[6] = isCurrentValueMode || isOff ? "---" : ReportHelper.GetFloatValue(validationDataList, pmOffsetAddress, offOrOn ? 8 : 4, 2) + (offOrOn ? string.Empty : currentPMUnit);
             validation.AnaOut1Data[16] = offOrOn ? "ECS Duration" : pmUnit.Replace("°C", "s");
-            validation.AnaOut1Data[7] = isDone || isOff || hold ? "---" : ReportHelper.GetFloatValue(validationDataList, pmOffsetAddress, offOrOn ? 4 : 8, 2) + pmUnitShown;
+            validation.AnaOut1Data[7] = isCurrentValueMode || isOff || isHoldMode ? "---" : ReportHelper.GetFloatValue(validationDataList, pmOffsetAddress, offOrOn ? 4 : 8, 2) + pmUnitShown;
             validation.AnaOut1Data[8] = ReportHelper.GetFloatValue(validationDataList, Register.ElectricityCurrentValues, 0, 2) + unit;
             validation.AnaOut1Data[9] = ReportHelper.GetFloatValue(validationDataList, Register.ElectricityCurrentValues, 4, 2) + unit;
 
             // Warning/Error settings
-            int warningErrorOffset = on ? Register.ElectricityEcsWarningMessages : Register.ElectricityWarningMessages;
-            validation.AnaOut1Data[10] = isDone || isOff ? "---" : GetStatusValue(validationDataList, warningErrorOffset, 0, Validation.StatusType.AnalogWarning);
-            validation.AnaOut1Data[11] = isDone || isOff ? "---" : GetStatusValue(validationDataList, warningErrorOffset, 0, Validation.StatusType.AnalogError);
+            int warningErrorOffset = isOn ? Register.ElectricityEcsWarningMessages : Register.ElectricityWarningMessages;
+            validation.AnaOut1Data[10] = isCurrentValueMode || isOff ? "---" : GetStatusValue(validationDataList, warningErrorOffset, 0, Validation.StatusType.AnalogWarning);
+            validation.AnaOut1Data[11] = isCurrentValueMode || isOff ? "---" : GetStatusValue(validationDataList, warningErrorOffset, 0, Validation.StatusType.AnalogError);
             // A limit value is shown only when its warning or error setting is not "Disabled".
-            validation.AnaOut1Data[12] = isDone || isOff ? "---" : validation.AnaOut1Data[10] != "Disabled" ? ReportHelper.GetFloatValue(validationDataList, warningErrorOffset, 4, 2) + unit : "---";
-            validation.AnaOut1Data[13] = isDone || isOff ? "---" : validation.AnaOut1Data[11] != "Disabled" ? ReportHelper.GetFloatValue(validationDataList, warningErrorOffset, 8, 2) + unit : "---";
-            validation.AnaOut1Data[14] = isDone || isOff ? "---" : ReportHelper.GetFloatValue(validationDataList, warningErrorOffset, 12, 2) + unit;
+            validation.AnaOut1Data[12] = isCurrentValueMode || isOff ? "---" : validation.AnaOut1Data[10] != "Disabled" ? ReportHelper.GetFloatValue(validationDataList, warningErrorOffset, 4, 2) + unit : "---";
+            validation.AnaOut1Data[13] = isCurrentValueMode || isOff ? "---" : validation.AnaOut1Data[11] != "Disabled" ? ReportHelper.GetFloatValue(validationDataList, warningErrorOffset, 8, 2) + unit : "---";
+            validation.AnaOut1Data[14] = isCurrentValueMode || isOff ? "---" : ReportHelper.GetFloatValue(validationDataList, warningErrorOffset, 12, 2) + unit;
 
             validation.AnaOut1Data[18] = ReportHelper.GetFloatValue(validationDataList, Register.FakeRegisterSelectedFixedValue, 0, 2) + unit;
             // Only off and current-value modes have a last-value register. The arguments are
-            // passed as (isOff, isDone) into parameters named (isDone, hold).
-            validation.AnaOut1Data[19] = isOff || isDone ? ReportHelper.GetFloatValue(validationDataList, ComputeElectricityLastValsOffset(isOff, isDone), 0, 2) + unit : "---";
+            // passed as (isOff, isCurrentValueMode), matching the parameter names.
+            validation.AnaOut1Data[19] = isOff || isCurrentValueMode ? ReportHelper.GetFloatValue(validationDataList, ComputeElectricityLastValsOffset(isOff, isCurrentValueMode), 0, 2) + unit : "---";
 
             validation.AnaOut2Data = new string[16];
             var mode2 = GetStatusValue(validationDataList, 4488, 0, Validation.StatusType.AnalogMode);
@@ -1469,17 +1469,17 @@ namespace ArcAir.BusinessLogic.Reports
             validation.AnaOut2Data[15] = isCurrentValue ? ReportHelper.GetFloatValue(validationDataList, 4512, 0, 2) + " mA" : "---";
         }
 
-        private int ComputeElectricityLastValsOffset(bool isDone, bool hold)
+        private int ComputeElectricityLastValsOffset(bool isOff, bool isCurrentValueMode)
         {
             // When neither flag is set, the offset stays 0. When both are set, the second
             // assignment wins.
             int offset = 0;
-            if (isDone)
+            if (isOff)
             {
                 offset = Register.ElectricityEcsFixedValue;
             }
 
-            if (hold)
+            if (isCurrentValueMode)
             {
                 offset = Register.ElectricityValueForTest;
             }
