@@ -1285,9 +1285,9 @@ namespace ArcAir.BusinessLogic.Reports
         {
             // Every sensor other than the ArcWi1 InVitro type counts as two-point. That type
             // counts as two-point only when register 3402 (second word) equals 2.
-            bool head = validation.GetSensorTypeString() == ArcWi1InVitro;
+            bool isInVitroSensor = validation.GetSensorTypeString() == ArcWi1InVitro;
             bool twoPointsActive = ReportHelper.GetIntValue(validationDataList, 3402, ReportHelper.Source.Sensor, 4) == 2;
-            return !head || twoPointsActive;
+            return !isInVitroSensor || twoPointsActive;
         }
 
         private void FillDigOut1Data(Validation validation, List<ValidationData> validationDataList, string sensorType)
