@@ -214,15 +214,15 @@ namespace ArcAir.BusinessLogic.Reports
             validation.CorrelationPoint1 = new string[5];
             AssignCorrelationPoint(validation.CorrelationPoint1, validation, validationDataList, cpBase, status[0]);
             validation.CorrelationPoint2 = new string[5];
-            AssignCorrelationPoint(validation.CorrelationPoint2, validation, validationDataList, cpBase + 720, status[1]);
+            AssignCorrelationPoint(validation.CorrelationPoint2, validation, validationDataList, cpBase + Register.OfflineCorrelationPointOffset, status[1]);
             validation.CorrelationPoint3 = new string[5];
-            AssignCorrelationPoint(validation.CorrelationPoint3, validation, validationDataList, cpBase + 1440, status[2]);
+            AssignCorrelationPoint(validation.CorrelationPoint3, validation, validationDataList, cpBase + Register.OfflineCorrelationPointOffset * 2, status[2]);
             validation.CorrelationPoint4 = new string[5];
-            AssignCorrelationPoint(validation.CorrelationPoint4, validation, validationDataList, cpBase + 2160, status[3]);
+            AssignCorrelationPoint(validation.CorrelationPoint4, validation, validationDataList, cpBase + Register.OfflineCorrelationPointOffset * 3, status[3]);
             validation.CorrelationPoint5 = new string[5];
-            AssignCorrelationPoint(validation.CorrelationPoint5, validation, validationDataList, cpBase + 2880, status[4]);
+            AssignCorrelationPoint(validation.CorrelationPoint5, validation, validationDataList, cpBase + Register.OfflineCorrelationPointOffset * 4, status[4]);
             validation.CorrelationPoint6 = new string[5];
-            AssignCorrelationPoint(validation.CorrelationPoint6, validation, validationDataList, cpBase + 3600, status[5]);
+            AssignCorrelationPoint(validation.CorrelationPoint6, validation, validationDataList, cpBase + Register.OfflineCorrelationPointOffset * 5, status[5]);
         }
 
         /// <summary>
@@ -804,7 +804,7 @@ namespace ArcAir.BusinessLogic.Reports
         private void FillCalibrationSettingsTs2(Validation validation, List<ValidationData> validationDataList)
         {
             validation.CaliSettingsTs2 = new string[1];
-            var index = ReportHelper.GetIndexValue(validationDataList, 10270, ReportHelper.Source.Sensor);
+            var index = ReportHelper.GetIndexValue(validationDataList, Register.CurrentStandardSet, ReportHelper.Source.Sensor);
             // Each selectable entry is 12 addresses apart from 38656. Index 2 reads 38680.
             validation.CaliSettingsTs2[0] = ReportHelper.GetValidationText(validationDataList, 38656 + (index * 12), ReportHelper.Source.Sensor);
         }
@@ -1001,7 +1001,7 @@ namespace ArcAir.BusinessLogic.Reports
             }
             else
             {
-                unitDisplay = validation.GetUnit(validationDataList, 2090) + "/mg/l";
+                unitDisplay = validation.GetUnit(validationDataList, Register.Hmg1MeasurementValueAndLimits) + "/mg/l";
             }
 
             // Coefficients 10 and 11 belong to the second point and show as missing when only one
@@ -1286,7 +1286,7 @@ namespace ArcAir.BusinessLogic.Reports
             // Every sensor other than the ArcWi1 InVitro type counts as two-point. That type
             // counts as two-point only when register 3402 (second word) equals 2.
             bool isInVitroSensor = validation.GetSensorTypeString() == ArcWi1InVitro;
-            bool twoPointsActive = ReportHelper.GetIntValue(validationDataList, 3402, ReportHelper.Source.Sensor, 4) == 2;
+            bool twoPointsActive = ReportHelper.GetIntValue(validationDataList, Register.Parameter10AmountOfCalibrationPoints, ReportHelper.Source.Sensor, 4) == 2;
             return !isInVitroSensor || twoPointsActive;
         }
 
@@ -1338,7 +1338,7 @@ namespace ArcAir.BusinessLogic.Reports
             validation.AnalogInterface[0] = "Analog Outputs: " + analogOutputs.ToString();
 
             // A single analog output reads its mode at 4360; any other count reads it at 4488.
-            int baseAddress = analogOutputs == 1 ? 4360 : 4488;
+            int baseAddress = analogOutputs == 1 ? Register.ElectricityModi : 4488;
 
             var statusDisplayed = GetStatusValue(validationDataList, baseAddress, 0, Validation.StatusType.AnalogMode);
 
@@ -1824,11 +1824,11 @@ namespace ArcAir.BusinessLogic.Reports
             validation.VisiFermMilliAmpereData[3] = ReportHelper.GetUInt16Value(validationDataList, 3626, 0, 0).ToString();
             validation.VisiFermMilliAmpereData[4] = ReportHelper.GetValidationText(validationDataList, 1400, ReportHelper.Source.Sensor);
             validation.VisiFermMilliAmpereData[5] = ReportHelper.GetUInt16Value(validationDataList, 4702, 0, 0).ToString();
-            validation.VisiFermMilliAmpereData[6] = ReportHelper.GetFloatValue(validationDataList, 3178, 4, 2);
+            validation.VisiFermMilliAmpereData[6] = ReportHelper.GetFloatValue(validationDataList, Register.Parameter3Value, 4, 2);
             validation.VisiFermMilliAmpereData[8] = ReportHelper.GetFloatValue(validationDataList, Register.HumidityValueCp2, 8, 2);
             validation.VisiFermMilliAmpereData[9] = ReportHelper.GetFloatValue(validationDataList, Register.CurrentHumidityValue, 8, 2);
-            validation.VisiFermMilliAmpereData[10] = ReportHelper.GetFloatValue(validationDataList, 10560, 8, 2);
-            validation.VisiFermMilliAmpereData[11] = ReportHelper.GetFloatValue(validationDataList, 11280, 8, 2);
+            validation.VisiFermMilliAmpereData[10] = ReportHelper.GetFloatValue(validationDataList, Register.PressureValueCp1, 8, 2);
+            validation.VisiFermMilliAmpereData[11] = ReportHelper.GetFloatValue(validationDataList, Register.PressureValueCp2, 8, 2);
             validation.VisiFermMilliAmpereData[12] = ReportHelper.GetFloatValue(validationDataList, Register.CurrentPressureValue, 8, 2);
             validation.VisiFermMilliAmpereData[13] = ReportHelper.GetUInt16Value(validationDataList, 3648, 0, 0).ToString();
 
@@ -1864,8 +1864,8 @@ namespace ArcAir.BusinessLogic.Reports
             string humidityVerificationP1 = ReportHelper.GetFloatValue(validationDataList, Register.CO2HumidityVerificationP1, 0, 2);
             validation.CO2SensorData[8] = pressureVerificationP1 != ReportHelper.MissingRegisterDisplay ? pressureVerificationP1 : pressureVerificationSig;
             validation.CO2SensorData[9] = humidityVerificationP1 != ReportHelper.MissingRegisterDisplay ? humidityVerificationP1 : humidityVerificationSig;
-            validation.CO2SensorData[10] = ReportHelper.GetFloatValue(validationDataList, 3146, 4, 2) + validation.GetUnit(validationDataList, 3146);
-            validation.CO2SensorData[11] = ReportHelper.GetFloatValue(validationDataList, 3178, 4, 2) + validation.GetUnit(validationDataList, 3178);
+            validation.CO2SensorData[10] = ReportHelper.GetFloatValue(validationDataList, Register.Parameter2CurrentUnit, 4, 2) + validation.GetUnit(validationDataList, Register.Parameter2CurrentUnit);
+            validation.CO2SensorData[11] = ReportHelper.GetFloatValue(validationDataList, Register.Parameter3Value, 4, 2) + validation.GetUnit(validationDataList, Register.Parameter3Value);
             validation.CO2SensorData[12] = ReportHelper.GetFloatValue(validationDataList, Register.CO2PressureVerificationP2, 0, 2, 1);
             validation.CO2SensorData[13] = ReportHelper.GetFloatValue(validationDataList, Register.CO2HumidityVerificationP2, 0, 2, 1);
             validation.CO2SensorData[14] = validation.GetUnit(validationDataList, Register.CalibrationUnit);
