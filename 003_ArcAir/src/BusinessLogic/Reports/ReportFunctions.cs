@@ -1972,19 +1972,19 @@ namespace ArcAir.BusinessLogic.Reports
             // The fixed value, measured value and tolerance sit at the base address, +2 and +4.
             // valueIndex is not used in this lookup, so all three loop rows compare the same
             // registers.
-            var validationData = valList.Find(data => data.Address == valueAddress);
-            var inactive = valList.Find(data => data.Address == valueAddress + 2);
-            var active = valList.Find(data => data.Address == valueAddress + 4);
-            if (validationData.value == null || inactive.value == null || active.value == null)
+            var fixedData = valList.Find(data => data.Address == valueAddress);
+            var measuredData = valList.Find(data => data.Address == valueAddress + 2);
+            var toleranceData = valList.Find(data => data.Address == valueAddress + 4);
+            if (fixedData.value == null || measuredData.value == null || toleranceData.value == null)
             {
                 return ReportHelper.MissingRegisterDisplay;
             }
 
             // A NaN or infinite float makes the cast to decimal throw OverflowException. Finite
             // values compare exactly after the cast.
-            decimal fixedValue = (decimal)GetFloatValue(validationData);
-            decimal measuredValue = (decimal)GetFloatValue(inactive);
-            decimal tolerance = (decimal)GetFloatValue(active);
+            decimal fixedValue = (decimal)GetFloatValue(fixedData);
+            decimal measuredValue = (decimal)GetFloatValue(measuredData);
+            decimal tolerance = (decimal)GetFloatValue(toleranceData);
 
             // The test passes when the measured value lies within the tolerance of the fixed
             // value. For example, fixed 12.00, measured 12.05 and tolerance 0.10 gives |0.05| ≤
