@@ -447,15 +447,15 @@ namespace ArcAir.BusinessLogic.Reports
         /// </summary>
         /// <param name="e">Validation class element</param>
         /// <param name="s">Element we are setting</param>
-        /// <param name="as">(Markup schema)path to the databind</param>
-        private void ReplaceMarkUpExtension(Validation e, XmlNode s, string @as)
+        /// <param name="propertyName">(Markup schema)path to the databind</param>
+        private void ReplaceMarkUpExtension(Validation e, XmlNode s, string propertyName)
         {
             if (s.Attributes == null)
             {
                 return;
             }
 
-            var propertyInfoValue = FindProperty(e, @as)?.GetValue(e);
+            var propertyInfoValue = FindProperty(e, propertyName)?.GetValue(e);
             var propValue = propertyInfoValue != null && Convert.ToBoolean(propertyInfoValue);
             s.Attributes[Constant.ViewPortAttribute].Value = propValue ? Constant.Wrap : Constant.NoWrap;
         }
@@ -562,13 +562,13 @@ namespace ArcAir.BusinessLogic.Reports
         /// </summary>
         /// <param name="e">Validation class element</param>
         /// <param name="s">XmlDocument report xml</param>
-        /// <param name="as">XmlManager for report xml</param>
-        private void DynamicPageInsertion(Validation e, XmlDocument s, XmlNamespaceManager @as)
+        /// <param name="manager">XmlManager for report xml</param>
+        private void DynamicPageInsertion(Validation e, XmlDocument s, XmlNamespaceManager manager)
         {
             try
             {
                 XmlNode resourceNode = null;
-                var fixedPageNodeList = s.SelectNodes("//default:PageContent/default:FixedPage", @as);
+                var fixedPageNodeList = s.SelectNodes("//default:PageContent/default:FixedPage", manager);
 
                 if (fixedPageNodeList == null)
                 {
@@ -620,7 +620,7 @@ namespace ArcAir.BusinessLogic.Reports
             }
             catch (Exception ex)
             {
-                var message = $"Inserting dynamic pages failed for element ({e}, {s}, {@as}";
+                var message = $"Inserting dynamic pages failed for element ({e}, {s}, {manager}";
 
                 if (Logger.Value.IsEnabled(Serilog.Events.LogEventLevel.Warning))
                 {
@@ -671,32 +671,32 @@ namespace ArcAir.BusinessLogic.Reports
         /// <param name="e">Validation class element</param>
         /// <param name="s">xml document</param>
         /// <param name="as">principle node</param>
-        /// <param name="by">line count</param>
-        private void AddChildNodes(Validation e, XmlDocument s, XmlNode @as, int by)
+        /// <param name="row">line count</param>
+        private void AddChildNodes(Validation e, XmlDocument s, XmlNode @as, int row)
         {
             foreach (ReportUser reportElement in e.ReportList.Cast<ReportUser>())
             {
-                var dataArray1Union = new string[] { Constant.XmlShashNode, by.ToString(), reportElement.Name, Constant.TextWrapValue };
+                var dataArray1Union = new string[] { Constant.XmlShashNode, row.ToString(), reportElement.Name, Constant.TextWrapValue };
                 @as.AppendChild(CreateTextBox(s, dataArray1Union));
 
-                var dataArray2Lastname = new string[] { Constant.SecondColumn, by.ToString(), reportElement.LastName, Constant.TextWrapValue };
+                var dataArray2Lastname = new string[] { Constant.SecondColumn, row.ToString(), reportElement.LastName, Constant.TextWrapValue };
                 @as.AppendChild(CreateTextBox(s, dataArray2Lastname));
 
-                var dataArray3Firstname = new string[] { Constant.ThirdColumn, by.ToString(), reportElement.FirstName, Constant.TextWrapValue };
+                var dataArray3Firstname = new string[] { Constant.ThirdColumn, row.ToString(), reportElement.FirstName, Constant.TextWrapValue };
                 @as.AppendChild(CreateTextBox(s, dataArray3Firstname));
 
-                var dataArray4Organization = new string[] { Constant.FourthColumn, by.ToString(), reportElement.Organization, Constant.TextWrapValue };
+                var dataArray4Organization = new string[] { Constant.FourthColumn, row.ToString(), reportElement.Organization, Constant.TextWrapValue };
                 @as.AppendChild(CreateTextBox(s, dataArray4Organization));
 
-                var dataArray5ProcessesNames = new string[] { Constant.FifthColumn, by.ToString(), reportElement.ProcessNames ?? string.Empty, Constant.TextWrapValue };
+                var dataArray5ProcessesNames = new string[] { Constant.FifthColumn, row.ToString(), reportElement.ProcessNames ?? string.Empty, Constant.TextWrapValue };
                 @as.AppendChild(CreateTextBox(s, dataArray5ProcessesNames));
 
-                var dataArray6RoleName = new string[] { Constant.SixthColumn, by.ToString(), reportElement.RoleName, Constant.TextWrapValue };
+                var dataArray6RoleName = new string[] { Constant.SixthColumn, row.ToString(), reportElement.RoleName, Constant.TextWrapValue };
                 @as.AppendChild(CreateTextBox(s, dataArray6RoleName));
 
-                var dataArray7IsActive = new string[] { Constant.SeventhColumn, by.ToString(), reportElement.IsActive ? Constant.Active : string.Empty, Constant.TextWrapValue };
+                var dataArray7IsActive = new string[] { Constant.SeventhColumn, row.ToString(), reportElement.IsActive ? Constant.Active : string.Empty, Constant.TextWrapValue };
                 @as.AppendChild(CreateTextBox(s, dataArray7IsActive));
-                by += 1;
+                row += 1;
             }
         }
 
@@ -706,39 +706,39 @@ namespace ArcAir.BusinessLogic.Reports
         /// <param name="e">Validation class element</param>
         /// <param name="s">xml document</param>
         /// <param name="as">principle node</param>
-        /// <param name="by">line count</param>
-        private void AddChildNodesOfAuditTrailReport(Validation e, XmlDocument s, XmlNode @as, int by)
+        /// <param name="row">line count</param>
+        private void AddChildNodesOfAuditTrailReport(Validation e, XmlDocument s, XmlNode @as, int row)
         {
             foreach (ReportEventLog reportElement in e.ReportList.Cast<ReportEventLog>())
             {
                 var timestamp = reportElement.Timestamp.ToUiCultureString();
-                var dataArray1Timestamp = new string[] { Constant.XmlShashNode, by.ToString(), timestamp };
+                var dataArray1Timestamp = new string[] { Constant.XmlShashNode, row.ToString(), timestamp };
                 @as.AppendChild(CreateTextBox(s, dataArray1Timestamp));
 
                 var eventName = (string)Strings.ResourceManager.GetString(reportElement.EventName) ?? reportElement.EventName;
-                var dataArray2EventName = new string[] { Constant.SecondColumn, by.ToString(), eventName };
+                var dataArray2EventName = new string[] { Constant.SecondColumn, row.ToString(), eventName };
                 @as.AppendChild(CreateTextBox(s, dataArray2EventName));
 
-                var dataArray3UserName = new string[] { Constant.ThirdColumn, by.ToString(), reportElement.UserName ?? string.Empty };
+                var dataArray3UserName = new string[] { Constant.ThirdColumn, row.ToString(), reportElement.UserName ?? string.Empty };
                 @as.AppendChild(CreateTextBox(s, dataArray3UserName));
 
-                var dataArray4MeasuringPoint = new string[] { Constant.FourthColumn, by.ToString(), reportElement.MeasuringPoint };
+                var dataArray4MeasuringPoint = new string[] { Constant.FourthColumn, row.ToString(), reportElement.MeasuringPoint };
                 @as.AppendChild(CreateTextBox(s, dataArray4MeasuringPoint));
 
-                var dataArray5Information = new string[] { Constant.FifthColumn, by.ToString(), reportElement.Information, Constant.MultiLine, Constant.MultiLineOn };
+                var dataArray5Information = new string[] { Constant.FifthColumn, row.ToString(), reportElement.Information, Constant.MultiLine, Constant.MultiLineOn };
                 @as.AppendChild(CreateTextBox(s, dataArray5Information));
 
                 var source = (string)Strings.ResourceManager.GetString(reportElement.Source) ?? reportElement.Source;
-                var dataArray6Source = new string[] { Constant.SixthColumn, by.ToString(), source };
+                var dataArray6Source = new string[] { Constant.SixthColumn, row.ToString(), source };
                 @as.AppendChild(CreateTextBox(s, dataArray6Source));
 
-                var dataArray7Comment = new string[] { Constant.SeventhColumn, by.ToString(), reportElement.Comment?.Replace(Constant.LengthSeparator, Constant.LineSeparator) };
+                var dataArray7Comment = new string[] { Constant.SeventhColumn, row.ToString(), reportElement.Comment?.Replace(Constant.LengthSeparator, Constant.LineSeparator) };
                 @as.AppendChild(CreateTextBox(s, dataArray7Comment));
 
-                var dataArray8Valid = new string[] { Constant.EighthColumn, by.ToString(), reportElement.IsValid ? Constant.Valid : Constant.Invalid };
+                var dataArray8Valid = new string[] { Constant.EighthColumn, row.ToString(), reportElement.IsValid ? Constant.Valid : Constant.Invalid };
                 @as.AppendChild(CreateTextBox(s, dataArray8Valid));
 
-                by += 1;
+                row += 1;
             }
         }
 
@@ -910,10 +910,10 @@ namespace ArcAir.BusinessLogic.Reports
         /// </summary>
         /// <param name="e">Validation element</param>
         /// <param name="s">xml node</param>
-        /// <param name="as">xml namespace manager</param>
-        private void FindHtmlPathsAndInsert(Validation e, XmlNode s, XmlNamespaceManager @as)
+        /// <param name="manager">xml namespace manager</param>
+        private void FindHtmlPathsAndInsert(Validation e, XmlNode s, XmlNamespaceManager manager)
         {
-            var nodeList = s.SelectNodes("//default:DrawingBrush", @as);
+            var nodeList = s.SelectNodes("//default:DrawingBrush", manager);
             if (nodeList == null)
             {
                 return;
