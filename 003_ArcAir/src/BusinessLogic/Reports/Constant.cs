@@ -17,8 +17,8 @@ namespace ArcAir.BusinessLogic.Reports
         public const string ViewPortAttribute = "Opacity";
         public const string RenderAtScale = "AutomationProperties.HelpText";
         public const string AttributeText = "Text";
-        public const string AttributeFontSizeName = "Grid.Column";
-        public const string AttributeForeground = "Grid.Row";
+        public const string AttributeGridColumn = "Grid.Column";
+        public const string AttributeGridRow = "Grid.Row";
         public const string AttributeMargin = "Margin";
         public const string AttributeBorderBrush = "BorderBrush";
         public const string AttributeBorderThickness = "BorderThickness";

@@ -750,8 +750,8 @@ namespace ArcAir.BusinessLogic.Reports
         /// <returns></returns>
         private XmlElement CreateTextBox(XmlDocument s, string[] strings)
         {
-            var logoXps = strings[0];
-            var numberColor = strings[1];
+            var column = strings[0];
+            var row = strings[1];
             var data = strings[2];
 
             var wrap = strings.Length > 3
@@ -763,8 +763,8 @@ namespace ArcAir.BusinessLogic.Reports
 
             var textBox1 = s.CreateElement("TextBox", Constant.DynamicPageNamespace);
             textBox1.RemoveAttribute(Constant.AttributeText);
-            textBox1.SetAttribute(Constant.AttributeFontSizeName, logoXps);
-            textBox1.SetAttribute(Constant.AttributeForeground, numberColor);
+            textBox1.SetAttribute(Constant.AttributeGridColumn, column);
+            textBox1.SetAttribute(Constant.AttributeGridRow, row);
             textBox1.SetAttribute(Constant.AttributeMargin, Constant.MarginNumber5);
             textBox1.SetAttribute(Constant.AttributeBorderBrush, Constant.BorderBrushNumber);
             textBox1.SetAttribute(Constant.AttributeBorderThickness, Constant.BorderThicknessNumber);
