@@ -273,18 +273,18 @@ namespace ArcAir.BusinessLogic.Reports
         /// <returns></returns>
         private XpsDocument CreateXpsDocumentTrunk()
         {
-            var localAppDataRoaming = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            var baseUri = new Uri(localAppDataRoaming, UriKind.Absolute);
+            var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            var baseUri = new Uri(localAppData, UriKind.Absolute);
             var xpsPackage = Package.Open(new MemoryStream(), FileMode.Create, FileAccess.ReadWrite);
             
-            var test = PackageStore.GetPackage(baseUri);
-            if (test != null)
+            var existingPackage = PackageStore.GetPackage(baseUri);
+            if (existingPackage != null)
             {
                 PackageStore.RemovePackage(baseUri);
             }
 
             PackageStore.AddPackage(baseUri, xpsPackage);
-            return new XpsDocument(xpsPackage, CompressionOption.SuperFast, localAppDataRoaming);
+            return new XpsDocument(xpsPackage, CompressionOption.SuperFast, localAppData);
         }
 
         /// <summary>
@@ -506,10 +506,10 @@ namespace ArcAir.BusinessLogic.Reports
                     return;
                 }
 
-                var list = int.Parse(Regex.Match(path, Constant.MarkupSpaceIndex).Value);
+                var index = int.Parse(Regex.Match(path, Constant.MarkupSpaceIndex).Value);
                 var nameProperty = Regex.Match(path, Constant.MarkupSpaceNameProperty).Value;
                 var tmp = FindProperty(e, nameProperty);
-                s.Attributes[Constant.ValueAttribute].Value = ((string[])tmp?.GetValue(e))?[list];
+                s.Attributes[Constant.ValueAttribute].Value = ((string[])tmp?.GetValue(e))?[index];
             }
             catch (Exception ex)
             {
@@ -638,20 +638,20 @@ namespace ArcAir.BusinessLogic.Reports
         /// <param name="pagesCount">Number of elements to add</param>
         private void AddDynamicPages(XmlNode xmlDocNode, XmlDocument xmlDoc, int pagesCount)
         {
-            XmlNode dyamicPagesNode = null;
+            XmlNode dynamicPagesNode = null;
 
             foreach (XmlNode childNode in xmlDocNode.ChildNodes)
             {
                 if (childNode.Name == Constant.DynamicPagesNodeName)
                 {
-                    dyamicPagesNode = childNode;
+                    dynamicPagesNode = childNode;
                 }
             }
 
             for (var page = 0; page < pagesCount; page++)
             {
                 var xmlElement = CreateFixedPageNode(xmlDoc);
-                dyamicPagesNode?.AppendChild(xmlElement);
+                dynamicPagesNode?.AppendChild(xmlElement);
             }
         }
 
