@@ -715,7 +715,7 @@ namespace ArcAir.BusinessLogic.Reports
                 var dataArray1Timestamp = new string[] { Constant.XmlShashNode, row.ToString(), timestamp };
                 @as.AppendChild(CreateTextBox(s, dataArray1Timestamp));
 
-                var eventName = (string)Strings.ResourceManager.GetString(reportElement.EventName) ?? reportElement.EventName;
+                var eventName = Strings.ResourceManager.GetString(reportElement.EventName) ?? reportElement.EventName;
                 var dataArray2EventName = new string[] { Constant.SecondColumn, row.ToString(), eventName };
                 @as.AppendChild(CreateTextBox(s, dataArray2EventName));
 
@@ -728,7 +728,7 @@ namespace ArcAir.BusinessLogic.Reports
                 var dataArray5Information = new string[] { Constant.FifthColumn, row.ToString(), reportElement.Information, Constant.MultiLine, Constant.MultiLineOn };
                 @as.AppendChild(CreateTextBox(s, dataArray5Information));
 
-                var source = (string)Strings.ResourceManager.GetString(reportElement.Source) ?? reportElement.Source;
+                var source = Strings.ResourceManager.GetString(reportElement.Source) ?? reportElement.Source;
                 var dataArray6Source = new string[] { Constant.SixthColumn, row.ToString(), source };
                 @as.AppendChild(CreateTextBox(s, dataArray6Source));
 
