@@ -23,7 +23,7 @@ namespace ArcAir.FileLayer.Excel
         private WorksheetPart _worksheetPart;
         private readonly DateTime _dateTimeNowUtc;
         private bool _isWeldetixIndicator;
-        private bool _isDencyteIndicator;
+        private bool _isDencyteeIndicator;
         private bool _isGlucoseIndicator;
         private string _pmc1Name;
         private OpenXmlWriter _writer;
@@ -149,7 +149,7 @@ namespace ArcAir.FileLayer.Excel
         public void AddDataToSheet1(ExperimentDataForExport data)
         {
             _isWeldetixIndicator = data.IsWeldetixSensor;
-            _isDencyteIndicator = data.IsDencyteeSensor;
+            _isDencyteeIndicator = data.IsDencyteeSensor;
             _isGlucoseIndicator = data.IsGlucoseSensor;
             _pmc1Name = data.Pmc1Name;
 
@@ -564,7 +564,7 @@ namespace ArcAir.FileLayer.Excel
                 data.Add(new Tuple<string, CellValues>(_pmc1Name + LanguageCode.ExperimentDataChannelValues + temperatureUnit.Item2 + LanguageCode.ExperimentDataChannelInParentheses, CellValues.String));
 
                 //Dencytee
-                if (_isDencyteIndicator)
+                if (_isDencyteeIndicator)
                 {
                     AddDencytee(data: data, dencyteeDatas: dencyteeDatas);
                 }
@@ -714,12 +714,12 @@ namespace ArcAir.FileLayer.Excel
         /// 09:59:59.9 and a sample at 10:00:01.1 give 00:00:02, not 00:00:01.2. A null start gives
         /// an empty cell.
         /// </summary>
-        private string CalTimePassed(DateTime? experimentStartDate, DateTime timePointDt)
+        private string CalTimePassed(DateTime? referenceTime, DateTime timePointDt)
         {
-            if (!experimentStartDate.HasValue)
+            if (!referenceTime.HasValue)
                 return string.Empty;
             timePointDt = timePointDt.AddTicks(-(timePointDt.Ticks % TimeSpan.TicksPerSecond));
-            var timePassed = timePointDt - experimentStartDate.Value.AddTicks(-(experimentStartDate.Value.Ticks % TimeSpan.TicksPerSecond));
+            var timePassed = timePointDt - referenceTime.Value.AddTicks(-(referenceTime.Value.Ticks % TimeSpan.TicksPerSecond));
             return GetTimeFormat(timePassed);
         }
 
@@ -769,8 +769,8 @@ namespace ArcAir.FileLayer.Excel
         {
             DateTime? temperatureNoteTime = null;
             // weldetixData is dereferenced here for every sensor type, so it must not be null.
-            bool iFScanValue = weldetixData.FScanValues != null && weldetixData.FScanValues.Count != 0;
-            var isGlucose = glucoseDatas?.FirstOrDefault(x => x.Lactate.HasValue) != null;
+            bool hasFScanValues = weldetixData.FScanValues != null && weldetixData.FScanValues.Count != 0;
+            var hasLactate = glucoseDatas?.FirstOrDefault(x => x.Lactate.HasValue) != null;
             foreach (var experimentSensorData in experimentSensorDataList)
             {
                 // This lookup does not depend on the sample. If any note-temperature event exists,
@@ -804,7 +804,7 @@ namespace ArcAir.FileLayer.Excel
                 }
                 // Timestamps that contain a "T" are treated as ISO-style and parsed with the
                 // invariant culture. Other timestamps go through ToDateTime.
-                string note = experimentSensorData.Timestamp.ToLower().Contains("t") 
+                string timestamp = experimentSensorData.Timestamp.ToLower().Contains("t") 
                     ? System.DateTime.Parse(experimentSensorData.Timestamp, CultureInfo.InvariantCulture).ToUiCultureString() 
                     : experimentSensorData.Timestamp.ToDateTime().ToUiCultureString();
                 var attributes = new List<OpenXmlAttribute>();
@@ -813,7 +813,7 @@ namespace ArcAir.FileLayer.Excel
                 _writer.WriteStartElement(new Row(), attributes);
                 _rowIndex++;
 
-                WriteCell(CellValues.Date, note, _writer);
+                WriteCell(CellValues.Date, timestamp, _writer);
 
                 // The elapsed time keeps sub-second precision here. The time-remaining column
                 // instead uses CalTimePassed, which cuts to whole seconds.
@@ -837,11 +837,11 @@ namespace ArcAir.FileLayer.Excel
                     channels = weldetixData.GetMeasurementChannelByTimestamp(experimentSensorData.Timestamp);
                     WriteWeldetixValueCell(_writer, weldetixData, dencyteeData, pmc1Value, experimentSensorData.Pmc1Value, channels);
                     WriteCell(CellValues.Number, experimentSensorData.TemperatureValue.ConvertFloatToString(), _writer);
-                    WriteWeldetixCell(_writer, weldetixData, experimentSensorData.Timestamp, iFScanValue, channels);
+                    WriteWeldetixCell(_writer, weldetixData, experimentSensorData.Timestamp, hasFScanValues, channels);
                     WriteCell(CellValues.String, experimentSensorData.SensorStatus, _writer);
                     WriteCell(CellValues.String, experimentSensorData.NoteTemperature, _writer);
                 }
-                else if (_isDencyteIndicator)
+                else if (_isDencyteeIndicator)
                 {
                     // The sensor records are matched to the sample by its row id (ExperimentDataId).
                     // If there is no match, the cells hold empty values.
@@ -854,7 +854,7 @@ namespace ArcAir.FileLayer.Excel
                 else if (_isGlucoseIndicator)
                 {
                     glucoseData = glucoseDatas.Find(x => x.ExperimentDataId == experimentSensorData.Id);
-                    WriteGlucoseCell(_writer, glucoseData, experimentSensorData, channels, isGlucose);
+                    WriteGlucoseCell(_writer, glucoseData, experimentSensorData, channels, hasLactate);
                 }
                 else
                 {
@@ -903,7 +903,7 @@ namespace ArcAir.FileLayer.Excel
             else
             {
                 WriteCell(CellValues.Number, pmc1Value.ConvertFloatToString(), writer);
-                if (_isDencyteIndicator)
+                if (_isDencyteeIndicator)
                 {
                     var transmission = dencyteeData == null ? string.Empty : ExportHelper.ConvertFloatToString(dencyteeData.TransmissionValue);
                     var reflection = dencyteeData == null ? string.Empty : ExportHelper.ConvertFloatToString(dencyteeData.ReflectionValue);
