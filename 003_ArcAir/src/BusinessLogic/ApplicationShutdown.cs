@@ -117,7 +117,7 @@ namespace ArcAir.BusinessLogic
         /// </summary>
         public void InitializeApplication()
         {
-            Application.Current.Dispatcher.Invoke(Initilalize);
+            Application.Current.Dispatcher.Invoke(Initialize);
         }
 
         /// <summary>
@@ -283,7 +283,7 @@ namespace ArcAir.BusinessLogic
         /// <summary>
         /// Taking the required actions in the UI
         /// </summary>
-        private void Initilalize()
+        private void Initialize()
         {
             try
             {
