@@ -98,7 +98,7 @@ namespace ArcAir.BusinessLogic
             {
                 window.WindowState = WindowState.Normal;
 
-                //For issue in maximizing the window on segment 300
+                // Pins the restored window's top edge to 0.
                 window.Top = 0;
             }
         }
@@ -303,7 +303,7 @@ namespace ArcAir.BusinessLogic
                 window.Top = lastDimensions["top"];
                 browser.Width = window.ActualWidth;
                 browser.Height = window.ActualHeight;
-                // For issue in maximizing the window on segment 300
+                // Centers the window on its screen, replacing the saved left and top.
                 CenterWindowOnScreen();
             }
             catch (Exception ex)
