@@ -553,31 +553,31 @@ namespace ArcAir.DatabaseLayer
                 streamWriter.WriteLine();
                 streamWriter.WriteLine("#Ccal [{0}]", weldetixCalibrationFileData.UnitCcal);
 
-                var frequenceNr = 0;
+                var frequencyIndex = 0;
                 foreach (FrequencyInformation frequencyInformation in weldetixCalibrationFileData.FrequencyInformation)
                 {
                     // The first frequency is written as "value;" and each later one as "pF"
                     // followed by the value, with no separator and without its own unit.
                     // FrequencyUnit is passed but used by neither format string. Two frequencies
                     // 10 and 20 give "10;pF20".
-                    string text = (frequenceNr == 0) ? "{0};" : "pF{0}";
+                    string text = (frequencyIndex == 0) ? "{0};" : "pF{0}";
                     streamWriter.Write(text, WeldetixCalibrationFileHelper.ToFloatString(frequencyInformation.FrequencyValue), frequencyInformation.FrequencyUnit);
-                    frequenceNr++;
+                    frequencyIndex++;
                 }
                 streamWriter.WriteLine();
 
                 foreach (CalibrationPointData calibrationPointData in weldetixCalibrationFileData.CalibrationPoints)
                 {
-                    frequenceNr = 0;
+                    frequencyIndex = 0;
                     foreach (FrequencyDependentData frequencyDependentData in calibrationPointData.FrequencyDependentValues)
                     {
                         // Each later value is replaced by the literal "pF;" and its own value is
                         // not written, so a point with values 1.5 and 2.5 is written as "1.5;pF;".
                         // The Gcal block below follows the same pattern, and any reader of this
                         // file has to expect exactly this layout.
-                        string text = (frequenceNr == 0) ? "{0};" : "pF;";
+                        string text = (frequencyIndex == 0) ? "{0};" : "pF;";
                         streamWriter.Write(text, WeldetixCalibrationFileHelper.ToFloatString(frequencyDependentData.CcalValue));
-                        frequenceNr++;
+                        frequencyIndex++;
                     }
                     streamWriter.WriteLine();
                 }
@@ -586,23 +586,23 @@ namespace ArcAir.DatabaseLayer
 
                 streamWriter.WriteLine("#Gcal [{0}]", weldetixCalibrationFileData.UnitGcal);
 
-                frequenceNr = 0;
+                frequencyIndex = 0;
                 foreach (FrequencyInformation frequencyInformation in weldetixCalibrationFileData.FrequencyInformation)
                 {
-                    string text = (frequenceNr == 0) ? "{0};" : "pF{0}";
+                    string text = (frequencyIndex == 0) ? "{0};" : "pF{0}";
                     streamWriter.Write(text, WeldetixCalibrationFileHelper.ToFloatString(frequencyInformation.FrequencyValue), frequencyInformation.FrequencyUnit);
-                    frequenceNr++;
+                    frequencyIndex++;
                 }
                 streamWriter.WriteLine();
 
                 foreach (CalibrationPointData calibrationPointData in weldetixCalibrationFileData.CalibrationPoints)
                 {
-                    frequenceNr = 0;
+                    frequencyIndex = 0;
                     foreach (FrequencyDependentData frequencyDependentData in calibrationPointData.FrequencyDependentValues)
                     {
-                        string text = (frequenceNr == 0) ? "{0};" : "pF;";
+                        string text = (frequencyIndex == 0) ? "{0};" : "pF;";
                         streamWriter.Write(text, WeldetixCalibrationFileHelper.ToFloatString(frequencyDependentData.GcalValue));
-                        frequenceNr++;
+                        frequencyIndex++;
                     }
                     streamWriter.WriteLine();
                 }
