@@ -387,13 +387,13 @@ namespace ArcAir.FileLayer.Excel
                         return LanguageCode.Samples1Hour;
 
                     case 32:
-                        return LanguageCode.Samples30Minus;
+                        return LanguageCode.Samples30Min;
 
                     case 64:
-                        return LanguageCode.Samples15Minus;
+                        return LanguageCode.Samples15Min;
 
                     case 128:
-                        return LanguageCode.Samples5Minus;
+                        return LanguageCode.Samples5Min;
                 }
             }
             return $"No {value}";
@@ -682,7 +682,7 @@ namespace ArcAir.FileLayer.Excel
 
             if (glucoseData != null)
             {
-                data.Add(new Tuple<string, CellValues>(LanguageCode.ExperimentDataLaculose + glucoseData.LactateUnit + LanguageCode.ExperimentDataChannelInParentheses, CellValues.String));
+                data.Add(new Tuple<string, CellValues>(LanguageCode.ExperimentDataLactate + glucoseData.LactateUnit + LanguageCode.ExperimentDataChannelInParentheses, CellValues.String));
             }
 
             data.Add(new Tuple<string, CellValues>(LanguageCode.ExperimentDataTemperature + temperatureUnit.Item1 + LanguageCode.ExperimentDataChannelInParentheses, CellValues.String));

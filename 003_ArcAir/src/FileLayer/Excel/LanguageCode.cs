@@ -52,7 +52,7 @@ namespace ArcAir.FileLayer.Excel
         public const string ExperimentDataGlucoseS2 = "S2";
         public const string ExperimentDataGlucoseS3 = "S3";
         public const string ExperimentDataGlucoseS4 = "S4";
-        public const string ExperimentDataLaculose = "Lactate (";
+        public const string ExperimentDataLactate = "Lactate (";
         public const string ExperimentDataPermittance = "Permittivity";
         public const string ExperimentDataPermittanceScan = "Permittivity scan";
         public const string ExperimentDataTemperature = "Temperature (";
@@ -91,10 +91,10 @@ namespace ArcAir.FileLayer.Excel
         public const string NoteTemperatureEvent = "Note_Temperature";
         public const string PercentFormat = "0.00%";
         public const string RevisionEvent = "Revision";
-        public const string Samples15Minus = "Samples 15 min";
+        public const string Samples15Min = "Samples 15 min";
         public const string Samples1Hour = "Samples 1 h";
-        public const string Samples30Minus = "Samples 30 min";
-        public const string Samples5Minus = "Samples 5 min";
+        public const string Samples30Min = "Samples 30 min";
+        public const string Samples5Min = "Samples 5 min";
         public const string SamplingTimeFormat = "{0} s";
         public const string SensorDataNotes = "Notes";
         public const string SensorDataSensorStatus = "Sensor status";
