@@ -86,7 +86,7 @@ namespace ArcAir
                     public const string ExperimentStartExtraData = "ExperimentStartExtraData";
                     public const string ExperimentStartExtra_SerialNumber = "SerialNumber";
                     public const string ExperimentStartExtra_Offset = "Offset";
-                    public const string ExperimentStartExtra_MovingAverege = "MovingAverage";
+                    public const string ExperimentStartExtra_MovingAverage = "MovingAverage";
                     public const string ExperimentStartExtra_FirmwareVersion = "FirmwareVersion";
                     public const string ExperimentStartExtra_FcValue = "FcValue";
                     public const string ExperimentStartExtra_FcUnit = "FcUnit";
