@@ -56,13 +56,13 @@ namespace ArcAir.CefJsObjects
 		{
 			int error = CommunicationFacade.GetWirelessAdapters(out List<SensorScanData> adapters);
 
-			var comPorts = new WirelessAdapters
+			var wirelessAdapters = new WirelessAdapters
 			{
 				Adapters = adapters,
 				Error = error
 			};
 
-			return JsonConvert.SerializeObject(comPorts);
+			return JsonConvert.SerializeObject(wirelessAdapters);
 		}
 
 		public int ValidateWirelessAdapterFwFile(string serializedSensor, string path)
