@@ -144,8 +144,7 @@ namespace ArcAir.CefJsObjects {
                                 const int errorCode = 0;
                                 _logger.Debug("StartAdvertiserScanMode called");
                                 try {
-                                    int ret = this.StartAdvertiserScanMode(scanMode, scanStarted, scanStopped, scanResultCallback, advancedDongle);
-                                    return ret;
+                                    return this.StartAdvertiserScanMode(scanMode, scanStarted, scanStopped, scanResultCallback, advancedDongle);
                                 } finally {
                                     _logger.Debug("Error: " + errorCode);
                                 }
@@ -164,7 +163,7 @@ namespace ArcAir.CefJsObjects {
                 _scanStoppedCallback = null;
                 _scanResultCallback = null;
             }
-            _logger.Debug("Error: " + (int)0);
+            _logger.Debug("Error: " + 0);
             return 0;
         }
 
@@ -318,8 +317,8 @@ namespace ArcAir.CefJsObjects {
             // create a file with salvaged data in the common application data folder
             using (FileStream fs = File.Create(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"AL_HL2_sample.json"))) {
                 // Add some text to file
-                Byte[] title = new UTF8Encoding(true).GetBytes("[\r\n" + string.Join(",\r\n", authlogHl2ProblemStringsSample) + "\r\n]\r\n");
-                fs.Write(title, 0, title.Length);
+                Byte[] content = new UTF8Encoding(true).GetBytes("[\r\n" + string.Join(",\r\n", authlogHl2ProblemStringsSample) + "\r\n]\r\n");
+                fs.Write(content, 0, content.Length);
             }
         }
 
@@ -347,14 +346,14 @@ namespace ArcAir.CefJsObjects {
         private static int StringToListConverter(string serializedComPorts, out List<SupportedComPort> comPorts) {
             if (serializedComPorts == null) {
                 comPorts = null;
-                return 135;
+                return (int)ResultCode.InvalidData;
             }
 
             List<ArcAir.Models.ReceivedSupportedComPort> receivedComPorts =
                         JsonConvert.DeserializeObject<List<ArcAir.Models.ReceivedSupportedComPort>>(serializedComPorts);
             if (receivedComPorts == null) {
                 comPorts = null;
-                return 135;
+                return (int)ResultCode.InvalidData;
             }
 
             comPorts = new List<SupportedComPort>();
