@@ -110,8 +110,8 @@ namespace ArcAir.Simulation
                         // Seeding with an empty JSON array lets the record methods parse the file
                         // as a JArray on first use; the encoder writes a UTF-8 byte order mark
                         // before it.
-                        Byte[] title = new UTF8Encoding(true).GetBytes("[]");
-                        fs.Write(title, 0, title.Length);
+                        Byte[] content = new UTF8Encoding(true).GetBytes("[]");
+                        fs.Write(content, 0, content.Length);
                     }
 
                 }
