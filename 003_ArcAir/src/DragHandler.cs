@@ -9,9 +9,9 @@ namespace ArcAir
     {
         private readonly CustomChromiumWebBrowser _browser;
 
-        public DragHandler(CustomChromiumWebBrowser window)
+        public DragHandler(CustomChromiumWebBrowser browser)
         {
-            _browser = window;
+            _browser = browser;
         }
 
         /// <summary>
