@@ -25,9 +25,9 @@ namespace ArcAir.DatabaseLayer.Queries
 
         public DatabaseConnection DatabaseConnection { get; set; }
 
-        public WeldetixChartQuery(DatabaseConnection databaseDatabaseConnection)
+        public WeldetixChartQuery(DatabaseConnection databaseConnection)
         {
-            DatabaseConnection = databaseDatabaseConnection;
+            DatabaseConnection = databaseConnection;
         }
 
         /// <summary>
