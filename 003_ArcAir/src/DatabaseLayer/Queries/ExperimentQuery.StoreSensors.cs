@@ -177,7 +177,7 @@ namespace ArcAir.DatabaseLayer.Queries
             var experiment = await LoadExperimentById(guid);
             var sensors = await GetSensorsByDevice(Guid.Parse(guid));
             
-            var exportDataTask = new ExperimentDataForExport
+            var exportData = new ExperimentDataForExport
             {
                 Experiment = experiment,
                 SoftwareVersion = softwareVersion,
@@ -186,7 +186,7 @@ namespace ArcAir.DatabaseLayer.Queries
             };
             // The callback is passed straight to the export so it can report back to the browser
             // side. The returned strings come from that call unchanged.
-            return m_experimentExcelFunctions.WriteToExcel(exportDataTask, callback);
+            return m_experimentExcelFunctions.WriteToExcel(exportData, callback);
         }
 
         /// <summary>
