@@ -214,15 +214,15 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         public async Task<List<Models.ExperimentStartExtraData>> GetExperimentStartExtraDataAsync(string experimentId, string guid)
         {
             using var gate = databaseConnection.Lock();
-            var weldetixData = await GetApi().GetExperimentStartExtraData(experimentId, guid);
-            return weldetixData;
+            var extraData = await GetApi().GetExperimentStartExtraData(experimentId, guid);
+            return extraData;
         }
 
-        public async Task SaveExperimentStartExtraDataAsync(string weldetixDataJson)
+        public async Task SaveExperimentStartExtraDataAsync(string extraDataJson)
         {
             using var gate = databaseConnection.Lock();
-            var weldetixData = JsonConvert.DeserializeObject<Models.ExperimentStartExtraData>(weldetixDataJson);
-            await GetApi().SaveExperiment(weldetixData);
+            var extraData = JsonConvert.DeserializeObject<Models.ExperimentStartExtraData>(extraDataJson);
+            await GetApi().SaveExperiment(extraData);
         }
 
         public async Task SaveAxesScaleAsync(string configuration)
