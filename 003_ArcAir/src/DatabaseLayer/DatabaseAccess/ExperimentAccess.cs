@@ -42,8 +42,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         {
             using var gate = databaseConnection.Lock();
             var experiments = await GetApi().GetExperimentList();
-            var result = JsonConvert.SerializeObject(experiments);
-            return result;
+            return JsonConvert.SerializeObject(experiments);
         }
 
         public async Task<bool> SaveExperimentAsync(string experimentJson)
@@ -70,9 +69,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         {
             using var gate = databaseConnection.Lock();
             var events = await GetApi().LoadExperimentEventAsync(experimentId);
-            var result = JsonConvert.SerializeObject(events);
-
-            return result;
+            return JsonConvert.SerializeObject(events);
         }
 
         public async Task<string> LoadSensorsByAsync(string experimentId)
@@ -81,9 +78,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
             // The id must be a valid Guid string; new Guid throws FormatException on a malformed
             // value and ArgumentNullException on null, before any query runs.
             var sensorList = await GetApi().GetSensorsByDevice(new Guid(experimentId));
-            var result = JsonConvert.SerializeObject(sensorList);
-
-            return result;
+            return JsonConvert.SerializeObject(sensorList);
         }
 
         public async Task<string> LoadExperimentDataAsync(string loadExperimentParameterJson)
@@ -94,15 +89,13 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
             var loadExperimentParameter = JsonConvert.DeserializeObject<BusinessLogic.Experiment.LoadExperimentDataParameter>(loadExperimentParameterJson);
             var data = await GetApi().LoadExperimentData(loadExperimentParameter);
 
-            var result = JsonConvert.SerializeObject(data);
-            return result;
+            return JsonConvert.SerializeObject(data);
         }
 
         public async Task<int> GetExperimentDataIdAsync(string experimentId, string eventDatetime, string guid)
         {
             using var gate = databaseConnection.Lock();
-            int result = await GetApi().GetExperimentDataId(experimentId, eventDatetime, guid);
-            return result;
+            return await GetApi().GetExperimentDataId(experimentId, eventDatetime, guid);
         }
 
         public async Task<int> SaveEventsAsync(int? experimentDataId, string experimentId, string dateTime, string fieldName, double newValue)
@@ -175,17 +168,14 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         public async Task<bool> SensorHasAttachedExperimentAsync(string guid)
         {
             using var gate = databaseConnection.Lock();
-            var sensorHasAttachedExperiment = await GetApi().SensorHasAttachedExperiment(guid);
-            return sensorHasAttachedExperiment;
+            return await GetApi().SensorHasAttachedExperiment(guid);
         }
 
         public async Task<string> GetAttachedExperimentsAsync(string guid)
         {
             using var gate = databaseConnection.Lock();
             var experiments = await GetApi().GetAttachedExperiments(guid);
-            var result = JsonConvert.SerializeObject(experiments);
-
-            return result;
+            return JsonConvert.SerializeObject(experiments);
         }
 
         /// <summary>
@@ -214,8 +204,7 @@ namespace ArcAir.DatabaseLayer.DatabaseAccess
         public async Task<List<Models.ExperimentStartExtraData>> GetExperimentStartExtraDataAsync(string experimentId, string guid)
         {
             using var gate = databaseConnection.Lock();
-            var extraData = await GetApi().GetExperimentStartExtraData(experimentId, guid);
-            return extraData;
+            return await GetApi().GetExperimentStartExtraData(experimentId, guid);
         }
 
         public async Task SaveExperimentStartExtraDataAsync(string extraDataJson)
