@@ -256,7 +256,6 @@ namespace ArcAir.BusinessLogic
             {
                 try
                 {
-                    string newPath;
                     string dbPath = string.Empty;
 
                     var cofdSelectFile = new CommonOpenFileDialog { IsFolderPicker = false };
@@ -282,8 +281,7 @@ namespace ArcAir.BusinessLogic
                     // Returns the updated list without saving it; the caller must pass it to
                     // SaveDatabasePaths.
                     allDatabasePaths = this.GetNewDbPaths(allDatabasePaths, dbPath);
-                    newPath = allDatabasePaths;
-                    return newPath;
+                    return allDatabasePaths;
                 }
                 catch (DatabaseLockException)
                 {
