@@ -56,8 +56,7 @@ namespace ArcAir.FileLayer
         /// <returns>a text in JSON format</returns>
         public string LoadJsonBy(string path)
         {
-            string content = CommonFileFunctions.LoadJsonBy(path);
-            return content;
+            return CommonFileFunctions.LoadJsonBy(path);
         }
 
         public string GetFileOrFolderPath(string displayName, string fileExtensionFilterString, bool folderPicker = false)
@@ -157,15 +156,13 @@ namespace ArcAir.FileLayer
                 }
             }
 
-            string filePathAndFileContent = JsonConvert.SerializeObject(new
+            return JsonConvert.SerializeObject(new
             {
                 filePath = filePath,
                 fileContent = fileContent,
                 tooLarge = tooLarge,
                 hasHeader = hasHeader,
             });
-
-            return filePathAndFileContent;
         }
 
 
