@@ -63,7 +63,7 @@ public class ReceivedSensorData
     {
         // Every field is copied one to one. RfAddress and Measurements keep the same array and
         // list instances, so a change made through the scan data is also seen here.
-        var result = new SensorScanData
+        return new SensorScanData
         {
             CommunicationType = CommunicationType,
             RfAddress = RfAddress,
@@ -77,7 +77,5 @@ public class ReceivedSensorData
             RawExtensionNumber = RawExtensionNumber,
             Strength = Strength
         };
-
-        return result;
     }
 }

@@ -27,12 +27,10 @@ public class ReceivedSupportedComPort
     {
         // Only the manufacturer and product names are carried over; when either is absent it stays
         // null.
-        var result = new SupportedComPort
+        return new SupportedComPort
         {
             ManufacturerName = ManufacturerName,
             ProductName = ProductName
         };
-
-        return result;
     }
 }
