@@ -143,10 +143,7 @@ namespace ArcAir.CefJsObjects
             // sensor communication (get register length) while connecting
             CefSensorRecorder.Instance.StartRecord(sensor);
 
-            int error;
-            error = await CommunicationFacade.ConnectToSensor(sensor);
-
-            return error;
+            return await CommunicationFacade.ConnectToSensor(sensor);
         }
 
         // #########################################################################
@@ -165,9 +162,7 @@ namespace ArcAir.CefJsObjects
             // not recorded.
             CefSensorRecorder.Instance.StopRecord(sensor);
 
-            int error           = await CommunicationFacade.DisconnectFromSensor(sensor);
-
-            return error;
+            return await CommunicationFacade.DisconnectFromSensor(sensor);
         }
 
 
