@@ -21,8 +21,6 @@ namespace ArcAir.Logging
 
         private LoggingFactory()
         {
-            // This value is read but not applied to the configuration below.
-            var enhanceLoggingLevel = ConfigurationManager.AppSettings["ENHANCED_LOGGING_ENABLED"];
             // Concatenated directly with the file names, so this value must end with a path
             // separator. A missing value yields paths relative to the working directory.
             var logFileDirectory = ConfigurationManager.AppSettings["LOG_DIRECTORY"];
