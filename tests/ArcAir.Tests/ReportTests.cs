@@ -69,7 +69,7 @@ namespace ArcAir.Tests
                 Reg(1032, 0, "554E493437313100"),        // sensor type text "UNI4711"
                 Reg(1280, 0, "54616E6B203700"),          // sensor text "Tank 7"
                 Reg(1280, 1, "5665722041"),              // handheld text "Ver A" at the same register
-                Reg(2090, 0, "0000000C40E800000000000000"), // unit id 12, value 7.25, status word at 9
+                Reg(Register.Hmg1MeasurementValueAndLimits, 0, "0000000C40E800000000000000"), // unit id 12, value 7.25, status word at 9
                 Reg(4102, 0, "00000004"),                // baud rate code
                 Reg(1286, 1, "00000001"));               // verification status
             reports.SaveReportUnitMaps("[{\"sensorId\":\"S-7\",\"unitMap\":\"{\\\"12\\\":\\\"mg/l\\\"}\"}]");
@@ -105,7 +105,7 @@ namespace ArcAir.Tests
         public void OfflineCorrelationStatusesComeFromStatusBits()
         {
             var offset = Register.OfflineCorrelationPointOffset;
-            var id = Save(165, "OD6123", ",\"unitMap\":\"{\\\"12\\\":\\\"%\\\"}\"",
+            var id = Save((int)Validation.ValidationType.OfflineCorrelation, "OD6123", ",\"unitMap\":\"{\\\"12\\\":\\\"%\\\"}\"",
                 Reg(Register.OfflineCorrelationPointStatus, 0, "70000000"),              // active, initialized, assigned
                 Reg(Register.OfflineCorrelationPointStatus + offset, 0, "10080000"),     // active with temperature too high
                 Reg(Register.OfflineCorrelationPointStatus + offset * 2, 0, "00000000"), // inactive
