@@ -386,7 +386,7 @@ namespace ArcAir.BusinessLogic.Reports
             validation.ArcWiAdapterInfo[5] = ReportHelper.GetValidationText(validationDataList, Register.ArcWiAdapterFirmwareVersion, ReportHelper.Source.Sensor);
         }
 
-        private string GetArcWiCalibrationResult(List<ValidationData> valList, int valueAddress, int sdus)
+        private string GetArcWiCalibrationResult(List<ValidationData> valList, int valueAddress, int slot)
         {
             // The reference is read at base + 16, the actual value at base + 8 and the tolerance
             // at the base itself. For example, reference 10.00, actual 10.30 and tolerance 0.25

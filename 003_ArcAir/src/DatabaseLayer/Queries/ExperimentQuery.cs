@@ -445,7 +445,7 @@ namespace ArcAir.DatabaseLayer.Queries
             cmdExperimentStartExtra.Parameters.Add("Guid", System.Data.DbType.String).Value = guid;
 
             var reader = (SQLiteDataReader)await cmdExperimentStartExtra.ExecuteReaderAsync();
-            // Row reading is delegated to ReadExperimentStartExtraData. The reader is passed
+            // Row reading is delegated to ReadExtraData. The reader is passed
             // through as a SQLiteDataReader.
             return await ReadExtraData(reader);
         }

@@ -913,9 +913,9 @@ namespace ArcAir.FileLayer.Excel
             }
         }
 
-        private void WriteWeldetixCell(OpenXmlWriter writer, WeldetixData weldetixData, string timestamp, bool iFScanValue, List<Arc.Communication.Common.Data.MeasurementChannel> channels)
+        private void WriteWeldetixCell(OpenXmlWriter writer, WeldetixData weldetixData, string timestamp, bool hasFScanValues, List<Arc.Communication.Common.Data.MeasurementChannel> channels)
         {
-            if (_isWeldetixIndicator && iFScanValue)
+            if (_isWeldetixIndicator && hasFScanValues)
             {
                 WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.Fc), writer);
                 WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.DeltaEps), writer);
@@ -943,14 +943,14 @@ namespace ArcAir.FileLayer.Excel
             }
         }
 
-        private void WriteGlucoseCell(OpenXmlWriter writer, GlucoseData glucoseData, ExperimentSensorData experimentSensorDatas, List<Arc.Communication.Common.Data.MeasurementChannel> channels, bool isGlucose)
+        private void WriteGlucoseCell(OpenXmlWriter writer, GlucoseData glucoseData, ExperimentSensorData experimentSensorDatas, List<Arc.Communication.Common.Data.MeasurementChannel> channels, bool hasLactate)
         {
             // The cells are written in the same order as the headers in AddGlucoseTemperature. The
-            // lactate cell is written only when isGlucose is true.
+            // lactate cell is written only when hasLactate is true.
             if (_isGlucoseIndicator)
             {
                 WriteCell(CellValues.Number, experimentSensorDatas.Pmc1Value.ConvertFloatToString(), writer);
-                if (isGlucose)
+                if (hasLactate)
                 {
                     WriteCell(CellValues.Number, ExportHelper.ConvertFloatToString(glucoseData?.Lactate), writer);
                 }                
