@@ -167,7 +167,7 @@ public abstract partial class QuasavelDevice : IQuasavelDevice
             return;
         }
 
-        Logger.Information($"Failed UpdateDeviceAddress: {BluetoothLeDevice?.DeviceId}");
+        Logger.Information($"Failed OpenGattSession: {BluetoothLeDevice?.DeviceId}");
     }
 
     private void GattSession_SessionStatusChanged(GattSession sender, GattSessionStatusChangedEventArgs args)
