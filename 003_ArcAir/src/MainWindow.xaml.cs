@@ -79,10 +79,6 @@ namespace ArcAir
 
             LoggingHelper.Instance.LogSystemInformation();
             
-            // Also read in OnSourceInitialized, which runs earlier; if the flag is false the window is
-            // forced to software rendering.
-            _useHardwareAcceleration = HardwareConfigurationHelper.GetHwAccelerationFlag();
-
             InitializeCommunicationFacade();
             InitCefPart();
 
@@ -515,6 +511,8 @@ namespace ArcAir
             //resets dimensions in case of wrong size without OnSizeChanged
             WindowSizing.WindowInitialized(this);
 
+            // Read here, before its only use below; if the flag is false the window is forced to
+            // software rendering.
             _useHardwareAcceleration = HardwareConfigurationHelper.GetHwAccelerationFlag();
 
             // With hardware acceleration on, WPF keeps its default render mode.
