@@ -63,6 +63,12 @@ namespace ArcAir.BusinessLogic.Reports
         };
 
         /// <summary>
+        /// Matches any exception key at the start of a word, longest key first, so one pass replaces each key once
+        /// </summary>
+        private static readonly Regex XpsExceptionKeyPattern = new Regex(
+            @"\b(?:" + string.Join("|", XpsExceptionKeys.Keys.OrderByDescending(k => k.Length).Select(Regex.Escape)) + ")");
+
+        /// <summary>
         /// The logger
         /// </summary>
         private static readonly Lazy<ILogger> Logger = new Lazy<ILogger>(Log.ForContext<XpsFunctions>, LazyThreadSafetyMode.PublicationOnly);
@@ -775,7 +781,7 @@ namespace ArcAir.BusinessLogic.Reports
                 if (multiLine)
                 {
                     var oldData = data;
-                    data = Regex.Replace(data, @"\b(?:" + string.Join("|", XpsExceptionKeys.Keys.OrderByDescending(k => k.Length).Select(k => Regex.Escape(k))) + ")", m => XpsExceptionKeys[m.Value]);
+                    data = XpsExceptionKeyPattern.Replace(data, m => XpsExceptionKeys[m.Value]);
 
                     var textboxWithSpans = "<Span xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">" + data + "</Span>";
 
