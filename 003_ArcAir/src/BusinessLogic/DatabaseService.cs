@@ -280,8 +280,7 @@ namespace ArcAir.BusinessLogic
 
                     // Returns the updated list without saving it; the caller must pass it to
                     // SaveDatabasePaths.
-                    allDatabasePaths = this.GetNewDbPaths(allDatabasePaths, dbPath);
-                    return allDatabasePaths;
+                    return this.GetNewDbPaths(allDatabasePaths, dbPath);
                 }
                 catch (DatabaseLockException)
                 {
