@@ -211,7 +211,7 @@ namespace Arc.Communication.Common
         }
 
         /// <summary>
-        /// Uses ForceScanDevices on the given channels and skips the timer, the suspend flag and
+        /// Uses FullScanSensors on the given channels and skips the timer, the suspend flag and
         /// the filter.
         /// </summary>
         public Tuple<int, List<SensorScanData>> FullScanDevices(IList<ICommunicationChannel> selectedChannels)
