@@ -188,18 +188,17 @@ namespace Arc.Communication.Common
             foreach (var props in comPortsProperties)
             {
                 // When the name is empty, a fallback is built from product name and port number.
-                // For example, "Adapter" and port 3 give "Adapter 3)".
+                // For example, "Adapter" and port 3 give "Adapter (3)".
                 var friendlyName = props.FriendlyName;
 
                 if (string.IsNullOrEmpty(friendlyName))
                 {
-                    friendlyName = props.ProductName + @" " + props.ComPortNumber + @")";
+                    friendlyName = props.ProductName + @" (" + props.ComPortNumber + @")";
                 }
 
                 // When several ports share the same friendly name, the "(n)" port suffix is
-                // removed. For example, "USB Serial (4)" becomes "USB Serial". A null FriendlyName
-                // on any entry makes this comparison throw.
-                if (comPortsProperties.Count(compProp => compProp.FriendlyName.Equals(props.FriendlyName)) > 1)
+                // removed. For example, "USB Serial (4)" becomes "USB Serial".
+                if (comPortsProperties.Count(compProp => string.Equals(compProp.FriendlyName, props.FriendlyName)) > 1)
                 {
                     friendlyName = friendlyName.Replace(string.Format(@"({0})", props.ComPortNumber), string.Empty).Trim();
                 }

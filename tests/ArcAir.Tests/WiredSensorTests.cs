@@ -143,11 +143,11 @@ namespace ArcAir.Tests
         [Fact]
         public void ComPortsAreListedWithTheirNames()
         {
-            SimulatedDevice.Ports.Add(new VirtualComPort(4) { FriendlyName = "", ProductName = "Cable" });
+            SimulatedDevice.Ports.Add(new VirtualComPort(4) { FriendlyName = null, ProductName = "Cable" });
 
             Assert.Equal(0, Facade.GetComPorts(out var all, false));
 
-            Assert.Equal(new[] { "Virtual RS-485 Port (COM3)", "Cable 4)" }, all.Select(p => p.FriendlyName));
+            Assert.Equal(new[] { "Virtual RS-485 Port (COM3)", "Cable (4)" }, all.Select(p => p.FriendlyName));
             Assert.Equal(new[] { 3, 4 }, all.Select(p => p.Port));
             Assert.Equal(SimulatedDevice.DefaultManufacturer, all[0].ManufacturerName);
         }
