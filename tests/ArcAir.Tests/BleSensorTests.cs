@@ -14,6 +14,7 @@ using ArcAir.Common;
 using ArcAir.Logging;
 using ArcComLibDotNet;
 using Constants = Arc.Communication.Uwp.Ble.Constants;
+using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using Windows.Devices.Bluetooth.Simulation;
 using Xunit;
 
@@ -59,15 +60,28 @@ namespace ArcAir.Tests
             SharedFacade.SetValue(null, previousFacade);
         }
 
+        /// <summary>A sensor whose link breaks down under a write (the write throws) while Broken is set.</summary>
+        private class BreakableSensor : SimulatedBleSensor
+        {
+            public BreakableSensor(ulong address) : base(address, Guid.Parse(Constants.BleSensorService),
+                Guid.Parse(Constants.BleSensorNotifySendCharacteristic), Guid.Parse(Constants.BleSensorNotifyReceiveCharacteristic)) { }
+
+            public bool Broken { get; set; }
+
+            public override byte[] Answer(byte[] request) => Broken ? throw new InvalidOperationException("The link broke down.") : base.Answer(request);
+        }
+
         private static SimulatedBleSensor NewSensor(ulong address, params byte[][] frames)
         {
-            var sensor = new SimulatedBleSensor(address, Guid.Parse(Constants.BleSensorService),
-                Guid.Parse(Constants.BleSensorNotifySendCharacteristic), Guid.Parse(Constants.BleSensorNotifyReceiveCharacteristic));
+            var sensor = new BreakableSensor(address);
             sensor.Advertisements.AddRange(frames);
             return sensor;
         }
 
         private static SimulatedBleSensor Sensor(ulong address) => SimulatedBluetooth.Sensors.Single(s => s.Address == address);
+
+        private static int ValueChangedHandlers(GattCharacteristic characteristic) =>
+            ((Delegate)typeof(GattCharacteristic).GetField("ValueChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(characteristic))?.GetInvocationList().Length ?? 0;
 
         /// <summary>BLE 5.0 extended frame: reference number, serial number, measuring point and PMC1.</summary>
         private static byte[] ExtendedFrame(ulong reference, uint serial, string measuringPoint, float pmc1)
@@ -152,6 +166,15 @@ namespace ArcAir.Tests
 
             Assert.Equal(new[] { ConnectionState.Connected, ConnectionState.Disconnected }, events.States);
             Assert.Equal(108, (await Facade.ReadRegister(sensor, 4096, 2)).Item1);
+
+            // Connected again, it is reached through the new connection's characteristics (here those of a new
+            // stand-in at its address), and only they notify the sensor, once.
+            var first = Sensor(ExtendedAddress);
+            var again = SimulatedBluetooth.Sensors[0] = NewSensor(ExtendedAddress);
+            again.Registers[4096] = 7;
+            Assert.Equal(0, await Facade.ConnectToSensor(sensor));
+            Assert.Equal(new byte[] { 0, 7 }, (await Facade.ReadRegister(sensor, 4096, 1)).Item2);
+            Assert.Equal((0, 1), (ValueChangedHandlers(first.Receive), ValueChangedHandlers(again.Receive)));
         }
 
         [Fact]
@@ -162,6 +185,11 @@ namespace ArcAir.Tests
 
             Assert.Equal(130, await Facade.WriteRegister(sensor, 4096, new byte[2]));
             Assert.Equal(116, (await Facade.ReadRegister(sensor, 5000, 1)).Item1);
+            // A write that throws fails and leaves no reply slot behind to take the next write's answer.
+            ((BreakableSensor)Sensor(LegacyAddress)).Broken = true;
+            Assert.Equal(115, await Facade.WriteRegister(sensor, 4097, new byte[2]));
+            ((BreakableSensor)Sensor(LegacyAddress)).Broken = false;
+            Assert.Equal(0, await Facade.WriteRegister(sensor, 4097, new byte[2]));
             // The link drops when the sensor goes out of reach; connecting again fails.
             Sensor(LegacyAddress).OutOfReach = true;
             Assert.Equal(new[] { ConnectionState.Connected, ConnectionState.Disconnected }, events.States);

@@ -582,8 +582,13 @@ namespace Arc.Communication.Uwp.Ble
                 !isArcWi3G && _availableBleEncryptions.Contains(BluetoothFeature.EncryptedArcWi) ||
                 isArcWi3G && _availableBleEncryptions.Contains(BluetoothFeature.EncryptedArcWi3G);
 
-            // The fields are never reset here. Values left from an earlier call survive, and the
-            // null checks then skip the unencrypted UUIDs.
+            // The previous connection's characteristics and its notification handler are dropped.
+            if (_receiveCharacteristic != null)
+            {
+                _receiveCharacteristic.ValueChanged -= GattCharacteristic_ValueChanged;
+            }
+            _sendCharacteristic = null;
+            _receiveCharacteristic = null;
             foreach (var characteristic in characteristics)
             {
                 Logger.Debug($"Characteristic found: {characteristic.Uuid}");
@@ -879,6 +884,7 @@ namespace Arc.Communication.Uwp.Ble
         public async Task<Tuple<int, byte[]>> SendData(byte[] command,
             int failureErrorCode, bool ignoreResponse = false)
         {
+            ReceivedData receivedData = null;
             try
             {
                 var targetCharacteristic = _sendCharacteristic;
@@ -887,8 +893,6 @@ namespace Arc.Communication.Uwp.Ble
                 {
                     return new Tuple<int, byte[]>(failureErrorCode, null);
                 }
-
-                ReceivedData receivedData = null;
 
                 // The response slot is queued before the write is issued, so a notification that
                 // arrives before WriteValueWithResultAsync completes still finds its entry.
@@ -973,6 +977,7 @@ namespace Arc.Communication.Uwp.Ble
             catch (Exception e)
             {
                 this.Logger.Error(e, "Writing command to Ble sensor was failed. ");
+                RemovePendingReceivedData(receivedData);
                 return new Tuple<int, byte[]>(failureErrorCode, null);
             }
         }
