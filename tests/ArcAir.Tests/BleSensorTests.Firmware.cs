@@ -65,9 +65,9 @@ namespace ArcAir.Tests
         }
 
         [Fact]
-        public void BleFirmwareIsRefusedAsTheOperatorLevelTheFileAndItsBankSay()
+        public void BleFirmwareIsRefusedAsTheOperatorLevelTheFileItsBankAndTheSensorSay()
         {
-            AddFirmwareSensor();
+            var simulated = AddFirmwareSensor();
             var sensor = Scan(4).Single(s => s.MeasuringPoint == "Tank 3");
             Facade.StopAdvertiserScan();
             var wrongBootLoader = FirmwareFile("BL 02.00", 144);
@@ -80,8 +80,22 @@ namespace ArcAir.Tests
             Assert.Equal(0, Facade.ValidateSensorFwFile(sensor, oddBank, 1, 0));
             var result = Facade.UpdateSensor(sensor, oddBank, 1, 0, null);
             Assert.Equal((71, null), (result.Result, result.NewFirmwareVersion));
+
+            // A package that fails for good (the sensor goes out of reach before it) ends the transfer with its code.
+            // (The update above wrote special function 0 into register 8480, which the stand-in keeps; it names bank 3 again.)
+            simulated.Registers[8482] = 3;
+            var file = FirmwareFile("BL 01.00", 144);
+            var progress = new List<float>();
+            result = Facade.UpdateSensor(sensor, file, 1, 0, p => { progress.Add(p); simulated.OutOfReach = true; });
+            Assert.Equal(115, result.Result);
+            Assert.Equal(new float[] { 0 }, progress);
+            // A special-function register that does not answer ends the update with that read's code.
+            simulated.OutOfReach = false;
+            simulated.Registers.Remove(8480);
+            Assert.Equal(116, Facade.ValidateSensorFwFile(sensor, file, 1, 0));
             File.Delete(wrongBootLoader);
             File.Delete(oddBank);
+            File.Delete(file);
         }
     }
 }

@@ -111,10 +111,9 @@ namespace Arc.Communication.Uwp.Fw
                 {
                     _logger.Information(LoggerStrings.StepFwUpdateSensorLayoutZeus);
                     Tuple<int, uint> spfTuple = await ReadSpecialFunctionTypeRegister();
-                    // A failed register read is not returned as an error here. The dictionary is
-                    // simply left empty.
-                    if (spfTuple.Item1 == 0)
-                        _data.Add(spfTuple.Item2, new List<byte>());
+                    if (spfTuple.Item1 != 0)
+                        return new SensorFirmwareUpdateResult(spfTuple.Item1);
+                    _data.Add(spfTuple.Item2, new List<byte>());
                 }
                 _logger.Information("[FwUpdate] Open file: " + filePath);
                 if (!_fileHandler.OpenFile(filePath))
@@ -399,10 +398,8 @@ namespace Arc.Communication.Uwp.Fw
                 // packageCount. For example, index 5 of 10 reports 45.
                 progressCallback?.Invoke(90 * packageIndex / packageCount);
                 res = await fwPackagesManager.TrySendPackage(package, packageNumber, 8);
-                // Only result 67 stops the loop. Any other non-zero result from a package is
-                // overwritten by the next send, so only the last package's result decides whether
-                // validation runs.
-                if (res == 67)
+                // A package that still fails after its tries stops the transfer with its result.
+                if (res != 0)
                 {
                     _logger.Error(LoggerStrings.ErrorFwUpdateCrcAtomicTimeout);
                     break;
