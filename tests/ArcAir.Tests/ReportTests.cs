@@ -71,8 +71,14 @@ namespace ArcAir.Tests
                 Reg(1280, 1, "5665722041"),              // handheld text "Ver A" at the same register
                 Reg(Register.Hmg1MeasurementValueAndLimits, 0, "0000000C40E800000000000000"), // unit id 12, value 7.25, status word at 9
                 Reg(4102, 0, "00000004"),                // baud rate code
-                Reg(1286, 1, "00000001"));               // verification status
-            reports.SaveReportUnitMaps("[{\"sensorId\":\"S-7\",\"unitMap\":\"{\\\"12\\\":\\\"mg/l\\\"}\"}]");
+                Reg(1286, 1, "00000001"),                // verification status
+                Reg(1286, 1, "00000000", 1),             // verification 2 failed
+                Reg(1025, 0, "00010000"),                // one analog output: comm test rows at 1027 (fixed), 1029 (measured), 1031 (tolerance)
+                Reg(1027, 0, "41400000"), Reg(1029, 0, "41400000"), Reg(1031, 0, "00000000"), // row 1: 12 measured 12, passed
+                Reg(1027, 0, "41400000", 1), Reg(1029, 0, "41500000", 1), Reg(1031, 0, "00000000", 1), // row 2: 12 measured 13, failed
+                Reg(Register.SensorParameter9, 0, "0000000D00000005")); // parameter 9: unit id 13 ("#"), value 5
+            var arcWi = Save(7, "AWI12345", "", Reg(40998, 0, "0000000C")); // first cell-density standard unit: id 12
+            reports.SaveReportUnitMaps("[{\"sensorId\":\"S-7\",\"unitMap\":\"{\\\"12\\\":\\\"mg/l\\\",\\\"13\\\":\\\"#\\\"}\"}]");
 
             var validation = Fill(id);
             Assert.Equal("Universal", validation.SensorTypeDisp);
@@ -82,6 +88,10 @@ namespace ArcAir.Tests
             Assert.Equal("7.25 mg/l", validation.MeasurementData[0]);
             Assert.Equal("19200", validation.DigiCommData[1]);
             Assert.Equal("Passed", validation.VerificationData1[8]);
+            Assert.Equal("Failed", validation.VerificationData2[8]);
+            Assert.Equal(new[] { "Passed", "Failed" }, new[] { validation.CommTestData[3], validation.CommTestData[7] });
+            Assert.Equal("5", validation.Parameter[8]);
+            Assert.Equal(" mg/l", Fill(arcWi).CellDensityData[37]);
             Assert.Equal(ReportHelper.MissingRegisterDisplay, validation.SensorData[0]); // register 1288 was not stored
         }
 
@@ -95,6 +105,9 @@ namespace ArcAir.Tests
             var events = data.SaveListReport("{\"reportType\":9}", new JObject { ["currentList"] = trail, ["hintText"] = "h" }.ToString());
 
             Assert.Single(Fill(users).ReportList);
+            var user = connection.LoadAllUsers().Single(u => u.Name == "DefaultUser");
+            user.IsActive = false; // a deactivated user's events still name the user
+            connection.SaveUser(user);
             var auditTrail = Fill(events);
             Assert.Equal("h", auditTrail.AuditTrailHint);
             Assert.Equal("DefaultUser", (string)JArray.Parse(trail).Single()["userName"]);

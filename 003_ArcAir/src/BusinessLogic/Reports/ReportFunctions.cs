@@ -159,7 +159,7 @@ namespace ArcAir.BusinessLogic.Reports
             DatabaseConnection dbConnection = reportDataParams.DbConnection;
             Validation validation = reportDataParams.Validation;
 
-            var users = dbConnection.LoadUsers();
+            var users = dbConnection.LoadAllUsers();
 
             var reportEventLogs = dbConnection.FetchReportListBy<ReportEventLog>(validation.ReportId, true);
             // Max and Min scan the logs once each. The span reads "earliest - latest" in UI
@@ -391,9 +391,9 @@ namespace ArcAir.BusinessLogic.Reports
             // The reference is read at base + 16, the actual value at base + 8 and the tolerance
             // at the base itself. For example, reference 10.00, actual 10.30 and tolerance 0.25
             // gives "Failed".
-            var firstData = valList.Find(data => data.Address == valueAddress + 16);
-            var secondData = valList.Find(data => data.Address == valueAddress + 8);
-            var thirdData = valList.Find(data => data.Address == valueAddress);
+            var firstData = valList.Find(data => data.Address == valueAddress + 16 && data.Sub == slot);
+            var secondData = valList.Find(data => data.Address == valueAddress + 8 && data.Sub == slot);
+            var thirdData = valList.Find(data => data.Address == valueAddress && data.Sub == slot);
             if (firstData.value == null || secondData.value == null || thirdData.value == null)
             {
                 return "---";
@@ -716,7 +716,7 @@ namespace ArcAir.BusinessLogic.Reports
             for (int i = 0; i <= 29; i++)
             {
                 int address = baseAddress + (i * 6);
-                validation.CellDensityData[37 + i] = ReportHelper.GetFloatValue(validationDataList, address, 0, 0);
+                validation.CellDensityData[37 + i] = validation.GetUnit(validationDataList, address);
             }
         }
 
@@ -882,7 +882,7 @@ namespace ArcAir.BusinessLogic.Reports
                 // Parameters 9–16 are 32 addresses apart from SensorParameter9. A "#" unit is a
                 // placeholder and is not appended.
                 validation.Parameter[i] = ReportHelper.GetIntValueString(validationDataList, Register.SensorParameter9 + ((i - 8) * 32), 4);
-                if (validation.GetUnit(validationDataList, Register.SensorParameter9 + ((i - 8) * 32)) != "#")
+                if (validation.GetUnit(validationDataList, Register.SensorParameter9 + ((i - 8) * 32)).Trim() != "#")
                 {
                     validation.Parameter[i] += validation.GetUnit(validationDataList, Register.SensorParameter9 + ((i - 8) * 32));
                 }
@@ -1969,12 +1969,11 @@ namespace ArcAir.BusinessLogic.Reports
 
         private string GetCommTestResult(List<ValidationData> valList, int valueAddress, int valueIndex)
         {
-            // The fixed value, measured value and tolerance sit at the base address, +2 and +4.
-            // valueIndex is not used in this lookup, so all three loop rows compare the same
-            // registers.
-            var fixedData = valList.Find(data => data.Address == valueAddress);
-            var measuredData = valList.Find(data => data.Address == valueAddress + 2);
-            var toleranceData = valList.Find(data => data.Address == valueAddress + 4);
+            // The fixed value, measured value and tolerance sit at the base address, +2 and +4, in
+            // the row's sub-validation (valueIndex).
+            var fixedData = valList.Find(data => data.Address == valueAddress && data.Sub == valueIndex);
+            var measuredData = valList.Find(data => data.Address == valueAddress + 2 && data.Sub == valueIndex);
+            var toleranceData = valList.Find(data => data.Address == valueAddress + 4 && data.Sub == valueIndex);
             if (fixedData.value == null || measuredData.value == null || toleranceData.value == null)
             {
                 return ReportHelper.MissingRegisterDisplay;
@@ -2003,19 +2002,18 @@ namespace ArcAir.BusinessLogic.Reports
         }
 
         /// <summary>
-        /// This looks up the register by address and decodes it according to statusType. A missing
-        /// register (null value) always yields "---" before any decoding.
+        /// This looks up the register by address and sub-validation and decodes it by statusType. A
+        /// missing register (null value) always yields "---" before any decoding.
         /// </summary>
         private string GetStatusValue(List<ValidationData> valList, int address, int startIndex, Validation.StatusType statusType, string device = "", int valueIndex = 0)
         {
-            var item = valList.Find(data => data.Address == address);
+            var item = valList.Find(data => data.Address == address && data.Sub == valueIndex);
             if (item.value == null)
             {
                 return "---";
             }
 
-            // For CorrelationPoint*, device and valueIndex are passed but ignored in the decoding
-            // path shown here.
+            // For CorrelationPoint*, device is passed but ignored in the decoding path shown here.
             uint value = GetStatusAsHexValue(startIndex, item);
             switch (statusType)
             {
