@@ -44,8 +44,7 @@ namespace ArcAir.BusinessLogic
             this.window = window;
             this.browser = browser;
 
-            // Static event subscription keeps this instance alive for the life of the process,
-            // since it is never removed.
+            // The static event keeps this instance alive until CloseApplication removes it.
             SystemEvents.DisplaySettingsChanged += DisplaySettingsChanged;
         }
 
@@ -64,15 +63,16 @@ namespace ArcAir.BusinessLogic
 
         /// <summary>
         /// Method to close the application
-        /// Unregisters the drag move and the closing handler before closing
+        /// Unregisters the drag move, the closing and the display settings handlers before closing
         /// </summary>
         public void CloseApplication()
         {
-            // Both handlers are removed first so closing is not intercepted by Window_Closing and
+            // The handlers are removed first so closing is not intercepted by Window_Closing and
             // no drag starts during shutdown.
             UnRegisterDragMove();
 
             window.Closing -= window.Window_Closing;
+            SystemEvents.DisplaySettingsChanged -= DisplaySettingsChanged;
 
             // Close must run on the UI thread; Invoke blocks the caller until it has finished.
             Application.Current.Dispatcher.Invoke(() => this.window.Close());
