@@ -132,8 +132,8 @@ namespace ArcAir.BusinessLogic.Reports
         {
             var isSet = new bool[6];
 
-            // Find returns null if no entry matches the register, so a missing register throws on
-            // the next line rather than returning all false.
+            // Find returns a default entry (null value) if no entry matches the register, so a
+            // missing register returns all false below.
             var status = content.Find(o => o.register == register);
 
             if (status.value == null)

@@ -279,8 +279,8 @@ namespace ArcAir.BusinessLogic.Reports.Models
                 return String.Empty;
             }
 
-            // Reads four bytes from startIndex as an unsigned id, using the platform byte order of
-            // BitConverter.
+            // Reads four big-endian bytes from startIndex as an unsigned id (GetByteArray reverses
+            // them for BitConverter).
             var unitId = BitConverter.ToUInt32(ReportHelper.GetByteArray(validationData, startIndex), 0);
 
             // All bits set (UInt32.MaxValue) marks that no unit is assigned.
