@@ -835,17 +835,17 @@ namespace ArcAir.DatabaseLayer.Queries
         {
             // Check if exists the events or not
             var query = "SELECT * from Event where ExperimentDataId = @experimentDataId And ExperimentId = @ExperimentId And EventDatetime = @EventDatetime And FieldName = @FieldName";
-            // The exact-match check on data id, experiment, time and field is built here but never
-            // executed. Only checkExtra below decides which branch runs.
+            // The exact-match check on data id, experiment, time and field decides for every field
+            // but Note_Temperature, which checkExtra below decides.
             var check = new SQLiteCommand(query, connection.connection);
             check.Parameters.Add("@experimentDataId", System.Data.DbType.Int32).Value = experimentDataId;
-            check.Parameters.Add("@experimentId", System.Data.DbType.String).Value = experimentId;
+            check.Parameters.Add("@ExperimentId", System.Data.DbType.String).Value = experimentId;
             check.Parameters.Add("@EventDatetime", System.Data.DbType.String).Value = dateTime;
             check.Parameters.Add("@FieldName", System.Data.DbType.String).Value = fieldName;
 
             var foundEvent = new { Id = 0 };
-            // Looks up any event at this experiment and time regardless of field. If several
-            // match, the Id of the last row read is kept.
+            // checkExtra is run for a temperature note only. If several rows match, the Id of the
+            // last row read is kept.
             var queryExtra = @"SELECT * from Event where ExperimentId = @experimentId1 And EventDatetime = @EventDatetime1";
             if (fieldName == "Note_Temperature")
             {
@@ -856,7 +856,7 @@ namespace ArcAir.DatabaseLayer.Queries
             var checkExtra = new SQLiteCommand(queryExtra, connection.connection);
             checkExtra.Parameters.Add("@experimentId1", System.Data.DbType.String).Value = experimentId;
             checkExtra.Parameters.Add("@EventDatetime1", System.Data.DbType.String).Value = dateTime;
-            var reader2 = await checkExtra.ExecuteReaderAsync();
+            var reader2 = await (fieldName == "Note_Temperature" ? checkExtra : check).ExecuteReaderAsync();
             while (await reader2.ReadAsync())
             {
                 foundEvent = new
