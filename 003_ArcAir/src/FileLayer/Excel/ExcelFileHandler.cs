@@ -637,21 +637,15 @@ namespace ArcAir.FileLayer.Excel
                 return;
             }
 
-            var channel12Unit = weldetixData.GetMeasurementChannelUnit(MeasurementChannelNumber.Permittivity);
-            // The unit label falls back to "MHz" when no scan value has the expected frequency
-            // unit.
-            var dataFScanValue = weldetixData.FScanValues.Find(x => x.FrequencyUnit == LanguageCode.MeasurementChannelNUnit);
-            var dataPrefix = dataFScanValue != null ? dataFScanValue.FrequencyUnit : "MHz";
-            data.Add(new Tuple<string, CellValues>("Fscan [" + dataPrefix + LanguageCode.ExperimentDataChannelInParentheses, CellValues.String));
+            data.Add(new Tuple<string, CellValues>("fc", CellValues.String));
+            data.Add(new Tuple<string, CellValues>("Eps. Difference", CellValues.String));
+            data.Add(new Tuple<string, CellValues>("Alpha", CellValues.String));
+            data.Add(new Tuple<string, CellValues>("R2", CellValues.String));
+            data.Add(new Tuple<string, CellValues>("RMSE", CellValues.String));
 
-            data.Add(new Tuple<string, CellValues>(LanguageCode.ExperimentDataFScanChannel12 + channel12Unit + LanguageCode.ExperimentDataChannelInParentheses, CellValues.String));
-            data.Add(new Tuple<string, CellValues>(LanguageCode.ExperimentDataPermittance, CellValues.String));
-            data.Add(new Tuple<string, CellValues>(LanguageCode.ExperimentDataPermittanceScan, CellValues.String));
-            data.Add(new Tuple<string, CellValues>(LanguageCode.ExperimentDataFScanValues, CellValues.String));
-
-            // Only the first group of equal frequencies is used to make the per-frequency columns.
-            // WriteWeldetixCell also sizes its placeholder cells from that same first group.
-            var fScanValues = weldetixData.FScanValues.GroupBy(x => x.Frequency).ElementAt(0);
+            // The per-frequency columns are made from the first scan (the values of the first
+            // timestamp). WriteWeldetixCell also sizes its placeholder cells from that same scan.
+            var fScanValues = weldetixData.FScanValues.GroupBy(x => x.Timestamp).ElementAt(0);
             if (!fScanValues.Any())
             {
                 return;
@@ -671,13 +665,10 @@ namespace ArcAir.FileLayer.Excel
 
         private static void AddGlucoseTemperature(ICollection<Tuple<string, CellValues>> data, IEnumerable<Arc.Communication.Common.Data.GlucoseData> glucoseDatas, Tuple<string, string> temperatureUnit)
         {
-            // The lactate column is added only if some record has a Lactate value.
-            // WriteGlucoseCell instead decides with LactateEnabled, so the header and the data can
-            // differ by one column.
+            // The lactate column is added only if some record has a Lactate value; WriteGlucoseCell
+            // decides its cell the same way (hasLactate).
             var glucoseData = glucoseDatas.FirstOrDefault(x => x.Lactate.HasValue);
-            // The ATR unit is taken from the first record that has a lactate unit, not a non-empty
-            // ATR unit.
-            var glucoseATRUnit = glucoseDatas.FirstOrDefault(x => !string.IsNullOrEmpty(x.LactateUnit))?.ATRUnit ?? string.Empty;
+            var glucoseATRUnit = glucoseDatas.FirstOrDefault(x => !string.IsNullOrEmpty(x.ATRUnit))?.ATRUnit ?? string.Empty;
             var glucoseREFUnit = glucoseDatas.FirstOrDefault(x => !string.IsNullOrEmpty(x.REFUnit))?.REFUnit ?? string.Empty;
 
             if (glucoseData != null)
@@ -924,12 +915,12 @@ namespace ArcAir.FileLayer.Excel
                 WriteCell(CellValues.Number, weldetixData.GetMeasurementChannel2DecimalPlaceByChannelNumber(channels, MeasurementChannelNumber.ColeFitRmse), writer);
 
                 // When a sample has no scan values, "not available" cells fill the columns, one
-                // per frequency in the first group, so the row still lines up with the header.
+                // per frequency of the first scan, so the row still lines up with the header.
                 var fScanValues = weldetixData.GetFScanValuesByTimestamp(timestamp);
 
                 if (fScanValues == null || fScanValues.Count == 0)
                 {
-                    foreach (var fscanValue in weldetixData.FScanValues.GroupBy(x => x.Frequency).ElementAt(0))
+                    foreach (var fscanValue in weldetixData.FScanValues.GroupBy(x => x.Timestamp).ElementAt(0))
                     {
                         WriteCell(CellValues.Number, LanguageCode.SensorDataViewNA, writer);
                     }
