@@ -82,9 +82,10 @@ namespace ArcAir.Tests
             })));
             await access.SaveExperimentStartExtraDataAsync(JsonConvert.SerializeObject(new ExperimentStartExtraData
             {
-                ExperimentId = id, Guid = weldetix, SerialNumber = "SN-42", Offset = 0.5f, SensorType = FileLayer.Excel.SensorType.WeldetixSensor,
+                ExperimentId = id, Guid = weldetix, SerialNumber = "SN-42", Offset = 0.5f, FcValue = 0.85f, FcUnit = "MHz", SensorType = FileLayer.Excel.SensorType.WeldetixSensor,
             }));
-            Assert.Equal("SN-42", (await access.GetExperimentStartExtraDataAsync(id, weldetix)).Single().SerialNumber);
+            var extra = (await access.GetExperimentStartExtraDataAsync(id, weldetix)).Single();
+            Assert.Equal(("SN-42", 0.85f), (extra.SerialNumber, extra.FcValue));
 
             var record = new ExperimentData
             {
@@ -92,9 +93,9 @@ namespace ArcAir.Tests
                 MeasuringPointSensor1 = "MP1", GuidSensor1 = weldetix, Pmc1NameSensor1 = "Weldetix", Pmc1ValueSensor1 = 1.5f, TemperatureSensor1 = 36.8f,
                 WeldetixDataSensor1 = new WeldetixData
                 {
-                    FrequencyUnit = "MHz",
+                    FrequencyUnit = "kHz",
                     MeasurementChannels = new List<MeasurementChannel> { new MeasurementChannel { ChannelNumber = 2, Name = "Cond", Value = 3.25, Unit = "mS/cm" } },
-                    FScanValues = new List<FScanValue> { new FScanValue { Frequency = 0.3, Permittivity = 7.5, Conductivity = 3.25 } },
+                    FScanValues = new[] { 300, 1000, 3000, 10000 }.Select((f, i) => new FScanValue { Frequency = f, Permittivity = 7.5 - i, Conductivity = 3.25 }).ToList(),
                 },
                 DencyteeDataSensor1 = new DencyteeData { TransmissionValue = 0.8f, TransmissionUnit = "%" },
                 MeasuringPointSensor2 = "MP2", GuidSensor2 = glucose, Pmc1NameSensor2 = "Glucose", Pmc1ValueSensor2 = 4.5f,
@@ -102,7 +103,7 @@ namespace ArcAir.Tests
                 Events = new List<Event>
                 {
                     new Event { Guid = weldetix, EventName = "Condition", EventTime = new DateTime(2026, 1, 2, 10, 0, 5), EventValue = 1 },
-                    new Event { Guid = glucose, EventName = "Revision", EventTime = new DateTime(2026, 1, 2, 10, 0, 6), EventValue = 2 },
+                    new Event { Guid = glucose, EventName = "Revision", EventTime = new DateTime(2026, 1, 2, 10, 0, 5), EventValue = 2 }, // same second, other sensor
                 },
             };
             await access.SaveExperimentDataAsync(JsonConvert.SerializeObject(record));
@@ -110,6 +111,9 @@ namespace ArcAir.Tests
             Assert.True(await access.GetExperimentDataIdAsync(id, record.Timestamp, weldetix) > 0);
             Assert.Equal(1, await access.GetNumberOfDataIntervalsAsync(id, 100, 10));
             Assert.Equal(new[] { "Condition", "Revision" }, JArray.Parse(await access.GetEventsByExperimentIdAsync(id)).Select(e => (string)e["eventName"]));
+            var noScan = JsonConvert.DeserializeObject<ExperimentData>(JsonConvert.SerializeObject(record));
+            (noScan.Timestamp, noScan.Pmc1ValueSensor1, noScan.WeldetixDataSensor1.FScanValues, noScan.Events) = ("2026-01-02 10:00:10", 2.5f, null, null);
+            await access.SaveExperimentDataAsync(JsonConvert.SerializeObject(noScan));
 
             await access.SaveExperimentStatusAsync(id, false);
             await access.SaveAutoScaleAsync(id, true);
@@ -135,15 +139,19 @@ namespace ArcAir.Tests
                 var weldetixRows = Rows(document, "MP1");
                 Assert.Contains(weldetixRows, r => r.SequenceEqual(new[] { "Name", "Batch 7" }));
                 Assert.Contains(weldetixRows, r => r.SequenceEqual(new[] { "Serial number", "SN-42" }));
+                Assert.Contains(weldetixRows, r => r.SequenceEqual(new[] { "Fc", "0.85 MHz" }));
+                var header = weldetixRows.Single(r => r.Contains("fc"));
+                Assert.Contains("fc | Eps. Difference | Alpha | R2 | RMSE | 300 [kHz] | 1000 [kHz] | 3000 [kHz] | 10000 [kHz] |", string.Join(" | ", header));
                 var data = weldetixRows.Last(r => r.Contains("1.5"));
                 Assert.Contains("3.25", data);
                 Assert.Contains("36.8", data); // the float as it reads, not the double it was widened to
-                Assert.Contains("7.5", data);
+                Assert.Equal(new[] { "7.5", "6.5", "5.5", "4.5" }, data.Skip(Array.IndexOf(header, "300 [kHz]")).Take(4));
+                Assert.Equal(data.Length, weldetixRows.Single(r => r.Contains("2.5")).Length); // "not available" cells for each frequency of a scan
                 Assert.Equal(record.Timestamp, data.Last()); // the note SaveNote marked
                 Assert.Contains(weldetixRows, r => r.Contains("Condition"));
                 var glucoseRows = Rows(document, "MP2");
                 Assert.Contains(glucoseRows, r => r.Contains("2.91"));
-                Assert.Contains(glucoseRows, r => r.Contains("Event") && r.Contains("REF CC1 (mV)"));
+                Assert.Contains(glucoseRows, r => r.Contains("Event") && r.Contains("ATR CC1 (mV)") && r.Contains("REF CC1 (mV)"));
             }
 
             await access.DeleteExperimentAsync(id);
