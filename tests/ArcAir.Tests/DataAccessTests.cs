@@ -201,7 +201,9 @@ namespace ArcAir.Tests
             Assert.Equal(4.2f, (float)parsed["_calibrationPoints"][1]["_frequencyDependentValues"][1]["_gcalValue"]);
 
             Assert.True(data.SaveWeldetixCalibrationFile(parsed.ToString(), dir));
-            Assert.Equal(new[] { "#Weldetix;1234", "", "#Condensator_Factor;1.5" }, File.ReadAllLines(Path.Combine(dir, "1234.csv")).Take(3));
+            var saved = File.ReadAllLines(Path.Combine(dir, "1234.csv"));
+            Assert.Equal(new[] { "#Weldetix;1234", "", "#Condensator_Factor;1.5" }, saved.Take(3));
+            Assert.Equal(new[] { "10 kHz;20 kHz;", "1.1;1.2;", "2.1;2.2;", "10 kHz;20 kHz;", "3.1;3.2;", "4.1;4.2;" }, saved.Where(l => l.Length > 0 && l[0] != '#'));
             parsed["_sensorId"] = "../escape";
             Assert.False(data.SaveWeldetixCalibrationFile(parsed.ToString(), dir));
 

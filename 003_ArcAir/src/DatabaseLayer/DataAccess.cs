@@ -553,31 +553,21 @@ namespace ArcAir.DatabaseLayer
                 streamWriter.WriteLine();
                 streamWriter.WriteLine("#Ccal [{0}]", weldetixCalibrationFileData.UnitCcal);
 
-                var frequencyIndex = 0;
                 foreach (FrequencyInformation frequencyInformation in weldetixCalibrationFileData.FrequencyInformation)
                 {
-                    // The first frequency is written as "value;" and each later one as "pF"
-                    // followed by the value, with no separator and without its own unit.
-                    // FrequencyUnit is passed but used by neither format string. Two frequencies
-                    // 10 and 20 give "10;pF20".
-                    string text = (frequencyIndex == 0) ? "{0};" : "pF{0}";
-                    streamWriter.Write(text, WeldetixCalibrationFileHelper.ToFloatString(frequencyInformation.FrequencyValue), frequencyInformation.FrequencyUnit);
-                    frequencyIndex++;
+                    // Each frequency is written as its value and unit followed by ";", so two
+                    // frequencies 10 and 20 kHz give "10 kHz;20 kHz;".
+                    streamWriter.Write("{0} {1};", WeldetixCalibrationFileHelper.ToFloatString(frequencyInformation.FrequencyValue), frequencyInformation.FrequencyUnit);
                 }
                 streamWriter.WriteLine();
 
                 foreach (CalibrationPointData calibrationPointData in weldetixCalibrationFileData.CalibrationPoints)
                 {
-                    frequencyIndex = 0;
                     foreach (FrequencyDependentData frequencyDependentData in calibrationPointData.FrequencyDependentValues)
                     {
-                        // Each later value is replaced by the literal "pF;" and its own value is
-                        // not written, so a point with values 1.5 and 2.5 is written as "1.5;pF;".
-                        // The Gcal block below follows the same pattern, and any reader of this
-                        // file has to expect exactly this layout.
-                        string text = (frequencyIndex == 0) ? "{0};" : "pF;";
-                        streamWriter.Write(text, WeldetixCalibrationFileHelper.ToFloatString(frequencyDependentData.CcalValue));
-                        frequencyIndex++;
+                        // Each value is written as "value;", so a point with values 1.5 and 2.5 is
+                        // written as "1.5;2.5;". The Gcal block below follows the same pattern.
+                        streamWriter.Write("{0};", WeldetixCalibrationFileHelper.ToFloatString(frequencyDependentData.CcalValue));
                     }
                     streamWriter.WriteLine();
                 }
@@ -586,23 +576,17 @@ namespace ArcAir.DatabaseLayer
 
                 streamWriter.WriteLine("#Gcal [{0}]", weldetixCalibrationFileData.UnitGcal);
 
-                frequencyIndex = 0;
                 foreach (FrequencyInformation frequencyInformation in weldetixCalibrationFileData.FrequencyInformation)
                 {
-                    string text = (frequencyIndex == 0) ? "{0};" : "pF{0}";
-                    streamWriter.Write(text, WeldetixCalibrationFileHelper.ToFloatString(frequencyInformation.FrequencyValue), frequencyInformation.FrequencyUnit);
-                    frequencyIndex++;
+                    streamWriter.Write("{0} {1};", WeldetixCalibrationFileHelper.ToFloatString(frequencyInformation.FrequencyValue), frequencyInformation.FrequencyUnit);
                 }
                 streamWriter.WriteLine();
 
                 foreach (CalibrationPointData calibrationPointData in weldetixCalibrationFileData.CalibrationPoints)
                 {
-                    frequencyIndex = 0;
                     foreach (FrequencyDependentData frequencyDependentData in calibrationPointData.FrequencyDependentValues)
                     {
-                        string text = (frequencyIndex == 0) ? "{0};" : "pF;";
-                        streamWriter.Write(text, WeldetixCalibrationFileHelper.ToFloatString(frequencyDependentData.GcalValue));
-                        frequencyIndex++;
+                        streamWriter.Write("{0};", WeldetixCalibrationFileHelper.ToFloatString(frequencyDependentData.GcalValue));
                     }
                     streamWriter.WriteLine();
                 }
