@@ -21,8 +21,8 @@ namespace ArcAir.FileLayer
         private readonly ILoggingAdapter _logger;
 
         /// <summary>
-        /// One open stream per sensor GUID. The dictionary has no lock, so concurrent saves for the
-        /// same sensor may race.
+        /// One open stream per sensor GUID. Every use of the dictionary holds its lock, as the
+        /// bound-object calls that reach it run concurrently.
         /// </summary>
         private readonly Dictionary<string, FileStream> _fileStreamDictionary = new Dictionary<string, FileStream>();
 
@@ -92,15 +92,18 @@ namespace ArcAir.FileLayer
         /// </summary>
         private void AddAndReplaceFileStream(string sensorGuid, string traceFilePath)
         {
-            if (_fileStreamDictionary.ContainsKey(sensorGuid))
+            lock (_fileStreamDictionary)
             {
-                _fileStreamDictionary[sensorGuid].Dispose();
+                if (_fileStreamDictionary.ContainsKey(sensorGuid))
+                {
+                    _fileStreamDictionary[sensorGuid].Dispose();
 
-                _fileStreamDictionary[sensorGuid] = new FileStream(traceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            }
-            else
-            {
-                _fileStreamDictionary.Add(sensorGuid, new FileStream(traceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+                    _fileStreamDictionary[sensorGuid] = new FileStream(traceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                }
+                else
+                {
+                    _fileStreamDictionary.Add(sensorGuid, new FileStream(traceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+                }
             }
         }
 
@@ -167,7 +170,10 @@ namespace ArcAir.FileLayer
             {
                 try
                 {
-                    _fileStreamDictionary[sensorGuid]?.Dispose();
+                    lock (_fileStreamDictionary)
+                    {
+                        _fileStreamDictionary[sensorGuid]?.Dispose();
+                    }
 
                     return true;
                 }
