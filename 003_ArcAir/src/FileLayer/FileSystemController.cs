@@ -213,8 +213,7 @@ namespace ArcAir.FileLayer
                 List<WeldetixMeasuringData> weldetixMeasuringDatas =
                     JsonConvert.DeserializeObject<List<WeldetixMeasuringData>>(weldetixMeasuringDataBlocksJson);
 
-                // true marks this as sensor logging, which leaves out the comment columns and
-                // labels the frequency header in Hz.
+                // true marks this as sensor logging, which leaves out the comment columns.
                 WeldetixFileWritingController weldetixFileWriting =
                     new WeldetixFileWritingController(loggingConfig, weldetixMeasuringDatas, true);
                 return weldetixFileWriting.CreateWeldetixLogFile();

@@ -95,9 +95,8 @@ namespace ArcAir.DatabaseLayer.Queries
         {
             using (var command = Connection.SqliteConnection.CreateCommand())
             {
-                // One command object is reused for every scale. Parameters.Add is called on each
-                // pass and never cleared, so later scales see parameters accumulated from earlier
-                // ones.
+                // One command object is reused for every scale; its parameters are cleared on each
+                // pass.
                 foreach (var scale in scales)
                 {
                     command.Parameters.Clear();
