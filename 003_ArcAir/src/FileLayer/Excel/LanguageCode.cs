@@ -30,8 +30,6 @@ namespace ArcAir.FileLayer.Excel
         public const string ExperimentDataChannelInParentheses = ")";
         public const string ExperimentDataChannelValues = " channel values (";
         public const string ExperimentDataElectricalParameters = "Electrical parameters (";
-        public const string ExperimentDataFScanChannel12 = "Permittivity scan (";
-        public const string ExperimentDataFScanValues = "F-scan values";
         public const string ExperimentDataGlucoseATRCC1 = "ATR CC1 (";
         public const string ExperimentDataGlucoseATRCC2 = "ATR CC2 (";
         public const string ExperimentDataGlucoseATRCC3 = "ATR CC3 (";
@@ -53,8 +51,6 @@ namespace ArcAir.FileLayer.Excel
         public const string ExperimentDataGlucoseS3 = "S3";
         public const string ExperimentDataGlucoseS4 = "S4";
         public const string ExperimentDataLactate = "Lactate (";
-        public const string ExperimentDataPermittance = "Permittivity";
-        public const string ExperimentDataPermittanceScan = "Permittivity scan";
         public const string ExperimentDataTemperature = "Temperature (";
         public const string ExperimentDataTimePassed = "Time passed";
         public const string ExperimentDataTimeRemaining = "Time remaining";
@@ -82,7 +78,6 @@ namespace ArcAir.FileLayer.Excel
         public const string ExperimentalEvents = "Experimental events";
         public const string ExperimentalEventsPerformed = "Events performed";
         public const string ExportMeasurementDataEvent = "Event";
-        public const string MeasurementChannelNUnit = "MHz";
         public const string MessageErrorAccessFile = "MessageErrorAccessFile";
         public const string MessageSuccess = "ExportFinished";
         public const string MessageUnauthorizedAccess = "MessageUnauthorizedAccess";
