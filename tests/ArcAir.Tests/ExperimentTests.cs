@@ -107,10 +107,15 @@ namespace ArcAir.Tests
                 },
             };
             await access.SaveExperimentDataAsync(JsonConvert.SerializeObject(record));
-            await access.SaveNoteAsync("SID1", JsonConvert.SerializeObject(record));
-            Assert.True(await access.GetExperimentDataIdAsync(id, record.Timestamp, weldetix) > 0);
+            await access.SaveNoteAsync("SID1", JsonConvert.SerializeObject(record)); // touches sensor 1's temperature event only
+            var dataId = await access.GetExperimentDataIdAsync(id, record.Timestamp, weldetix);
+            Assert.True(dataId > 0);
+            await access.SaveEventsAsync(dataId, id, record.Timestamp, "Temperature_Sensor1", 37.1);
+            await access.SaveEventsAsync(dataId, id, record.Timestamp, "Temperature_Sensor1", 37.2); // a second edit of the field
             Assert.Equal(1, await access.GetNumberOfDataIntervalsAsync(id, 100, 10));
-            Assert.Equal(new[] { "Condition", "Revision" }, JArray.Parse(await access.GetEventsByExperimentIdAsync(id)).Select(e => (string)e["eventName"]));
+            Assert.Equal(1, await access.GetNumberOfDataIntervalsAsync(id, 100, 3)); // 2 rows: 0 whole steps and a remainder
+            Assert.Equal(new[] { ("Condition", 1d), ("Revision", 2d), ("Temperature_Sensor1", 37.2) },
+                JArray.Parse(await access.GetEventsByExperimentIdAsync(id)).Select(e => ((string)e["eventName"], Math.Round((double)e["eventValue"], 3))));
             var noScan = JsonConvert.DeserializeObject<ExperimentData>(JsonConvert.SerializeObject(record));
             (noScan.Timestamp, noScan.Pmc1ValueSensor1, noScan.WeldetixDataSensor1.FScanValues, noScan.Events) = ("2026-01-02 10:00:10", 2.5f, null, null);
             await access.SaveExperimentDataAsync(JsonConvert.SerializeObject(noScan));

@@ -898,7 +898,7 @@ namespace ArcAir.DatabaseLayer.Queries
             }
             else if (foundEvent.Id > 0)
             {
-                var update = "Update Event set ExperimentDataId=@ExperimentDataId where ExperimentId = @ExperimentId And EventDatetime = @EventDatetime And FieldName = @FieldName";
+                var update = "Update Event set ExperimentDataId=@ExperimentDataId, NewValue = @NewValue where ExperimentId = @ExperimentId And EventDatetime = @EventDatetime And FieldName = @FieldName";
 
                 var cmd = new SQLiteCommand(update, connection.connection);
 
@@ -924,14 +924,14 @@ namespace ArcAir.DatabaseLayer.Queries
         public async Task<int> GetNumberOfDataIntervals(string experimentId, int maxNumberOfDataPoints, int intervalStep)
         {
             // Caps the number of chart intervals at maxNumberOfDataPoints. Below that cap it
-            // divides the row count by intervalStep, rounds to the nearest whole number with
-            // ROUND, and adds one more interval when the division leaves a remainder. For example,
-            // 23 rows with intervalStep 10 and maxNumberOfDataPoints 100 give ROUND(2.3) = 2, plus
-            // 1 for the remainder of 3, so 3 intervals. 2000 rows with the same settings are not
-            // below 1000, so the result is 100. An experiment with no rows gives 0.
+            // divides the row count by intervalStep as whole numbers and adds one more interval
+            // when the division leaves a remainder. For example, 23 or 27 rows with intervalStep
+            // 10 and maxNumberOfDataPoints 100 give 2, plus 1 for the remainder, so 3 intervals.
+            // 2000 rows with the same settings are not below 1000, so the result is 100. An
+            // experiment with no rows gives 0.
             var query = @"SELECT
                 (CASE WHEN Count(a1.Id) < @maxNumberOfDataPoints * @intervalStep
-                THEN ROUND(CAST(Count(a1.Id) AS Float) / @intervalStep, 0) + (CASE WHEN Count(a1.Id) % @intervalStep > 0 THEN 1 ELSE 0 END)
+                THEN Count(a1.Id) / @intervalStep + (CASE WHEN Count(a1.Id) % @intervalStep > 0 THEN 1 ELSE 0 END)
                 ELSE @maxNumberOfDataPoints END)     as AmountOfDataIntervals
                     FROM ExperimentData as a1
                     WHERE ExperimentId = @ExperimentId";
@@ -990,9 +990,8 @@ namespace ArcAir.DatabaseLayer.Queries
                 return;
             }
 
-            // Updates every event at this experiment and time. The statement has no FieldName
-            // filter, so the FieldName bound below does not narrow it.
-            var update = "Update Event set ExperimentDataId = @ExperimentDataId, NewValue = @NewValue where ExperimentId = @ExperimentId And EventDatetime = @EventDatetime";
+            // Updates the chosen sensor's temperature event at this experiment and time.
+            var update = "Update Event set ExperimentDataId = @ExperimentDataId, NewValue = @NewValue where ExperimentId = @ExperimentId And EventDatetime = @EventDatetime And FieldName = @FieldName";
 
             var cmd = new SQLiteCommand(update, connection.connection);
 
