@@ -114,13 +114,13 @@ namespace ArcAir.DatabaseLayer.Queries
                         switch (scale.AxisType)
                         {
                             case AxisType.PMC1:
-                                sensorQuery = "UPDATE Sensor SET ScaleStartY1 = @ScaleStart, ScaleEnd = @ScaleEnd WHERE Id = @Guid AND ExperimentId = @ExperimentId";
+                                sensorQuery = "UPDATE Sensor SET ScaleStartY1 = @ScaleStart, ScaleEndY1 = @ScaleEnd WHERE Id = @Guid AND ExperimentId = @ExperimentId";
                                 break;
                             case AxisType.PMC6:
-                                sensorQuery = "UPDATE Sensor SET ScaleStartY2 = @ScaleStart, ScaleEnd = @ScaleEnd WHERE Id = @Guid AND ExperimentId = @ExperimentId";
+                                sensorQuery = "UPDATE Sensor SET ScaleStartY2 = @ScaleStart, ScaleEndY2 = @ScaleEnd WHERE Id = @Guid AND ExperimentId = @ExperimentId";
                                 break;
                             case AxisType.COND:
-                                sensorQuery = "UPDATE Sensor SET ScaleStartY3 = @ScaleStart, ScaleEnd = @ScaleEnd WHERE Id = @Guid AND ExperimentId = @ExperimentId";
+                                sensorQuery = "UPDATE Sensor SET ScaleStartY3 = @ScaleStart, ScaleEndY3 = @ScaleEnd WHERE Id = @Guid AND ExperimentId = @ExperimentId";
                                 break;
                         }
 

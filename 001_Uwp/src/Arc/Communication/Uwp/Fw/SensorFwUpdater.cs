@@ -210,11 +210,11 @@ namespace Arc.Communication.Uwp.Fw
                 {
                     index++;
                     _logger.Debug("[FwUpdate] Special function entry: " + index.ToString());
-                    await TransmitData(keyValuePair.Key, true);
+                    res = await TransmitData(keyValuePair.Key, true);
                     // Only after the first entry has been written with verification is the sensor
-                    // disconnected and reconnected. The operator level is then set again and the
-                    // same special function is written without verification before its packages
-                    // are sent.
+                    // disconnected and reconnected (whatever that write answered). The operator
+                    // level is then set again and the same special function is written without
+                    // verification before its packages are sent.
                     if (index == 1)
                         res = _sensor.Disconnect();
                     if (res == 0 && index == 1)
@@ -240,8 +240,8 @@ namespace Arc.Communication.Uwp.Fw
                             res = 108;
                         }
                     }
-                    // A failure in the reconnect step ends the loop before any packages of that
-                    // entry are sent.
+                    // A failure of a later entry's verified write or of the reconnect step ends
+                    // the loop before any packages of that entry are sent.
                     if (res != 0)
                         break;
                     _logger.Information("[FwUpdate] Start transmitting packages");
