@@ -116,6 +116,7 @@ namespace ArcAir.Tests
             Assert.Equal(1, await access.GetNumberOfDataIntervalsAsync(id, 100, 3)); // 2 rows: 0 whole steps and a remainder
             Assert.Equal(new[] { ("Condition", 1d), ("Revision", 2d), ("Temperature_Sensor1", 37.2) },
                 JArray.Parse(await access.GetEventsByExperimentIdAsync(id)).Select(e => ((string)e["eventName"], Math.Round((double)e["eventValue"], 3))));
+            await access.SaveEventsAsync(dataId, id, record.Timestamp, "Note_Temperature", 36.8); // the temperature note's event
             var noScan = JsonConvert.DeserializeObject<ExperimentData>(JsonConvert.SerializeObject(record));
             (noScan.Timestamp, noScan.Pmc1ValueSensor1, noScan.WeldetixDataSensor1.FScanValues, noScan.Events) = ("2026-01-02 10:00:10", 2.5f, null, null);
             await access.SaveExperimentDataAsync(JsonConvert.SerializeObject(noScan));
@@ -154,6 +155,9 @@ namespace ArcAir.Tests
                 Assert.Equal(data.Length, weldetixRows.Single(r => r.Contains("2.5")).Length); // "not available" cells for each frequency of a scan
                 Assert.Equal(record.Timestamp, data.Last()); // the note SaveNote marked
                 Assert.Contains(weldetixRows, r => r.Contains("Condition"));
+                Assert.Equal("00:00:05", weldetixRows.Single(r => r.Contains("2.5"))[2]); // time since the noted sample
+                var startCell = document.WorkbookPart.WorksheetParts.SelectMany(p => p.Worksheet.Descendants<Row>()).First(r => r.GetFirstChild<Cell>().CellValue.Text == "Experiment start").Elements<Cell>().Last();
+                Assert.Equal(165u, document.WorkbookPart.WorkbookStylesPart.Stylesheet.CellFormats.Elements<CellFormat>().ElementAt((int)startCell.StyleIndex.Value).NumberFormatId?.Value); // the date format
                 var glucoseRows = Rows(document, "MP2");
                 Assert.Contains(glucoseRows, r => r.Contains("2.91"));
                 Assert.Contains(glucoseRows, r => r.Contains("Event") && r.Contains("ATR CC1 (mV)") && r.Contains("REF CC1 (mV)"));

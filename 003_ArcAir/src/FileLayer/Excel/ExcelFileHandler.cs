@@ -212,7 +212,7 @@ namespace ArcAir.FileLayer.Excel
                 }
                 else if (dataType == CellValues.Date)
                 {
-                    listAttributes.Add(new OpenXmlAttribute(LanguageCode.SpreadsheetStyleIdLb, null, LanguageCode.AttributeValueStyle1));
+                    listAttributes.Add(new OpenXmlAttribute(LanguageCode.SpreadsheetStyleIdLb, null, LanguageCode.AttributeValueStyle2));
                     listAttributes.Add(new OpenXmlAttribute(LanguageCode.SpreadsheetTypeLb, null, LanguageCode.SpreadsheetCellValueDateLb));
                     // The date string is parsed, converted to UTC and stored as an OLE Automation
                     // serial. For example, noon on 1 January 2000 becomes 36526.5. Whether the
@@ -765,20 +765,24 @@ namespace ArcAir.FileLayer.Excel
             foreach (var experimentSensorData in experimentSensorDataList)
             {
                 // This lookup does not depend on the sample. If any note-temperature event exists,
-                // every sample is recorded and none is skipped by the check below.
+                // every sample is written and none is skipped by the check below.
                 var experimentEvent = events.Find(x => x.EventName == LanguageCode.NoteTemperatureEvent);
                 // The timestamp string must parse with DateTime.Parse, or the whole export stops
                 // with an exception.
                 var timePoint = DateTime.Parse(experimentSensorData.Timestamp).ToLocalTime();
                 if (experimentEvent != null)
                 {
-                    // Removing and then adding keeps one entry per Guid, holding the latest time,
-                    // because a duplicate Add would throw.
-                    if (_noteTemperatureDic.ContainsKey(experimentSensorData.Guid))
+                    // Only a sample that carries a temperature note (SaveNote marks it) records its
+                    // time. Removing and then adding keeps one entry per Guid, holding the latest
+                    // note time, because a duplicate Add would throw.
+                    if (!string.IsNullOrEmpty(experimentSensorData.NoteTemperature))
                     {
-                        _noteTemperatureDic.Remove(experimentSensorData.Guid);
+                        if (_noteTemperatureDic.ContainsKey(experimentSensorData.Guid))
+                        {
+                            _noteTemperatureDic.Remove(experimentSensorData.Guid);
+                        }
+                        _noteTemperatureDic.Add(experimentSensorData.Guid, timePoint);
                     }
-                    _noteTemperatureDic.Add(experimentSensorData.Guid, timePoint);
                 }
                 else
                 {

@@ -9,6 +9,7 @@ namespace ArcAir.FileLayer.Excel
         public const string AbortExperimentSamplePumpEvent = "AbortExperimentSamplePump";
         public const string ApplicationName = "ArcAir";
         public const string AttributeValueStyle1 = "0";
+        public const string AttributeValueStyle2 = "2";
         public const string AttributeValueStyle3 = "0";
         public const string BlankText = "-";
         public const string ConditionEvent = "Condition";
