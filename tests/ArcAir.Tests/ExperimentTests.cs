@@ -120,6 +120,13 @@ namespace ArcAir.Tests
             var noScan = JsonConvert.DeserializeObject<ExperimentData>(JsonConvert.SerializeObject(record));
             (noScan.Timestamp, noScan.Pmc1ValueSensor1, noScan.WeldetixDataSensor1.FScanValues, noScan.Events) = ("2026-01-02 10:00:10", 2.5f, null, null);
             await access.SaveExperimentDataAsync(JsonConvert.SerializeObject(noScan));
+            new SQLiteCommand("UPDATE ExperimentData SET TimestampMod = '2026-01-02 10:00:04' WHERE Timestamp = '2026-01-02 10:00:05'", connection.SqliteConnection).ExecuteNonQuery();
+            var loaded = JsonConvert.DeserializeObject<List<ExperimentData>>(await access.LoadExperimentDataAsync(JsonConvert.SerializeObject(new BusinessLogic.Experiment.LoadExperimentDataParameter(id, 1, 100, 1))));
+            Assert.Equal(new[] { record.Timestamp, noScan.Timestamp }, loaded.Select(d => d.Timestamp)); // one record per timestamp
+            Assert.Equal(("MP1", 1.5f, "MP2", 4.5f, 2.5f), (loaded[0].MeasuringPointSensor1, loaded[0].Pmc1ValueSensor1, loaded[0].MeasuringPointSensor2, loaded[0].Pmc1ValueSensor2, loaded[1].Pmc1ValueSensor1));
+            Assert.Equal(("2026-01-02 10:00:04", noScan.Timestamp), (loaded[0].TimestampOriginal, loaded[1].TimestampOriginal));
+            var everySecond = await access.LoadExperimentDataAsync(JsonConvert.SerializeObject(new BusinessLogic.Experiment.LoadExperimentDataParameter(id, 1, 100, 2)));
+            Assert.Equal(new[] { record.Timestamp }, JsonConvert.DeserializeObject<List<ExperimentData>>(everySecond).Select(d => d.Timestamp));
 
             await access.SaveExperimentStatusAsync(id, false);
             await access.SaveAutoScaleAsync(id, true);

@@ -606,7 +606,7 @@ namespace ArcAir.DatabaseLayer.Queries
             {
                 // Data from sensor 1.
                 Timestamp = Extensions.GetStringOrNull(reader, "Timestamp"),
-                TimestampOriginal = Extensions.GetStringOrNull(reader, "Timestamp"),
+                TimestampOriginal = Extensions.GetStringOrNull(reader, nameof(ExperimentData.TimestampOriginal)),
                 ExperimentId = new Guid(Extensions.GetStringOrNull(reader, "ExperimentId")),
                 MeasuringPointSensor1 = Extensions.GetStringOrNull(reader, nameof(ExperimentData.MeasuringPointSensor1)),
                 GuidSensor1 = Extensions.GetStringOrNull(reader, nameof(ExperimentData.GuidSensor1)),
@@ -696,7 +696,8 @@ namespace ArcAir.DatabaseLayer.Queries
 
         public async Task<System.Collections.Generic.List<ExperimentData>> LoadExperimentData(LoadExperimentDataParameter loadExperimentParameter)
         {
-            // Builds the base SELECT over ExperimentData together with the six sensor subqueries.
+            // Builds the base SELECT over ExperimentData (one row per timestamp) together with the six
+            // joined sensor subqueries.
             string query = GenerateExperimentDataQuery();
 
             // The base query and the interval step are combined into the final command text by the
@@ -750,10 +751,12 @@ namespace ArcAir.DatabaseLayer.Queries
         private string GenerateExperimentDataQuery()
         {
             // Column order is the base columns, then sensors 1 to 6, with rows sorted by Timestamp
-            // ascending. @ExperimentId is used both here and inside every sensor subquery, so one
-            // binding covers them all.
-            return $@"{GenerateFirstQueryPart()}{GenerateSensorPart(1)}{GenerateSensorPart(2)}{GenerateSensorPart(3)}{GenerateSensorPart(4)}{GenerateSensorPart(5)}{GenerateSensorPart(6)} FROM ExperimentData as b
-                    WHERE b.ExperimentId = @ExperimentId
+            // ascending. ExperimentData holds one row per sensor and timestamp, so the base row of a
+            // timestamp is its first row (lowest Id), giving one row per timestamp; each sensor part
+            // joins sensor N's row of that timestamp. @ExperimentId is used both here and inside every
+            // sensor subquery, so one binding covers them all.
+            return $@"{GenerateFirstQueryPart()}, s1.*, s2.*, s3.*, s4.*, s5.*, s6.* FROM ExperimentData as b{GenerateSensorPart(1)}{GenerateSensorPart(2)}{GenerateSensorPart(3)}{GenerateSensorPart(4)}{GenerateSensorPart(5)}{GenerateSensorPart(6)}
+                    WHERE b.ExperimentId = @ExperimentId AND b.Id IN (SELECT MIN(c.Id) FROM ExperimentData as c WHERE c.ExperimentId = @ExperimentId GROUP BY c.Timestamp)
                     ORDER BY b.Timestamp ASC";
         }
 
@@ -763,12 +766,14 @@ namespace ArcAir.DatabaseLayer.Queries
         /// <param name="index"></param>
         private string GenerateSensorPart(int index)
         {
-            // {0} is replaced by the sensor number in the alias, the column suffixes and the table
-            // name. Index must therefore be 1 to 6 to match the Sensor1 to Sensor6 tables.
+            // {0} is replaced by the sensor number in the aliases, the column suffixes and the view
+            // name. Index must therefore be 1 to 6 to match the Sensor1 to Sensor6 views. The part is
+            // a LEFT JOIN on the base row's timestamp, so a timestamp without a row of sensor N gives
+            // NULL in its columns.
             return string.Format(
-                @" (SELECT a{0}.MeasuringPoint_Sensor{0}, a{0}.Guid_Sensor{0}, a{0}.Pmc1Name_Sensor{0}, a{0}.Pmc1Value_Sensor{0}, a{0}.Pmc1Unit_Sensor{0}, a{0}.SensorStatus_Sensor{0}, 
-                    a{0}.Temperature_Sensor{0}, a{0}.TemperatureUnit_Sensor{0}, a{0}.Note_Sensor{0}, a{0}.CondValue_Sensor{0}, a{0}.CondUnit_Sensor{0}, a{0}.CondComment_Sensor{0}
-                    FROM Sensor{0} as a{0} WHERE a{0}.ExperimentId = @ExperimentId AND a{0}.Hidden = 0)",
+                @" LEFT JOIN (SELECT a{0}.Timestamp as TimestampSensor{0}, a{0}.MeasuringPointSensor{0}, a{0}.GuidSensor{0}, a{0}.Pmc1NameSensor{0}, a{0}.Pmc1ValueSensor{0}, a{0}.Pmc1UnitSensor{0}, a{0}.SensorStatusSensor{0}, 
+                    a{0}.TemperatureSensor{0}, a{0}.TemperatureUnitSensor{0}, a{0}.NoteSensor{0}, a{0}.CondValueSensor{0}, a{0}.CondUnitSensor{0}, a{0}.CondCommentSensor{0}
+                    FROM Sensor{0} as a{0} WHERE a{0}.ExperimentId = @ExperimentId AND a{0}.Hidden = 0) as s{0} ON s{0}.TimestampSensor{0} = b.Timestamp",
                 index);
         }
 
@@ -777,13 +782,13 @@ namespace ArcAir.DatabaseLayer.Queries
         /// </summary>
         private string GenerateFirstQueryPart()
         {
-            // Timestamp_Original falls back to Timestamp whenever TimestampMod is NULL or an empty
-            // string.
+            // TimestampOriginal falls back to Timestamp whenever TimestampMod is NULL or an empty
+            // string. The columns are named as the ExperimentData properties ReadExperimentData fills.
             return @"SELECT
                 b.Timestamp, 
-                CASE WHEN b.TimestampMod IS NULL OR b.TimestampMod = '' THEN b.Timestamp ELSE b.TimestampMod END as Timestamp_Original, 
+                CASE WHEN b.TimestampMod IS NULL OR b.TimestampMod = '' THEN b.Timestamp ELSE b.TimestampMod END as TimestampOriginal, 
                 b.ExperimentId,
-                b.Note_Temperature";
+                b.Note_Temperature as NoteTemperature";
         }
 
         /// <summary>
