@@ -113,7 +113,7 @@ namespace ArcAir.Tests
             await access.SaveEventsAsync(dataId, id, record.Timestamp, "Temperature_Sensor1", 37.1);
             await access.SaveEventsAsync(dataId, id, record.Timestamp, "Temperature_Sensor1", 37.2); // a second edit of the field
             Assert.Equal(1, await access.GetNumberOfDataIntervalsAsync(id, 100, 10));
-            Assert.Equal(1, await access.GetNumberOfDataIntervalsAsync(id, 100, 3)); // 2 rows: 0 whole steps and a remainder
+            Assert.Equal(1, await access.GetNumberOfDataIntervalsAsync(id, 100, 2)); // 1 sampling time (2 sensor rows): 0 whole steps and a remainder
             Assert.Equal(new[] { ("Condition", 1d), ("Revision", 2d), ("Temperature_Sensor1", 37.2) },
                 JArray.Parse(await access.GetEventsByExperimentIdAsync(id)).Select(e => ((string)e["eventName"], Math.Round((double)e["eventValue"], 3))));
             await access.SaveEventsAsync(dataId, id, record.Timestamp, "Note_Temperature", 36.8); // the temperature note's event
@@ -123,6 +123,7 @@ namespace ArcAir.Tests
             new SQLiteCommand("UPDATE ExperimentData SET TimestampMod = '2026-01-02 10:00:04' WHERE Timestamp = '2026-01-02 10:00:05'", connection.SqliteConnection).ExecuteNonQuery();
             var loaded = JsonConvert.DeserializeObject<List<ExperimentData>>(await access.LoadExperimentDataAsync(JsonConvert.SerializeObject(new BusinessLogic.Experiment.LoadExperimentDataParameter(id, 1, 100, 1))));
             Assert.Equal(new[] { record.Timestamp, noScan.Timestamp }, loaded.Select(d => d.Timestamp)); // one record per timestamp
+            Assert.Equal(loaded.Count, await access.GetNumberOfDataIntervalsAsync(id, 100, 1)); // one interval per record, not per sensor row
             Assert.Equal(("MP1", 1.5f, "MP2", 4.5f, 2.5f), (loaded[0].MeasuringPointSensor1, loaded[0].Pmc1ValueSensor1, loaded[0].MeasuringPointSensor2, loaded[0].Pmc1ValueSensor2, loaded[1].Pmc1ValueSensor1));
             Assert.Equal(("2026-01-02 10:00:04", noScan.Timestamp), (loaded[0].TimestampOriginal, loaded[1].TimestampOriginal));
             var everySecond = await access.LoadExperimentDataAsync(JsonConvert.SerializeObject(new BusinessLogic.Experiment.LoadExperimentDataParameter(id, 1, 100, 2)));

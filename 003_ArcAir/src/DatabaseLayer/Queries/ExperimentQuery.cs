@@ -929,14 +929,15 @@ namespace ArcAir.DatabaseLayer.Queries
         public async Task<int> GetNumberOfDataIntervals(string experimentId, int maxNumberOfDataPoints, int intervalStep)
         {
             // Caps the number of chart intervals at maxNumberOfDataPoints. Below that cap it
-            // divides the row count by intervalStep as whole numbers and adds one more interval
-            // when the division leaves a remainder. For example, 23 or 27 rows with intervalStep
+            // divides the count of rows the data query gives (one per sampling time; ExperimentData
+            // holds one row per sensor and time) by intervalStep as whole numbers and adds one more
+            // interval when the division leaves a remainder. For example, 23 or 27 rows with intervalStep
             // 10 and maxNumberOfDataPoints 100 give 2, plus 1 for the remainder, so 3 intervals.
             // 2000 rows with the same settings are not below 1000, so the result is 100. An
             // experiment with no rows gives 0.
             var query = @"SELECT
-                (CASE WHEN Count(a1.Id) < @maxNumberOfDataPoints * @intervalStep
-                THEN Count(a1.Id) / @intervalStep + (CASE WHEN Count(a1.Id) % @intervalStep > 0 THEN 1 ELSE 0 END)
+                (CASE WHEN Count(DISTINCT a1.Timestamp) < @maxNumberOfDataPoints * @intervalStep
+                THEN Count(DISTINCT a1.Timestamp) / @intervalStep + (CASE WHEN Count(DISTINCT a1.Timestamp) % @intervalStep > 0 THEN 1 ELSE 0 END)
                 ELSE @maxNumberOfDataPoints END)     as AmountOfDataIntervals
                     FROM ExperimentData as a1
                     WHERE ExperimentId = @ExperimentId";
